@@ -1,0 +1,313 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO.MemoryMappedFiles;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Threading.Tasks;
+using System.Windows.Markup;
+using System.Windows.Threading;
+using OnboardMemoryManager.Properties;
+using OnboardMemoryManager.Models;
+using OnboardMemoryManager.Controllers.Lighting;
+using OnboardMemoryManager.Helpers;
+
+namespace OnboardMemoryManager.Components {
+	/// <summary>
+	/// Interaction logic for Profile.xaml
+	/// </summary>
+	public partial class Profile : UserControl {
+		public static DependencyProperty ProfileModelProperty = DependencyProperty.Register(
+			"ProfileModel",
+			typeof(OnboardMemoryManager.Models.Profile),
+			typeof(Profile),
+			new PropertyMetadata(
+				null,
+				new PropertyChangedCallback(onProfileModelPropertyChanged)
+			)
+		);
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		protected void OnPropertyChanged(string propertyName)
+		{
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		/// <summary>
+		/// Bindings and styles set the property without calling the CLR setter, so the new value is
+		/// forwarded to it to run its side effects. Afterwards each assignment of the enabled HID
+		/// profile rechecks its profile-cycle warning.
+		/// </summary>
+		private static void onProfileModelPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			OnboardMemoryManager.Models.Profile profile = e.NewValue as OnboardMemoryManager.Models.Profile;
+			var _this = d as Profile;
+
+			_this.ProfileModel = profile;
+
+			if (profile != null)
+			{
+				var device = profile.Device;
+				if (device == null) return;
+
+				var HIDProfiles = device.Profiles.OfType<OnboardMemoryManager.Models.HIDProfile>();
+				var enabledProfile = HIDProfiles.FirstOrDefault(p => p.Enabled);
+				enabledProfile.Assignments.ToList().ForEach(a => a.CheckProfileCycleWarning());
+			}
+		}
+
+		private OnboardMemoryManager.Models.Profile _profileModel;
+
+		public OnboardMemoryManager.Models.Profile ProfileModel
+		{
+			get
+			{
+				var value = this.GetValue(ProfileModelProperty) as OnboardMemoryManager.Models.Profile;
+
+				return value;
+			}
+			set
+			{
+				if (value != _profileModel)
+				{
+					// This counts as a device change when either side is null, so assigning or
+					// clearing a profile always stops the button spy.
+					var deviceChanged =
+						(value != null && _profileModel != null && value.Device != _profileModel.Device) ||
+						(value == null || _profileModel == null);
+
+					this.SetValue(ProfileModelProperty, value);
+
+					if(ColorPickerPopup.IsOpen) {
+						ColorPickerPopup.IsOpen = false;
+					}
+
+					if (deviceChanged) stopMouseButtonSpy();
+
+					_profileModel = value;
+
+					// Only HID profiles refresh the report-rate lists and lighting options. Other
+					// profile types leave the previous ones in place.
+					if (_profileModel is HIDProfile)
+					{
+						var hidProfile = _profileModel as HIDProfile;
+
+						ReportRateList.ItemsSource = hidProfile.ReportRateItems;
+						ReportRateWiredList.ItemsSource = hidProfile.ReportRateWiredItems;
+						ReportRateWirelessList.ItemsSource = hidProfile.ReportRateWirelessItems;
+
+						LightingOptions = hidProfile.Device.LightingOptions;
+
+						if (hidProfile.Device is OnboardMemoryManager.Models.HIDMouse) {
+							(hidProfile.Device as OnboardMemoryManager.Models.HIDMouse).LightingController.OnPropertyChanged("IsSupported");
+						}
+
+						OnPropertyChanged("LightingOptions");
+					}
+
+					OnPropertyChanged("ProfileModel");
+				}
+			}
+		}
+		
+		public static DependencyProperty LightingOptionsProperty = DependencyProperty.Register(
+			name: "LightingOptions",
+			propertyType: typeof(ObservableCollection<LightingOption>),
+			ownerType: typeof(Profile),
+			typeMetadata: new PropertyMetadata(
+				new PropertyChangedCallback(onLightingOptionsPropertyChanged)
+			)
+		);
+
+		/// <summary>
+		/// The setter finds this value already stored and does nothing, so forwarding here cannot
+		/// recurse.
+		/// </summary>
+		private static void onLightingOptionsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+			(d as Profile).LightingOptions = e.NewValue as ObservableCollection<LightingOption>;
+		}
+
+		public ObservableCollection<LightingOption> LightingOptions {
+			get => GetValue(LightingOptionsProperty) as ObservableCollection<LightingOption>;
+			set {
+				if (value != LightingOptions) {
+					SetValue(LightingOptionsProperty, value);
+					OnPropertyChanged("LightingEffect");
+				}
+			}
+		}
+
+		public ObservableCollection<AnalogButtonTargetItem> AnalogButtonTargetItems { get; set; } = new ObservableCollection<AnalogButtonTargetItem>();
+
+		public class AnalogButtonTargetItem {
+			public string Title { get; }
+			public AnalogButtonTarget Value { get; }
+
+			public AnalogButtonTargetItem(string title, AnalogButtonTarget value) {
+				Title = title;
+				Value = value;
+			}
+		}
+
+		public Profile()
+		{
+			this.InitializeComponent();
+			this.Loaded += OnProfileLoaded;
+
+			this.AddHandler(MainWindow.OnInterfaceShouldLockEvent, new RoutedEventHandler(onInterfaceShouldLock));
+			this.AddHandler(MainWindow.OnInterfaceShouldUnlockEvent, new RoutedEventHandler(onInterfaceShouldUnlock));
+
+			AnalogButtonTargetItems.Add(new AnalogButtonTargetItem(Properties.Resources.HITS_Target_All, AnalogButtonTarget.All));
+			AnalogButtonTargetItems.Add(new AnalogButtonTargetItem(Properties.Resources.HITS_Target_Left, AnalogButtonTarget.Left));
+			AnalogButtonTargetItems.Add(new AnalogButtonTargetItem(Properties.Resources.HITS_Target_Right, AnalogButtonTarget.Right));
+			AnalogButtonTargetList.ItemsSource = AnalogButtonTargetItems;
+		}
+
+		/// <summary>
+		/// These controls are disabled while the interface is locked, for example while the button
+		/// spy listens. This includes the Find button itself.
+		/// </summary>
+		private void onInterfaceShouldLock(object sender, RoutedEventArgs e) {
+			FindButtonPosition.IsEnabled = false;
+			ReportRateList.IsEnabled = false;
+			ReportRateWiredList.IsEnabled = false;
+			ReportRateWirelessList.IsEnabled = false;
+			DPITable.IsEnabled = false;
+			GShiftToggle.IsEnabled = false;
+		}
+
+		private void onInterfaceShouldUnlock(object sender, RoutedEventArgs e) {
+			FindButtonPosition.IsEnabled = true;
+			ReportRateList.IsEnabled = true;
+			ReportRateWiredList.IsEnabled = true;
+			ReportRateWirelessList.IsEnabled = true;
+			DPITable.IsEnabled = true;
+			GShiftToggle.IsEnabled = true;
+		}
+
+		private void OnProfileLoaded(object sender, RoutedEventArgs e)
+		{
+			var app = Application.Current as App;
+			if (app == null) return;
+
+			// When the assignments control turns the spy off itself, the button text and the
+			// interface lock are reset too.
+			Assignments_Control.PropertyChanged += new PropertyChangedEventHandler((_sender, _e) => {
+				if (_e.PropertyName == "MouseButtonSpyActive" && !(_sender as Assignments).MouseButtonSpyActive) {
+					stopMouseButtonSpy();
+				}
+			});
+
+			// A click on the launch button first closes the popup, which has StaysOpen=False, and
+			// then reaches onLaunchColorPickerClick. The flag stays set for 100 ms so that same
+			// click does not reopen the popup.
+			_popupClosedTimer = new DispatcherTimer(DispatcherPriority.Render, app.Dispatcher);
+			_popupClosedTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
+			ColorPickerPopup.Closed += new EventHandler((psender, pe) => {
+				_popupJustClosed = true;
+				_popupClosedTimer.Start();
+			});
+
+			_popupClosedTimer.Tick += new EventHandler((tsender, te) => {
+				_popupJustClosed = false;
+				_popupClosedTimer.Stop();
+			});
+		}
+
+		private DispatcherTimer _popupClosedTimer;
+		private bool _popupJustClosed = false;
+		private void onLaunchColorPickerClick(object sender, RoutedEventArgs e) {
+			if (_popupJustClosed || ColorPickerPopup.IsOpen) return;
+			ColorPickerPopup.IsOpen = true;
+		}
+
+		/// <summary>
+		/// An empty string means valid. Otherwise this is the DPI table's message.
+		/// </summary>
+		public string LocalStateValid() {
+			var validateDPITable = DPITable.Validate();
+			if (validateDPITable != "") return validateDPITable;
+
+			return "";
+		}
+
+		public void OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
+		{
+			var scrollViewer = sender as ScrollViewer;
+			if (scrollViewer == null) return;
+
+			var verticalOffset = scrollViewer.ContentVerticalOffset;
+
+			// At the bottom with the wheel turned down (negative delta), or at the top turned up,
+			// this viewer cannot scroll further. A fresh wheel event is then raised on the
+			// enclosing ScrollViewer.
+			if (
+				verticalOffset == scrollViewer.ScrollableHeight && e.Delta < 0 ||
+				verticalOffset == 0 && e.Delta > 0
+			)
+			{
+				var parentScrollViewer = ComponentTreeTraversers.FindParent<ScrollViewer>(scrollViewer);
+
+				if (parentScrollViewer != null)
+				{
+					var _e = new MouseWheelEventArgs(e.MouseDevice, (int)e.Timestamp, e.Delta);
+					_e.RoutedEvent = UIElement.MouseWheelEvent;
+
+					parentScrollViewer.RaiseEvent(_e);
+				}
+			}
+		}
+
+		private void Find_Button_Position_Clicked(object sender, RoutedEventArgs e) {
+			if (Assignments_Control.MouseButtonSpyActive) return;
+
+			// This runs off the UI thread. After 125 ms the spy turns on and the interface locks,
+			// and 5000 ms later it stops, about 5.1 s after the click.
+			Task.Factory.StartNew(async () => {
+				await mouseButtonSpyStartTimeout();
+				await mouseButtonSpyTimeout();
+			});
+
+			FindButtonPositionTextBlock.Text = Properties.Resources.Find_Button_Position_Active.ToUpper();
+			SolidColorBrush mySolidColorBrush = (SolidColorBrush)Application.Current.Resources["Color.RedBrush"];
+			FindButtonPositionTextBlock.Foreground = mySolidColorBrush;
+		}
+
+		public async Task mouseButtonSpyStartTimeout() {
+			await Task.Delay(125);
+			Assignments_Control.MouseButtonSpyActive = true;
+			Dispatcher.Invoke(new Action(() => {
+				RaiseEvent(new RoutedEventArgs(MainWindow.OnInterfaceShouldLockEvent));
+			}));
+		}
+
+		public async Task mouseButtonSpyTimeout() {
+			await Task.Delay(5000);
+			stopMouseButtonSpy();
+		}
+
+		/// <summary>
+		/// This may run on a pool thread, so UI work goes through Dispatcher.Invoke. When the spy
+		/// is already off, it still resets the text and raises the unlock event.
+		/// </summary>
+		private void stopMouseButtonSpy() {
+			Dispatcher.Invoke(new Action(() => {
+				FindButtonPositionTextBlock.Text = Properties.Resources.Find_Button_Position.ToUpper();
+				SolidColorBrush mySolidColorBrush = (SolidColorBrush)Application.Current.Resources["ColorBrush.OnSurface"];
+				FindButtonPositionTextBlock.Foreground = mySolidColorBrush;
+			}));
+
+			Assignments_Control.MouseButtonSpyActive = false;
+			Dispatcher.Invoke(new Action(() => {
+				RaiseEvent(new RoutedEventArgs(MainWindow.OnInterfaceShouldUnlockEvent));
+			}));
+		}
+	}
+}
