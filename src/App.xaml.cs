@@ -1,7 +1,6 @@
 namespace OnboardMemoryManager
 {
     using System.Windows;
-    using ComponentModel;
     using Controllers;
     using Calbelia.ComponentModel;
 

@@ -18,6 +18,8 @@ using OnboardMemoryManager.Controllers;
 using OnboardMemoryManager.Helpers;
 using OnboardMemoryManager.Models;
 using OnboardMemoryManager.Properties;
+using Action = System.Action;
+using Profile = OnboardMemoryManager.Models.Profile;
 
 namespace OnboardMemoryManager
 {
@@ -344,7 +346,7 @@ namespace OnboardMemoryManager
         }
 
         private static readonly DependencyProperty IsInterfaceUnlockedProperty = DependencyProperty.Register("IsInterfaceUnlocked", typeof(bool), typeof(DevicePage), new PropertyMetadata(true));
-        private bool IsInterfaceUnlocked
+        public bool IsInterfaceUnlocked
         {
             get
             {
@@ -361,7 +363,7 @@ namespace OnboardMemoryManager
         }
 
         private static readonly DependencyProperty IsDeviceConfigurationVisibleProperty = DependencyProperty.Register("IsDeviceConfigurationVisible", typeof(bool), typeof(DevicePage), new PropertyMetadata(true));
-        private bool IsDeviceConfigurationVisible
+        public bool IsDeviceConfigurationVisible
         {
             get
             {
@@ -372,7 +374,7 @@ namespace OnboardMemoryManager
                 if (value != IsDeviceConfigurationVisible)
                 {
                     SetValue(IsDeviceConfigurationVisibleProperty, value);
-                    OnPropertyChanged("IsInterfaceUnlocked");
+                    OnPropertyChanged("IsDeviceConfigurationVisible");
                 }
             }
         }
@@ -1000,12 +1002,12 @@ namespace OnboardMemoryManager
             HIDProfile activeProfile = hidDevice.Profiles.Where(p => p.Enabled == true).First() as HIDProfile;
 
             // Re-check profile cycling because this call will fix the warnings
-            foreach (Assignment assignment in activeProfile.Assignments)
+            foreach (Controllers.Assignment assignment in activeProfile.Assignments)
             {
                 assignment.CheckProfileCycleWarning();
             }
 
-            foreach (Assignment assignment in activeProfile.GShiftAssignments)
+            foreach (Controllers.Assignment assignment in activeProfile.GShiftAssignments)
             {
                 assignment.CheckProfileCycleWarning();
             }
@@ -1097,7 +1099,7 @@ namespace OnboardMemoryManager
 
                         // A pairing in the programming step is closed once the mouse has loaded,
                         // returning to the configuration view.
-                        if (PairingControl.PairingStatus == PairingStatus.PROGRAMMING)
+                        if (PairingControl.PairingStatus == Pairing.PAIRINGSTATE.PROGRAMMING)
                         {
                             WindowHelpers.CloseAllPopups();
                             setDeviceConfigurationVisibility(Visibility.Visible);

@@ -10,7 +10,6 @@ namespace OnboardMemoryManager
     using System.Windows.Navigation;
     using Helpers;
     using OnboardMemoryManager.Properties;
-    using App = OnboardMemoryManager.App;
 
     /// <summary>
     /// Interaction logic for SettingsPage.xaml
@@ -92,7 +91,7 @@ namespace OnboardMemoryManager
         public string VersionString
         {
             // Resources.Version is a format string whose {0} receives CurrentVersion.
-            get => string.Format(Resources.Version, CurrentVersion);
+            get => string.Format(Properties.Resources.Version, CurrentVersion);
         }
         #endregion
 

@@ -10,7 +10,6 @@ namespace OnboardMemoryManager
     using Controllers;
     using Helpers;
     using Messages;
-    using Views.Controls;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml

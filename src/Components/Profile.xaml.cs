@@ -15,8 +15,9 @@ using System.Windows.Markup;
 using System.Windows.Threading;
 using OnboardMemoryManager.Properties;
 using OnboardMemoryManager.Models;
-using OnboardMemoryManager.Controllers.Lighting;
+using static OnboardMemoryManager.Controllers.Lighting;
 using OnboardMemoryManager.Helpers;
+using Action = System.Action;
 
 namespace OnboardMemoryManager.Components {
 	/// <summary>
@@ -139,7 +140,7 @@ namespace OnboardMemoryManager.Components {
 			set {
 				if (value != LightingOptions) {
 					SetValue(LightingOptionsProperty, value);
-					OnPropertyChanged("LightingEffect");
+					OnPropertyChanged("LightingOptions");
 				}
 			}
 		}

@@ -13,6 +13,7 @@ using logi.hidppio;
 
 using OnboardMemoryManager.Helpers;
 using OnboardMemoryManager.Models;
+using Action = System.Action;
 
 namespace OnboardMemoryManager.Components
 {
@@ -41,20 +42,20 @@ namespace OnboardMemoryManager.Components
         /// </summary>
         static void onProfileModelPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as Assignments).ProfileModel = e.NewValue as Profile;
+            (d as Assignments).ProfileModel = e.NewValue as Models.Profile;
         }
 
-        public static DependencyProperty ProfileModelProperty = DependencyProperty.Register("ProfileModel", typeof(Profile), typeof(Assignments), new PropertyMetadata(null, onProfileModelPropertyChanged));
-        Profile _profileModel = null;
+        public static DependencyProperty ProfileModelProperty = DependencyProperty.Register("ProfileModel", typeof(Models.Profile), typeof(Assignments), new PropertyMetadata(null, onProfileModelPropertyChanged));
+        Models.Profile _profileModel = null;
         /// <summary>
         /// Stopping the spy comes first because it still needs the old profile's device and _f8110.
         /// Event handlers are detached from the old objects before the fields are replaced.
         /// </summary>
-        public Profile ProfileModel
+        public Models.Profile ProfileModel
         {
             get 
             { 
-                return GetValue(ProfileModelProperty) as Profile;
+                return GetValue(ProfileModelProperty) as Models.Profile;
             }
             set
             {

@@ -32,12 +32,12 @@ namespace OnboardMemoryManager.Components
         }
 
         /// <summary>
-        /// Order matters: UNKNOWN hides the control first, charging comes before a removed battery,
+        /// Order matters: UNDEFINED hides the control first, charging comes before a removed battery,
         /// and only then does the level pick an icon.
         /// </summary>
         private void EvaluateCurrentStatusImage()
         {
-            if (BatteryLevel == Battery.BATTERY_LEVEL.UNKNOWN)
+            if (BatteryLevel == Battery.BATTERY_LEVEL.UNDEFINED)
             {
                 Visibility = Visibility.Collapsed;
                 return;

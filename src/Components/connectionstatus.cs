@@ -5,7 +5,7 @@ using OnboardMemoryManager.Properties;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using OnboardMemoryManager.Models.HIDDevice;
+using static OnboardMemoryManager.Models.HIDDevice;
 
 namespace OnboardMemoryManager.Components
 {

@@ -11,6 +11,7 @@ using OnboardMemoryManager.Properties;
 using OnboardMemoryManager.Models;
 using OnboardMemoryManager.Helpers;
 using System.Collections.Specialized;
+using Action = System.Action;
 
 namespace OnboardMemoryManager.Components
 {
@@ -23,7 +24,7 @@ namespace OnboardMemoryManager.Components
         /// Registered under the same name as UIElement.IsEnabled. This one is what pushes the state
         /// down to the inner text boxes.
         /// </summary>
-        public static readonly DependencyProperty IsEnabledProperty = 
+        public static readonly new DependencyProperty IsEnabledProperty = 
             DependencyProperty.Register("IsEnabled", 
                 typeof(bool), typeof(DPIControl), 
                 new PropertyMetadata(OnIsEnabledPropertyChanged));
@@ -37,7 +38,7 @@ namespace OnboardMemoryManager.Components
         } 
 
         // Make sure if you set it, it's also updated at the control level
-        public bool IsEnabled 
+        public new bool IsEnabled 
         { 
             get { return (bool)GetValue(IsEnabledProperty); }  
             set
@@ -695,25 +696,25 @@ namespace OnboardMemoryManager.Components
 
 
         // Cached input profile model
-        private Profile _profileModel;
+        private Models.Profile _profileModel;
 
         // Profile dependency property, to allow for each instance to hold data and trigger updates
         public static DependencyProperty ProfileModelProperty
             = DependencyProperty.Register(
-                  "ProfileModel", typeof(Profile), typeof(DPIControl)
+                  "ProfileModel", typeof(Models.Profile), typeof(DPIControl)
                 , new PropertyMetadata(null, new PropertyChangedCallback(onProfileModelPropertyChanged)));
         /// <summary>
         /// Bound values go through the CLR setter so the cached model and ItemsSource are updated.
         /// </summary>
         private static void onProfileModelPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as DPIControl).ProfileModel = (e.NewValue as Profile);
+            (d as DPIControl).ProfileModel = (e.NewValue as Models.Profile);
         }
 
         // Cast the existing DP to an instance of a Profile model for consumption by this control
-        public Profile ProfileModel
+        public Models.Profile ProfileModel
         {
-            get => GetValue(ProfileModelProperty) as Profile;
+            get => GetValue(ProfileModelProperty) as Models.Profile;
             set
             {
                 // The same instance is ignored, so the item source is not reset.

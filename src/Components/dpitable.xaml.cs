@@ -9,15 +9,16 @@ using System.Windows.Threading;
 using OnboardMemoryManager.Models;
 using OnboardMemoryManager.Properties;
 using OnboardMemoryManager.Helpers;
+using Action = System.Action;
 
 namespace OnboardMemoryManager.Components
 {
     /// <summary>
     /// Interaction logic for DPITable.xaml
     /// </summary>
-    public partial class DPITable
+    public partial class DPITable : UserControl
     {
-        private Profile _profileModel;
+        private Models.Profile _profileModel;
         private string _focusedItemText;
         private bool _canForceSelectAll;
 
@@ -40,7 +41,7 @@ namespace OnboardMemoryManager.Components
         /// </summary>
         public static DependencyProperty ProfileModelProperty = DependencyProperty.Register(
             "ProfileModel",
-            typeof(Profile),
+            typeof(Models.Profile),
             typeof(DPITable),
             new PropertyMetadata(null, onProfileModelPropertyChanged)
         );
@@ -491,14 +492,14 @@ namespace OnboardMemoryManager.Components
         private static void onProfileModelPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var v = d as DPITable;
-            v.ProfileModel = e.NewValue as Profile;
+            v.ProfileModel = e.NewValue as Models.Profile;
         }
 
-        public Profile ProfileModel
+        public Models.Profile ProfileModel
         {
             get
             {
-                return GetValue(ProfileModelProperty) as Profile;
+                return GetValue(ProfileModelProperty) as Models.Profile;
             }
             set
             {

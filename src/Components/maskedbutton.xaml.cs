@@ -8,7 +8,7 @@ namespace OnboardMemoryManager.Components
     /// </summary>
     public partial class MaskedButton : UserControl
     {
-        public static readonly DependencyProperty ImageProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty ImageSourceProperty = DependencyProperty.Register(
             "ImageSource",
             typeof(System.Windows.Media.ImageSource),
             typeof(MaskedButton)
@@ -16,8 +16,8 @@ namespace OnboardMemoryManager.Components
 
         public System.Windows.Media.ImageSource ImageSource
         {
-            get { return (System.Windows.Media.ImageSource)GetValue(ImageProperty); }
-            set { SetValue(ImageProperty, value); }
+            get { return (System.Windows.Media.ImageSource)GetValue(ImageSourceProperty); }
+            set { SetValue(ImageSourceProperty, value); }
         }
 
         public event RoutedEventHandler Click

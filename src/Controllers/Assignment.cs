@@ -38,7 +38,7 @@ namespace OnboardMemoryManager.Controllers
       NEW_KEYSTROKE = 1
     }
 
-    private Profile _profile;
+    private Models.Profile _profile;
     private Models.Assignment _assignment;
     private const int _assignmentStackSize = 3;
     private ObservableCollection<ComboSelectDataItem> _assignments = new ObservableCollection<ComboSelectDataItem>();
@@ -47,7 +47,14 @@ namespace OnboardMemoryManager.Controllers
     private CancellationTokenSource _recordingTaskCancellationTokenSource;
     private bool _isRecording;
 
-    public Assignment(Profile profile, Models.Assignment assignment)
+    /// <summary>
+    /// Creates its own empty HIDAssignment model, which the profile then fills in.
+    /// </summary>
+    public Assignment(Models.Profile profile) : this(profile, new HIDAssignment())
+    {
+    }
+
+    public Assignment(Models.Profile profile, Models.Assignment assignment)
     {
       _profile = profile; // Important to maintain ref to parent
       _assignment = assignment;

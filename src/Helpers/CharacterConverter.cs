@@ -16,13 +16,15 @@ namespace OnboardMemoryManager.Helpers
         /// Returns a character as a string, given an intercepted key code
         /// </summary>
         /// <param name="keyCode">The intercepted key code</param>
+        /// <param name="shift">Translate as if Shift were held</param>
         /// <returns>Corresponding character</returns>
-        public static string CharCodeToString(uint keyCode)
+        public static string CharCodeToString(uint keyCode, bool shift = false)
         {
             StringBuilder outputChar = new StringBuilder(256);
             // An all-zero state means no key, Shift included, counts as held, so the unshifted
-            // character is produced.
+            // character is produced. With shift, VK_SHIFT (0x10) is marked held instead.
             byte[] keyboardState = new byte[256];
+            if (shift) keyboardState[0x10] = 0x80;
 
             // Convert this single virtual key into its output representation as a character
             ToUnicode(keyCode, 0, keyboardState, outputChar, outputChar.Capacity, 0);

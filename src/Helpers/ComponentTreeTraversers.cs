@@ -11,7 +11,7 @@ namespace OnboardMemoryManager.Helpers
         /// Returns the nearest ancestor of type T, never the child itself, and null once the root
         /// is passed without a match.
         /// </summary>
-        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T FindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             // Get parent item.
             DependencyObject parentObject = VisualTreeHelper.GetParent(child);
@@ -36,7 +36,7 @@ namespace OnboardMemoryManager.Helpers
         /// Collects matches depth-first in child order. Descent stops at a match, so matches nested
         /// inside another match are not returned.
         /// </summary>
-        public static List<childItem> FindVisualChildren<childItem>(DependencyObject obj) where childItem : DependencyObject
+        public static List<childItem> FindVisualChildren<childItem>(this DependencyObject obj) where childItem : DependencyObject
         {
             List<childItem> retVal = new List<childItem>();
 
@@ -61,7 +61,7 @@ namespace OnboardMemoryManager.Helpers
         /// Returns the first match in depth-first order: a child's whole subtree is searched before
         /// its next sibling. Returns null if nothing matches.
         /// </summary>
-        public static childItem FindVisualChild<childItem>(DependencyObject obj) where childItem : DependencyObject
+        public static childItem FindVisualChild<childItem>(this DependencyObject obj) where childItem : DependencyObject
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
             {

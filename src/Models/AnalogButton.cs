@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using logi.hidppio;
 
 namespace OnboardMemoryManager.Models
 {
@@ -300,11 +301,72 @@ namespace OnboardMemoryManager.Models
     {
         public ObservableCollection<AnalogButton> AnalogButtonsCollection { get; }
         public AnalogMetadata Metadata { get; }
+        /// <summary>
+        /// Copies of the buttons for the settings UI, in the same order.
+        /// </summary>
+        public ObservableCollection<AnalogButton> ConfigurableButtons { get; }
+
+        /// <summary>
+        /// Whether the profile is active, so the UI shows live key travel.
+        /// </summary>
+        public bool ActivateUI { get; set; }
+
+        private byte _masterMix;
+
+        /// <summary>
+        /// Raised when MasterMix takes a new value.
+        /// </summary>
+        public event EventHandler MasterMixChanged;
+
+        public byte MasterMix
+        {
+            get => _masterMix;
+            set
+            {
+                if (_masterMix != value)
+                {
+                    _masterMix = value;
+                    MasterMixChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
 
         public AnalogButtons(ObservableCollection<AnalogButton> analogButtonsCollection, AnalogMetadata metadata)
         {
             AnalogButtonsCollection = analogButtonsCollection;
             Metadata = metadata;
+        }
+
+        /// <summary>
+        /// The metadata comes from the resolutions in the device's capabilities.
+        /// </summary>
+        public AnalogButtons(Feature1B0C.Capabilities capabilities, ObservableCollection<AnalogButton> analogButtonsCollection,
+            ObservableCollection<AnalogButton> configurableButtons)
+            : this(analogButtonsCollection, new AnalogMetadata((uint)capabilities.analog_button_level_resolution,
+                (uint)capabilities.haptics_resolution, (uint)capabilities.rt_sensitivity_resolution))
+        {
+            ConfigurableButtons = configurableButtons;
+        }
+
+        /// <summary>
+        /// Makes each configurable copy follow every later change of the button it was cloned
+        /// from, so the UI shows what the profile sets. Edits to a copy do not flow back.
+        /// </summary>
+        public void Initialize()
+        {
+            for (int i = 0; i < AnalogButtonsCollection.Count && i < ConfigurableButtons.Count; i++)
+            {
+                AnalogButton source = AnalogButtonsCollection[i];
+                AnalogButton copy = ConfigurableButtons[i];
+                source.PropertyChanged += (sender, e) =>
+                {
+                    copy.ActuationPoint = source.ActuationPoint;
+                    copy.IsRapidTriggerEnabled = source.IsRapidTriggerEnabled;
+                    copy.RapidTriggerSensitivity = source.RapidTriggerSensitivity;
+                    copy.HapticLevel = source.HapticLevel;
+                    copy.KeyTravel = source.KeyTravel;
+                };
+            }
         }
     }
 
@@ -359,6 +421,16 @@ namespace OnboardMemoryManager.Models
         protected void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// A copy with the same values and clamps but without the original's listeners.
+        /// </summary>
+        public AnalogButton Clone()
+        {
+            AnalogButton clone = (AnalogButton)MemberwiseClone();
+            clone.PropertyChanged = null;
+            return clone;
         }
 
         public uint ButtonId

@@ -7,6 +7,7 @@ namespace OnboardMemoryManager.Models
     {
         Migrated,
         AlreadyMigrated,
-        NotApplicable
+        NotApplicable,
+        Inconsistent
     }
 }

@@ -233,6 +233,21 @@ namespace OnboardMemoryManager.Models
         }
 
         /// <summary>
+        /// A slot of owner's table. order is the 1-based slot number, so Order is order - 1, the
+        /// 0-based slot index; order -1 makes a placeholder with Order -1, which matches no slot.
+        /// value 0 is an empty slot: it starts disabled, at the InitializeDPI defaults. The ranges
+        /// are the owner's X and Y ranges.
+        /// </summary>
+        public DPI(HIDProfile owner, int order, int value) : this()
+        {
+            Order = order > 0 ? order - 1 : -1;
+            Enabled = value > 0;
+            SupportedDPIRange = owner.SupportedDPIRanges?.ranges;
+            SupportedDPIRangeY = owner.SupportedDPIRangesY?.ranges;
+            InitializeDPI(value);
+        }
+
+        /// <summary>
         /// Zero means not provided. InitializeDPI(1600) gives Value 1600, YValue 1600, LOD 2, and
         /// InitializeDPI(0) gives 800/800/2. Negative values pass through unchanged.
         /// </summary>

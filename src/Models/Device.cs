@@ -1,7 +1,7 @@
 using logi.hidppio;
 using Calbelia.ComponentModel;
-using OnboardMemoryManager.Controllers.Battery;
-using OnboardMemoryManager.Controllers.Lighting;
+using static OnboardMemoryManager.Controllers.Battery;
+using static OnboardMemoryManager.Controllers.Lighting;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-using logi.hidppio.Feature8100;
+using static logi.hidppio.Feature8100;
 using OnboardMemoryManager.Helpers;
 using System.Windows;
 using System.Windows.Media;
@@ -13,6 +13,7 @@ namespace OnboardMemoryManager.Models
     public class HIDAction : Action
     {
         private OnboardMacro _macro;
+        private HIDAssignment _model;
         /// <summary>
         /// HID consumer-page usage codes for the media keys in the defaults list. They are stored
         /// into consumer_key and looked up in HidCode unchanged.
@@ -102,6 +103,27 @@ namespace OnboardMemoryManager.Models
             Foreground = foreground == null ? (Brush)Application.Current.FindResource("ColorBrush.OnSurface") : foreground;
         }
         /// <summary>
+        /// Builds the catalogue entry that actionValue names (see Action.GetAllEntries): the macro
+        /// and brush of that entry of HIDActionsDefaults.Items, owned by the given assignment.
+        /// secondName is not kept.
+        /// </summary>
+        public HIDAction(string name, string secondName, uint actionValue, HIDAssignment model)
+        {
+            HIDAction entry = HIDActionsDefaults.Items[(int)actionValue];
+            _macro = entry.Macro;
+            _model = model;
+            Title = name;
+
+            Foreground = entry.Foreground;
+        }
+        /// <summary>
+        /// The catalogue value of the default no-action entry.
+        /// </summary>
+        public static uint NO_ACTION
+        {
+            get => (uint)HIDActionsDefaults.Items.FindIndex((item) => item.Macro.button_behavior == BUTTON_BEHAVIOR.FUNCTION_EXECUTION && item.Macro.function_opcode == FUNCTION_OPCODES.NO_ACTION);
+        }
+        /// <summary>
         /// Two actions are equal when their Macro values compare equal with ==, whatever their
         /// Title or Foreground.
         /// </summary>
@@ -118,6 +140,14 @@ namespace OnboardMemoryManager.Models
         public OnboardMacro Macro
         {
             get => _macro;
+            set => _macro = value;
+        }
+        /// <summary>
+        /// The assignment whose list this action was built for; null for the other constructors.
+        /// </summary>
+        public HIDAssignment Model
+        {
+            get => _model;
         }
         /// <summary>
         /// Pushes the computed name through the inherited setter. The Title getter below never

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
-using logi.hidppio.Feature8100;
+using static logi.hidppio.Feature8100;
 using OnboardMemoryManager.Properties;
 
 namespace OnboardMemoryManager.Models

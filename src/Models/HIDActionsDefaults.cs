@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using logi.hidppio.Feature8100;
+using static logi.hidppio.Feature8100;
 using System.Windows;
 using System.Windows.Media;
 using static OnboardMemoryManager.Models.HIDAction;

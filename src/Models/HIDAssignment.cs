@@ -1,6 +1,7 @@
 using logi.hidppio;
 using OnboardMemoryManager.Helpers;
 using OnboardMemoryManager.Properties;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -9,8 +10,16 @@ namespace OnboardMemoryManager.Models
     public class HIDAssignment : Assignment
     {
         private int _index;
-        private readonly bool _initializedEnabled;
-        private readonly bool _isGshift;
+        private bool _initializedEnabled;
+        private bool _isGshift;
+
+        /// <summary>
+        /// An empty assignment, filled in field by field by HIDProfile.populateFields, which adds
+        /// the actions itself.
+        /// </summary>
+        public HIDAssignment()
+        {
+        }
 
         public HIDAssignment(Feature8100.OnboardMacro macro, int visible_index, int index, bool enabled, bool isGshift)
         {
@@ -48,8 +57,39 @@ namespace OnboardMemoryManager.Models
             }
         }
 
-        public int Index => _index;
-        public bool InitializedEnabled => _initializedEnabled;
-        public bool isGshift => _isGshift;
+        public int Index
+        {
+            get => _index;
+            set => _index = value;
+        }
+        /// <summary>
+        /// Setting it also sets IsEnabled, as the constructor above does.
+        /// </summary>
+        public bool InitializedEnabled
+        {
+            get => _initializedEnabled;
+            set
+            {
+                _initializedEnabled = value;
+                IsEnabled = value;
+            }
+        }
+        public bool isGshift
+        {
+            get => _isGshift;
+            set => _isGshift = value;
+        }
+        public int ComponentID { get; set; }
+        public bool IsExtended { get; set; }
+        /// <summary>
+        /// The catalogue value (see Action.GetAllEntries) selected when the stored action is
+        /// blacklisted or invalid.
+        /// </summary>
+        public uint DefaultAction { get; set; }
+        public ICollection<HIDAction> BlacklistRules { get; } = new List<HIDAction>();
+        /// <summary>
+        /// The action read from the device when the assignment was built.
+        /// </summary>
+        public HIDAction InitializedAction { get; set; }
     }
 }

@@ -17,6 +17,7 @@ namespace OnboardMemoryManager.Models
             USB = 1,
             BLUETOOTH = 2,
             LIGHTSPEED = 3,
+            DISCONNECTED = 4,
         }
 
         private HidppDevice _hidppDevice;
@@ -116,6 +117,10 @@ namespace OnboardMemoryManager.Models
             // Re-evaluated before notifying, so ConnectionChanged handlers see the current
             // ActiveConnectionType.
             EvaluateConnectionType();
+            if (!is_connected)
+            {
+                ActiveConnectionType = ConnectionType.DISCONNECTED;
+            }
             OnPropertyChanged(nameof(IsConnected));
             ConnectionChanged?.Invoke(this, is_connected);
         }
@@ -149,6 +154,12 @@ namespace OnboardMemoryManager.Models
                 }
             }
         }
+
+        /// <summary>
+        /// A wireless connection while the battery is charging: the device runs on the cable's
+        /// power and its radio at once.
+        /// </summary>
+        public bool IsUsingDualPowerMode => ActiveConnectionType == ConnectionType.LIGHTSPEED && ChargeState == Controllers.Battery.CHARGE_STATE.CHARGING;
 
         public ConnectionType ActiveConnectionType
         {

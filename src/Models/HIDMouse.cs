@@ -31,7 +31,7 @@ namespace OnboardMemoryManager.Models
         protected Lighting _lightingController;
 
         //*********************************************************************//
-        private ProfileDirectory _profileDirectory;  
+        private Controllers.ProfileDirectory _profileDirectory;  
         private Feature8100.OnboardProfilesInfo _onboard_profiles_info;
         private DispatcherTimer _host_mode_poll_timer;
         public event EventHandler<OnProfileModifiedStateChangedEventArgs> OnProfileModifiedStateChanged;
@@ -79,7 +79,7 @@ namespace OnboardMemoryManager.Models
                 return;
             }
 
-            _profileDirectory = new ProfileDirectory(this);
+            _profileDirectory = new Controllers.ProfileDirectory(this);
 
             // A nonzero built-in profile count decides whether unreadable profiles are replaced
             // from built-in sectors or from the default profile.
@@ -515,6 +515,36 @@ namespace OnboardMemoryManager.Models
         }
 
         /// <summary>
+        /// An old-format (v5) profile holds only the legacy report rate, and its extended rates
+        /// still read as the 1000 default; it gets the converted legacy rate as its wired and
+        /// wireless rate. Extended rates that already equal the converted rate are migrated; other
+        /// extended rates are inconsistent with the legacy one and stay. No profile: not applicable.
+        /// </summary>
+        public static ArtanisMigrationResult MigrateArtanisProfileToV10(OnboardProfile profile, Feature8100.OnboardProfilesInfo info)
+        {
+            if (profile == null)
+            {
+                return ArtanisMigrationResult.NotApplicable;
+            }
+
+            ReportRateExtended v10Rate = ConvertV5RateToV10(profile.GetReportRate());
+            ReportRateExtended wired = profile.GetReportRateWired();
+            ReportRateExtended wireless = profile.GetReportRateWireless();
+            if (wired == v10Rate && wireless == v10Rate)
+            {
+                return ArtanisMigrationResult.AlreadyMigrated;
+            }
+            if (wired != ReportRateExtended.REPORT_RATE_EXT_1000 || wireless != ReportRateExtended.REPORT_RATE_EXT_1000)
+            {
+                return ArtanisMigrationResult.Inconsistent;
+            }
+
+            profile.SetReportRateWired(v10Rate);
+            profile.SetReportRateWireless(v10Rate);
+            return ArtanisMigrationResult.Migrated;
+        }
+
+        /// <summary>
         /// Only a successful migration writes the profile back to its sector; not-applicable and
         /// inconsistent results leave device memory unchanged.
         /// </summary>
@@ -661,7 +691,7 @@ namespace OnboardMemoryManager.Models
                         var dpi = hidProfile.SavedDefaultDPI;
                         if (dpi != null)
                         {
-                            CurrentDPIIndex = dpi.SavedValue;
+                            CurrentDPIIndex = dpi.Order;
                         }
                     }
                 }, DispatcherPriority.Normal, CancellationTokenSrc.Token);
@@ -684,7 +714,8 @@ namespace OnboardMemoryManager.Models
             var hidProfile = ActiveProfile as HIDProfile;
             if (hidProfile != null)
             {
-                CurrentDPIIndex = hidProfile.DPIs[index].SavedValue;
+                hidProfile.OnActiveDPIChange(index);
+                CurrentDPIIndex = index;
             }
         }
 

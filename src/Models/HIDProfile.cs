@@ -18,6 +18,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using static logi.hidppio.Feature8100;
 
 namespace OnboardMemoryManager.Models
 {
@@ -53,6 +54,16 @@ namespace OnboardMemoryManager.Models
         private Feature80E0 _f80E0;
         private Feature1B0C _f1B0C;
         private Feature8100 _f8100;
+        private Feature8060 _f8060;
+
+        // Preferred legacy report rates, best first.
+        private static readonly List<ReportRate> _default_in_order = new List<ReportRate>
+        {
+            ReportRate.REPORT_RATE_1000,
+            ReportRate.REPORT_RATE_500,
+            ReportRate.REPORT_RATE_250,
+            ReportRate.REPORT_RATE_125
+        };
 
         public event EventHandler<OnModifiedStateChangedEventArgs> OnModifiedStateChanged;
         public event EventHandler<Controllers.Assignment.AssignmentActionListChangedEventArgs> AssignmentActionListChanged;
@@ -112,6 +123,7 @@ namespace OnboardMemoryManager.Models
             _f80E0 = _hidppDevice.GetFeature<Feature80E0>();
             _f1B0C = _hidppDevice.GetFeature<Feature1B0C>();
             _f8100 = _hidppDevice.GetFeature<Feature8100>();
+            _f8060 = _hidppDevice.GetFeature<Feature8060>();
 
 
             if (SupportsAdvancedDPIFeature)
@@ -351,6 +363,10 @@ namespace OnboardMemoryManager.Models
         {
             get { return _sensor_capabilities; }
         }
+
+        public DPIRanges SupportedDPIRanges => _supported_dpi_range;
+
+        public DPIRanges SupportedDPIRangesY => _supported_dpi_range_y;
 
         public bool SupportsExtendedReportRate
         {
@@ -611,7 +627,7 @@ namespace OnboardMemoryManager.Models
             foreach (DPI dpi in DPIs)
             {
                 dpi.SavedValue = dpi.Value;
-                dpi.PropertyChanged += OnDPIChange;
+                dpi.OnPropertyChange += OnDPIChange;
 
                 // If the default slot's value does not equal the profile's default resolution, a
                 // placeholder with Order -1 replaces it. No slot then matches the saved default.
@@ -635,7 +651,7 @@ namespace OnboardMemoryManager.Models
             for (int i = 0; i < numReportRates; i++)
             {
                 HIDReportRateItem option = new HIDReportRateItem(this, 
-                    string.Format(Resources.Herz_Value, 1000 / _supported_dpi_range.getReportRate(i)), 
+                    string.Format(Resources.Herz_Value, 1000 / (int)_supported_dpi_range.getReportRate(i)), 
                     _supported_dpi_range.getReportRate(i));
                 ReportRateItems.Add(option);
             }
@@ -837,6 +853,9 @@ namespace OnboardMemoryManager.Models
 
                             HIDAssignment model = assignment.Model as HIDAssignment;
                             model.ComponentID = id;
+                            // The button's index is its row in Assignments, which
+                            // CheckProfileCycleWarning looks it up by.
+                            model.Index = Assignments.Count;
                             model.IsExtended = true;
                             model.DefaultAction = HIDAction.NO_ACTION;
                             model.PropertyChanged += OnAssignmentChanged;
@@ -895,6 +914,7 @@ namespace OnboardMemoryManager.Models
 
                                     HIDAssignment gmodel = gassignment.Model as HIDAssignment;
                                     gmodel.ComponentID = id;
+                                    gmodel.Index = GShiftAssignments.Count;
                                     gmodel.IsExtended = true;
                                     gmodel.isGshift = true;
                                     gmodel.DefaultAction = HIDAction.NO_ACTION;
@@ -938,7 +958,7 @@ namespace OnboardMemoryManager.Models
                                         // One rule, identified by function page 0x81 and opcode
                                         // 0x29, is never added to the shift-layer blacklist, so
                                         // that action stays selectable there.
-                                        if (should_add && !(item.Action.Macro.function_page == 0x81 && item.Action.Macro.function_opcode == 0x29))
+                                        if (should_add && !(item.Action.Macro.function_page == 0x81 && (int)item.Action.Macro.function_opcode == 0x29))
                                         {
                                             gmodel.BlacklistRules.Add(item.Action);
                                         }
@@ -1022,6 +1042,53 @@ namespace OnboardMemoryManager.Models
             {
                 UpdateDpiTable();
             }
+        }
+
+        /// <summary>
+        /// Writes each slot's value and the default slot into the profile's DPI table. A disabled
+        /// slot is stored as 0, the empty slot populateFields reads back as disabled.
+        /// </summary>
+        void UpdateDpiTable()
+        {
+            OnboardProfileDpiData dpi_data = _profile_data.GetDpiData();
+            for (int i = 0; i < DPIs.Count && i < dpi_data.resolution.Count; i++)
+            {
+                uint value = DPIs[i].Enabled ? (uint)DPIs[i].Value : 0;
+                dpi_data.resolution[i] = value;
+                // A list-type table reads its slots from dpi_list, so that is written too.
+                if (dpi_data.dpi_list_type == 0 && i < dpi_data.dpi_list.Count)
+                {
+                    dpi_data.dpi_list[i] = value;
+                }
+                if (DPIs[i].IsDefault)
+                {
+                    dpi_data.default_dpi_index = i;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The slot table, plus each slot's Y value and LOD and whether all slots are linked.
+        /// </summary>
+        void UpdateDpiAdvancedTable()
+        {
+            UpdateDpiTable();
+            OnboardProfileDpiData dpi_data = _profile_data.GetDpiData();
+            for (int i = 0; i < DPIs.Count && i < dpi_data.resolution_y.Count; i++)
+            {
+                dpi_data.resolution_y[i] = DPIs[i].Enabled ? (uint)DPIs[i].YValue : 0;
+                if (SupportsLOD && i < dpi_data.lod.Count)
+                {
+                    dpi_data.lod[i] = (byte)DPIs[i].LODValue;
+                }
+            }
+            dpi_data.is_linked = DPIs.All(d => d.IsLinked);
+        }
+
+        void OnMasterMixChanged(object sender, EventArgs e)
+        {
+            _profile_data.SetMasterMix(_analog_buttons.MasterMix);
+            Dirty = true;
         }
 
         void OnAssignmentChanged(object sender, PropertyChangedEventArgs e)
@@ -1144,6 +1211,43 @@ namespace OnboardMemoryManager.Models
                 Dirty = true;
 
                 OnPropertyChanged("Assignments");
+            }
+        }
+
+        /// <summary>
+        /// Runs once every assignment is built. An assignment whose stored action matched no entry
+        /// of its list gets its default action when the stored one is blacklisted or invalid, and
+        /// otherwise keeps the stored one, which is added to its list. Rows are numbered from 1 in
+        /// list order, and each combo is rebuilt from its list.
+        /// </summary>
+        void UpdateAssignmentSelections()
+        {
+            foreach (ObservableCollection<Controllers.Assignment> assignments in new[] { Assignments, GShiftAssignments })
+            {
+                for (int i = 0; i < assignments.Count; i++)
+                {
+                    Controllers.Assignment assignment = assignments[i];
+                    assignment.VisibleIndex = i + 1;
+
+                    HIDAssignment model = assignment.Model as HIDAssignment;
+                    if (model != null && model.Action == null)
+                    {
+                        HIDAction initialized = model.InitializedAction;
+                        bool is_blacklisted = model.BlacklistRules.FirstOrDefault(rule => rule.Macro == initialized.Macro) != null;
+                        if (is_blacklisted || initialized.Title == Resources.Action_Invalid)
+                        {
+                            OnboardMacro default_macro = new HIDAction("", "", model.DefaultAction, model).Macro;
+                            model.Action = model.Actions.FirstOrDefault(item => item is HIDAction && (item as HIDAction).Macro == default_macro);
+                        }
+                        else
+                        {
+                            model.Actions.Add(initialized);
+                            model.Action = initialized;
+                        }
+                    }
+
+                    assignment.GenerateAssignmentCache();
+                }
             }
         }
 

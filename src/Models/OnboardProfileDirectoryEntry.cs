@@ -1,5 +1,5 @@
 using OnboardMemoryManager.Controllers;
-using logi.hidppio.Feature8100;
+using static logi.hidppio.Feature8100;
 using System.ComponentModel;
 
 namespace OnboardMemoryManager.Models

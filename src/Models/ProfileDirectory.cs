@@ -1,5 +1,5 @@
 using OnboardMemoryManager.Controllers;
-using logi.hidppio.Feature8100;
+using static logi.hidppio.Feature8100;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,0 +1,48 @@
+using System.Globalization;
+using System.Resources;
+using OnboardMemoryManager.Properties;
+using Xunit;
+
+namespace OnboardMemoryManager.Tests
+{
+    public class ResourcesTests
+    {
+        [Fact]
+        public void ReportRateTextShowsTheRate()
+        {
+            Assert.Contains("1000", string.Format(Resources.Herz_Value, 1000));
+        }
+
+        [Theory]
+        [InlineData("Version")]
+        [InlineData("Battery_Status_Text")]
+        [InlineData("Click_Generic")]
+        [InlineData("Action_Enable_Profile")]
+        [InlineData("Profile_Label")]
+        [InlineData("Slot_Count_Plural")]
+        [InlineData("Save_n_profiles")]
+        [InlineData("Unpair_Title")]
+        public void FormattedTextsTakeTheirArgument(string key)
+        {
+            Assert.Contains("7", string.Format(Resources.ResourceManager.GetString(key), 7, "x"));
+        }
+
+        [Theory]
+        [InlineData("Slot_Count_Singular")]
+        [InlineData("LiftOffDistance_Low")]
+        [InlineData("LiftOffDistance_Medium")]
+        [InlineData("LiftOffDistance_High")]
+        public void TextsFormattedWithoutArgumentsHaveNoPlaceholder(string key)
+        {
+            string text = Resources.ResourceManager.GetString(key);
+            Assert.Equal(text, string.Format(text));
+        }
+
+        [Fact]
+        public void NeutralLanguageIsListedAsALocale()
+        {
+            ResourceManager rm = new ResourceManager(typeof(Resources));
+            Assert.NotNull(rm.GetResourceSet(new CultureInfo("en-US"), true, false));
+        }
+    }
+}
