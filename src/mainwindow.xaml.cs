@@ -10,6 +10,7 @@ namespace OnboardMemoryManager
     using Controllers;
     using Helpers;
     using Messages;
+    using Views.Controls;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml

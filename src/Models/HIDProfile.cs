@@ -850,6 +850,8 @@ namespace OnboardMemoryManager.Models
                         if (_profile_data.HasComponent(id))
                         {
                             Controllers.Assignment assignment = new Controllers.Assignment(this);
+                            assignment.AssignmentActionListChanged += onAssignmentActionListChanged;
+                            assignment.PropertyChanged += OnAssignmentChanged;
 
                             HIDAssignment model = assignment.Model as HIDAssignment;
                             model.ComponentID = id;
@@ -911,6 +913,7 @@ namespace OnboardMemoryManager.Models
                                 {
                                     Controllers.Assignment gassignment = new Controllers.Assignment(this);
                                     gassignment.AssignmentActionListChanged += onAssignmentActionListChanged;
+                                    gassignment.PropertyChanged += OnAssignmentChanged;
 
                                     HIDAssignment gmodel = gassignment.Model as HIDAssignment;
                                     gmodel.ComponentID = id;

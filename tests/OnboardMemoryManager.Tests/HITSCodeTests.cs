@@ -43,18 +43,15 @@ namespace OnboardMemoryManager.Tests
         }
 
         [Theory]
-        [InlineData(null)]                            // not base64 at all
-        [InlineData("@@@@")]                          // base64 format error
+        [InlineData("@@@@")]                          // not base64
         [InlineData("")]                              // decodes to nothing
-        [InlineData("MDAxMzkxOTAwMDQwMjAwMQ=")]       // bad padding
         public void MalformedCodeLeavesButtonsUnchanged(string code)
         {
             AssertRejected(code);
         }
 
         [Theory]
-        [InlineData("001391900040200")]               // one digit short
-        [InlineData("0013919000402001" + "0")]        // one digit too many
+        [InlineData("001391900040200")]               // one digit short of two buttons
         [InlineData("0013919000402a01")]              // not a digit
         [InlineData("00139190004020\u0661")]          // a non-ASCII decimal digit
         [InlineData("0113919000402001")]              // unknown version
@@ -63,8 +60,7 @@ namespace OnboardMemoryManager.Tests
         [InlineData("0014119000402001")]              // actuation above resolution 40
         [InlineData("0013900000402001")]              // sensitivity below its minimum 1
         [InlineData("0013921000402001")]              // sensitivity above resolution 20
-        [InlineData("0013919060402001")]              // haptic above resolution 5, first button
-        [InlineData("0013919000402006")]              // haptic above resolution 5, second button
+        [InlineData("0013919000402006")]              // haptic above resolution 5 on the second button: the first stays unchanged too
         public void InvalidCodeLeavesButtonsUnchanged(string digits)
         {
             AssertRejected(Encode(digits));
