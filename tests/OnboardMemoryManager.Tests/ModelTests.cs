@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading;
 using logi.hidppio;
+using logi.hidppio.onboard_profiles;
 using OnboardMemoryManager.Models;
 using Xunit;
 
@@ -103,6 +106,95 @@ namespace OnboardMemoryManager.Tests
             pair.AnalogButtonsCollection[0].ActuationPoint = 33;
             Assert.Equal(33, pair.ConfigurableButtons[0].ActuationPoint);
             Assert.Equal(1, pair.ConfigurableButtons[0].HapticLevel);
+        }
+
+        private static DPI Ranged() => new DPI
+        {
+            SupportedDPIRange = new ReadOnlyCollection<DPIRange>(new[] { new DPIRange(100, 1000, 50) }),
+            SupportedDPIRangeY = new ReadOnlyCollection<DPIRange>(new[] { new DPIRange(200, 400, 100) }),
+        };
+
+        [Theory]
+        [InlineData(3, 1600, 2, true, 1600)]
+        [InlineData(1, 0, 0, false, 800)]
+        [InlineData(-1, 0, -1, false, 800)]
+        public void DpiSlotNumberIsOneBasedAndAnEmptySlotStartsDisabled(int slot, int value, int order, bool enabled, int shown)
+        {
+            HidppDevice handle = SimulatedDevices.CreateMouse("m", 0xC5A0, 0, "Mouse");
+            var profile = new HIDProfile(new HIDDevice(handle, new CancellationTokenSource()),
+                new OnboardProfileDirectoryEntry(1, true, false), new Feature8100().GetDefaultProfile());
+
+            var dpi = new DPI(profile, slot, value);
+
+            Assert.Equal((order, enabled, shown), (dpi.Order, dpi.Enabled, dpi.Value));
+        }
+
+        [Theory]
+        [InlineData(260, false, 250)]
+        [InlineData(1234, false, 1000)]
+        [InlineData(40, false, 100)]
+        [InlineData(260, true, 300)]
+        public void DpiSnapsToTheStepAndClampsIntoTheAxisRange(int dpi, bool y, int nearest)
+        {
+            Assert.Equal(nearest, Ranged().FindNearestValid(dpi, y));
+        }
+
+        [Theory]
+        [InlineData(250, true)]
+        [InlineData(125, false)]
+        [InlineData(1050, false)]
+        [InlineData(0, true)]
+        public void DpiIsValidInARangeOnAMultipleOfItsStep(int dpi, bool valid)
+        {
+            Assert.Equal(valid, Ranged().IsDPIValid(dpi));
+        }
+
+        [Theory]
+        [InlineData(ReportRateExtended.REPORT_RATE_EXT_1000, ReportRateExtended.REPORT_RATE_EXT_1000, ArtanisMigrationResult.Migrated, ReportRateExtended.REPORT_RATE_EXT_500)]
+        [InlineData(ReportRateExtended.REPORT_RATE_EXT_500, ReportRateExtended.REPORT_RATE_EXT_500, ArtanisMigrationResult.AlreadyMigrated, ReportRateExtended.REPORT_RATE_EXT_500)]
+        [InlineData(ReportRateExtended.REPORT_RATE_USB_X8, ReportRateExtended.REPORT_RATE_EXT_1000, ArtanisMigrationResult.Inconsistent, ReportRateExtended.REPORT_RATE_USB_X8)]
+        public void MigrationGivesAnOldProfileItsLegacyRateAsWiredAndWirelessRate(
+            ReportRateExtended wired, ReportRateExtended wireless, ArtanisMigrationResult result, ReportRateExtended wiredAfter)
+        {
+            OnboardProfile profile = new Feature8100().GetDefaultProfile();
+            profile.SetReportRate(ReportRate.REPORT_RATE_500);
+            profile.SetReportRateWired(wired);
+            profile.SetReportRateWireless(wireless);
+
+            Assert.Equal(result, HIDMouse.MigrateArtanisProfileToV10(profile, null));
+            Assert.Equal(wiredAfter, profile.GetReportRateWired());
+            Assert.Equal(ArtanisMigrationResult.NotApplicable, HIDMouse.MigrateArtanisProfileToV10(null, null));
+        }
+
+        private static Models.ProfileDirectory Directory(int profileCount, params (int sector, bool enabled)[] entries)
+        {
+            var info = new Feature8100.OnboardProfilesInfo { profile_count = profileCount, profile_count_oob = 1, sector_count = 16 };
+            return new Models.ProfileDirectory(info, entries.Select(e => new Feature8100.OnboardProfileDirectoryEntry { sector = e.sector, enabled = e.enabled }).ToList());
+        }
+
+        [Fact]
+        public void DirectoryIsPaddedWithVirtualEntriesOnFreeSectorsAndExportsWithoutTrailingOnes()
+        {
+            Models.ProfileDirectory directory = Directory(4, (1, true), (3, false));
+
+            Assert.Equal(new[] { 1, 3, 2, 4 }, directory.Select(e => e.Sector));
+            Assert.Equal(new[] { false, false, true, true }, directory.Select(e => e.Virtual));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, directory.Select(e => e.Index));
+
+            directory[2].Enabled = true;
+            Assert.Equal(new[] { 1, 3, 2 }, directory.GetDirectory().Select(e => e.sector));
+        }
+
+        [Theory]
+        [InlineData(0, true, 2, "Sector address cannot point to directory")]
+        [InlineData(16, true, 2, "Sector address out of range")]
+        [InlineData(2, true, 2, "Sector exists multiple times in directory")]
+        [InlineData(1, false, 2, "At least one profile must be enabled")]
+        public void DirectoryValidationNamesTheFirstFault(int sector, bool enabled, int otherSector, string message)
+        {
+            Models.ProfileDirectory directory = Directory(3, (sector, enabled), (otherSector, false));
+
+            Assert.Equal(message, Assert.Throws<Exception>(() => directory.Validate()).Message);
         }
     }
 }
