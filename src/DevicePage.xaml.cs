@@ -61,11 +61,13 @@ namespace OnboardMemoryManager
                 link.Foreground = brush;
                 link.Cursor = Cursors.Hand;
                 link.TextDecorations = TextDecorations.Underline;
+                ProfileLoadingErrorView.TextContentControl.Inlines.Add(new Run(Properties.Resources.Device_Format_Not_Recognized + " "));
                 ProfileLoadingErrorView.TextContentControl.Inlines.Add(link);
                 ProfileLoadingErrorView.TextContentControl = new TextBlock() { Text = "" };
                 });
 
             Loaded += OnPageLoaded;
+            Unloaded += OnPageUnloaded;
             // Lock and unlock arrive as routed events from MainWindow.
             AddHandler(MainWindow.OnInterfaceShouldLockEvent, new RoutedEventHandler(onInterfaceShouldLock));
             AddHandler(MainWindow.OnInterfaceShouldUnlockEvent, new RoutedEventHandler(onInterfaceShouldUnlock));
@@ -118,12 +120,7 @@ namespace OnboardMemoryManager
             // missed.
             controller.CollectionChanged += OnDeviceListChanged;
             controller.OnProfileModifiedStateChanged += onProfileModifiedStateChanged;
-            PairingControl.OnFinish += (object o, EventArgs f) =>
-                {
-                WindowHelpers.CloseAllPopups();
-                setDeviceConfigurationVisibility(Visibility.Visible);
-                PairingControl.Visibility = Visibility.Collapsed;
-                };
+            PairingControl.OnFinish += onPairingFinished;
 
             controller.Start();
 
@@ -191,6 +188,29 @@ namespace OnboardMemoryManager
             });
         }
 
+        private void onPairingFinished(object o, EventArgs f)
+        {
+            WindowHelpers.CloseAllPopups();
+            setDeviceConfigurationVisibility(Visibility.Visible);
+            PairingControl.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Handler upon page unload. Removes what OnPageLoaded and the selected device subscribed,
+        /// so a page that has left the frame no longer handles device events.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void OnPageUnloaded(object sender, RoutedEventArgs e)
+        {
+            DevicesController controller = (Application.Current as App).DevicesControllerInstance;
+            controller.CollectionChanged -= OnDeviceListChanged;
+            controller.OnProfileModifiedStateChanged -= onProfileModifiedStateChanged;
+            PairingControl.OnFinish -= onPairingFinished;
+            unsubscribeSelectedDevice();
+            Dispose();
+        }
+
         /// <summary>
         /// Property that binds to the device selected in the UI drop down
         /// </summary>
@@ -222,20 +242,7 @@ namespace OnboardMemoryManager
             {
                 if (_selectedDevice != value)
                 {
-                    if (_selectedDevice is HIDDevice)
-                    {
-                        // The handler is attached twice below, through the Device and the
-                        // HIDDevice views of the event, so both removals are needed to keep the
-                        // counts balanced.
-                        _selectedDevice.PropertyChanged -= onDevicePropertyChanged;
-                        (_selectedDevice as HIDDevice).PropertyChanged -= onDevicePropertyChanged;
-
-                        if (typeof(HIDMouse).IsInstanceOfType(_selectedDevice))
-                            {
-                            (_selectedDevice as HIDMouse).Profiles.CollectionChanged -= onProfileListChanged;
-                            (_selectedDevice as HIDMouse).Loaded -= onDeviceProfilesLoaded;
-                            }
-                        }
+                    unsubscribeSelectedDevice();
 
                     // The field is assigned before SetValue so that the change callback, which
                     // re-enters this setter, sees an equal value and stops there.
@@ -262,6 +269,24 @@ namespace OnboardMemoryManager
                         (_selectedDevice as HIDDevice).PropertyChanged += onDevicePropertyChanged;
                     }
                 }
+            }
+        }
+
+        private void unsubscribeSelectedDevice()
+        {
+            if (_selectedDevice is HIDDevice)
+            {
+                // The handler is attached twice in the SelectedDevice setter, through the Device
+                // and the HIDDevice views of the event, so both removals are needed to keep the
+                // counts balanced.
+                _selectedDevice.PropertyChanged -= onDevicePropertyChanged;
+                (_selectedDevice as HIDDevice).PropertyChanged -= onDevicePropertyChanged;
+
+                if (typeof(HIDMouse).IsInstanceOfType(_selectedDevice))
+                    {
+                    (_selectedDevice as HIDMouse).Profiles.CollectionChanged -= onProfileListChanged;
+                    (_selectedDevice as HIDMouse).Loaded -= onDeviceProfilesLoaded;
+                    }
             }
         }
 
@@ -639,6 +664,13 @@ namespace OnboardMemoryManager
                                 );
                     }
                 }
+
+            if (e.PropertyName == "ActiveConnectionType")
+            {
+                var device = (SelectedDevice as HIDDevice);
+                if (device != null)
+                    Dispatcher.Invoke(() => ConnectionStatusControl.ActiveConnectionType = device.ActiveConnectionType);
+            }
 
             // Keeps the combo in step when the mouse switches profile by itself.
             if(e.PropertyName == "ActiveProfile")

@@ -14,7 +14,7 @@ namespace OnboardMemoryManager
     /// <summary>
     /// Interaction logic for SettingsPage.xaml
     /// </summary>
-    public partial class SettingsPage : Page
+    public partial class SettingsPage : Page, INotifyPropertyChanged
     {
         #region Properties
 
@@ -86,6 +86,16 @@ namespace OnboardMemoryManager
                 query.Add("version", CurrentVersion);
                 return new System.Uri($"{url}?{query}");
             }
+        }
+
+        public static System.Uri PrivacyURI
+        {
+            get => new System.Uri(Properties.Resources.ResourceManager.GetString(RegionalHelpers.Brand + "_Settings_Privacy_URL"));
+        }
+
+        public static System.Uri HostModeURI
+        {
+            get => new System.Uri(Properties.Resources.ResourceManager.GetString(RegionalHelpers.Brand + "_Host_Mode_URL"));
         }
 
         public string VersionString

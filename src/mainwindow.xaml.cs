@@ -10,6 +10,7 @@ namespace OnboardMemoryManager
     using Controllers;
     using Helpers;
     using Messages;
+    using ViewModels;
     using Views.Controls;
 
     /// <summary>
@@ -49,6 +50,14 @@ namespace OnboardMemoryManager
             this.AddHandler(OnInterfaceShouldLockEvent, new RoutedEventHandler(onInterfaceShouldLock));
             this.AddHandler(OnInterfaceShouldUnlockEvent, new RoutedEventHandler(onInterfaceShouldUnlock));
             KeyDown += Keypress_Handler;
+
+            // Restore_Click reuses MainWindow as a dialog shell, so only the main window opens
+            // DevicePage and hosts the share-code dialog, where navigation does not unload it.
+            if (Application.Current.MainWindow == this)
+            {
+                this.Navigation_Frame.Navigate(new Uri("DevicePage.xaml", UriKind.Relative));
+                this.HITSDialogControl.DataContext = new HITSDialogViewModel();
+            }
         }
 
         private void onInterfaceShouldLock(object sender, RoutedEventArgs e)

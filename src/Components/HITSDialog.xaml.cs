@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using OnboardMemoryManager.ViewModels;
 
 namespace OnboardMemoryManager.Components {
 	/// <summary>
@@ -9,6 +11,7 @@ namespace OnboardMemoryManager.Components {
 	public partial class HITSDialog : UserControl {
 		public HITSDialog() {
 			InitializeComponent();
+			DataContextChanged += HITSDialog_DataContextChanged;
 		}
 
 		/// <summary>
@@ -16,6 +19,36 @@ namespace OnboardMemoryManager.Components {
 		/// </summary>
 		private void HITSDialog_Unloaded(object sender, RoutedEventArgs e) {
 			(this.DataContext as IDisposable)?.Dispose();
+		}
+
+		private void HITSDialog_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+			if (e.OldValue is INotifyPropertyChanged oldViewModel) {
+				oldViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+			}
+			if (e.NewValue is INotifyPropertyChanged newViewModel) {
+				newViewModel.PropertyChanged += ViewModel_PropertyChanged;
+			}
+		}
+
+		/// <summary>
+		/// Each flip of ValidateNow runs the code's validation rules again without writing the code.
+		/// </summary>
+		private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e) {
+			if (e.PropertyName == "ValidateNow") {
+				CodeTextBox.GetBindingExpression(TextBox.TextProperty).ValidateWithoutUpdate();
+			}
+		}
+
+		private void CodeTextBox_TextChanged(object sender, TextChangedEventArgs e) {
+			if (this.DataContext is HITSDialogViewModel viewModel) {
+				viewModel.HasText = CodeTextBox.Text.Length > 0;
+			}
+		}
+
+		private void CodeTextBox_ValidationError(object sender, ValidationErrorEventArgs e) {
+			if (this.DataContext is HITSDialogViewModel viewModel) {
+				viewModel.HasValidationError = Validation.GetHasError(CodeTextBox);
+			}
 		}
 	}
 }

@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Threading.Tasks;
@@ -17,6 +18,7 @@ using OnboardMemoryManager.Properties;
 using OnboardMemoryManager.Models;
 using static OnboardMemoryManager.Controllers.Lighting;
 using OnboardMemoryManager.Helpers;
+using OnboardMemoryManager.Messages;
 using Action = System.Action;
 
 namespace OnboardMemoryManager.Components {
@@ -94,6 +96,9 @@ namespace OnboardMemoryManager.Components {
 
 					_profileModel = value;
 
+					DPITable.ProfileModel = value;
+					Assignments_Control.ProfileModel = value;
+
 					// Only HID profiles refresh the report-rate lists and lighting options. Other
 					// profile types leave the previous ones in place.
 					if (_profileModel is HIDProfile)
@@ -103,10 +108,31 @@ namespace OnboardMemoryManager.Components {
 						ReportRateList.ItemsSource = hidProfile.ReportRateItems;
 						ReportRateWiredList.ItemsSource = hidProfile.ReportRateWiredItems;
 						ReportRateWirelessList.ItemsSource = hidProfile.ReportRateWirelessItems;
+						ReportRateList.SetBinding(Selector.SelectedValueProperty, new Binding("ReportRate") { Source = hidProfile });
+						ReportRateWiredList.SetBinding(Selector.SelectedValueProperty, new Binding("ReportRateWired") { Source = hidProfile });
+						ReportRateWirelessList.SetBinding(Selector.SelectedValueProperty, new Binding("ReportRateWireless") { Source = hidProfile });
+
+						// The classic list is for devices without the extended report-rate feature.
+						ReportRate_Panel.Visibility = visibleIf(hidProfile.SupportsAnyReportRate && !hidProfile.SupportsExtendedReportRate);
+						ReportRateExtended_Panel.Visibility = visibleIf(hidProfile.SupportsExtendedReportRate);
+						ReportRateWired_Header.Visibility = ReportRateWiredList.Visibility = visibleIf(hidProfile.HasExtendedWiredReportRate);
+						ReportRateWireless_Header.Visibility = ReportRateWirelessList.Visibility = visibleIf(hidProfile.HasExtendedWirelessReportRate);
+						ReportRate_Tooltip.Visibility = visibleIf(hidProfile.HasUnsupportedWirelessReportRate);
+
+						GShiftToggle.Visibility = visibleIf(hidProfile.GShiftAssignments.Count > 0);
+						BunnyHopping_Panel.Visibility = visibleIf(hidProfile.SupportsBunnyHopping);
+						BunnyHoppingCheckBox.SetBinding(ToggleButton.IsCheckedProperty, new Binding("BunnyHoppingEnabled") { Source = hidProfile });
+						// BaseTextBox caches the shown value on TargetUpdated, which only this flag raises.
+						BunnyHoppingTimeoutTextBox.SetBinding(TextBox.TextProperty, new Binding("BunnyHoppingTimeout") { Source = hidProfile, NotifyOnTargetUpdated = true });
+						Analog_Panel.Visibility = visibleIf(hidProfile.SupportsAnalogButtons);
 
 						LightingOptions = hidProfile.Device.LightingOptions;
+						LightingMode.SetBinding(Selector.SelectedValueProperty, new Binding("LightingEffectID") { Source = hidProfile });
+						ColorPicker.SetBinding(ColorPicker.SelectedColorProperty, new Binding("SelectedColor") { Source = hidProfile, Mode = BindingMode.TwoWay });
+						LaunchColorPicker.SetBinding(VisibilityProperty, new Binding("IsColorVisible") { Source = hidProfile, Converter = new BooleanToVisibilityConverter() });
 
 						if (hidProfile.Device is OnboardMemoryManager.Models.HIDMouse) {
+							Lighting_Panel.SetBinding(VisibilityProperty, new Binding("LightingController.IsSupported") { Source = hidProfile.Device, Converter = new BooleanToVisibilityConverter() });
 							(hidProfile.Device as OnboardMemoryManager.Models.HIDMouse).LightingController.OnPropertyChanged("IsSupported");
 						}
 
@@ -135,6 +161,8 @@ namespace OnboardMemoryManager.Components {
 			(d as Profile).LightingOptions = e.NewValue as ObservableCollection<LightingOption>;
 		}
 
+		private static Visibility visibleIf(bool visible) => visible ? Visibility.Visible : Visibility.Collapsed;
+
 		public ObservableCollection<LightingOption> LightingOptions {
 			get => GetValue(LightingOptionsProperty) as ObservableCollection<LightingOption>;
 			set {
@@ -161,6 +189,8 @@ namespace OnboardMemoryManager.Components {
 		{
 			this.InitializeComponent();
 			this.Loaded += OnProfileLoaded;
+			this.Unloaded += (sender, e) => Messenger.Instance.Unsubscribe<UnsupportedReportRateSelectedInfoMessage>(onUnsupportedReportRateSelected);
+			FindButtonPositionTextBlock.Text = Properties.Resources.Find_Button_Position.ToUpper();
 
 			this.AddHandler(MainWindow.OnInterfaceShouldLockEvent, new RoutedEventHandler(onInterfaceShouldLock));
 			this.AddHandler(MainWindow.OnInterfaceShouldUnlockEvent, new RoutedEventHandler(onInterfaceShouldUnlock));
@@ -193,8 +223,18 @@ namespace OnboardMemoryManager.Components {
 			GShiftToggle.IsEnabled = true;
 		}
 
+		/// <summary>
+		/// The device replaced the profile's unsupported wireless rate. The notice shows when that
+		/// profile is the one on screen; the setter shows it again whenever the profile returns.
+		/// </summary>
+		private void onUnsupportedReportRateSelected(UnsupportedReportRateSelectedInfoMessage message) {
+			if (message.Profile == _profileModel) ReportRate_Tooltip.Visibility = Visibility.Visible;
+		}
+
 		private void OnProfileLoaded(object sender, RoutedEventArgs e)
 		{
+			Messenger.Instance.Subscribe<UnsupportedReportRateSelectedInfoMessage>(onUnsupportedReportRateSelected);
+
 			var app = Application.Current as App;
 			if (app == null) return;
 

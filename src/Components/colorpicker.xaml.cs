@@ -146,11 +146,22 @@ namespace OnboardMemoryManager.Components
             thisElement.ReleaseMouseCapture();
         }
 
+        /// <summary>
+        /// The setter would find the new value already stored and do nothing, so a colour set
+        /// through a binding moves the bar, stylus and picker here. While the mouse handlers hold
+        /// the capture they place these themselves and keep their own hue.
+        /// </summary>
         private static void onSelectedColorPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var instance = d as ColorPicker;
+            var color = (Color)e.NewValue;
 
-            instance.SelectedColor = (Color)e.NewValue;
+            if (instance.IsMouseCaptureWithin) return;
+
+            instance.setSelectedColor(color);
+            instance.setStylus(color);
+            instance.setPicker(color);
+            instance._lastSelectedHue = ColorHelpers.ColortoHSV(color).H;
         }
 
         public Color SelectedColor

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using OnboardMemoryManager.Models;
@@ -390,7 +391,7 @@ namespace OnboardMemoryManager.Components
                 model.YValue = model.SavedYValue;
 
             // NOTE: LOD value needs to be set within range (1 ~ 3)
-            int defaultLODValue = model.SavedLODValue - 1;
+            int defaultLODValue = model.SavedLODValue;
             if (model.LODValue != defaultLODValue)
                 model.LODValue = defaultLODValue;
 
@@ -728,6 +729,22 @@ namespace OnboardMemoryManager.Components
         public string Validate()
         {
             return "";
+        }
+    }
+
+    /// <summary>
+    /// LODValue runs 1 ~ 3 and the lift-off combo index 0 ~ 2.
+    /// </summary>
+    public class LODIndexConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return (int)value - 1;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return (int)value + 1;
         }
     }
 }

@@ -534,7 +534,8 @@ namespace OnboardMemoryManager.Components
 
         private void onActionButtonClick(object sender, RoutedEventArgs e)
         {
-            this.startPairing();
+            // setDefaultState labels the button Unpair while a mouse is paired.
+            if (PairedDevice != null) startUnpairing(); else startPairing();
         }
 
         private void onCancelClick(object sender, RoutedEventArgs e)

@@ -64,6 +64,8 @@ namespace OnboardMemoryManager.Models
             _analog_buttons_monitoring_refresher = new DispatcherTimer(DispatcherPriority.Normal, application.Dispatcher);
             _analog_buttons_monitoring_refresher.Interval = TimeSpan.FromSeconds(_monitoring_timeout_seconds - 6);
             _analog_buttons_monitoring_refresher.Tick += onAnalogButtonsMonitoringTick;
+
+            ConnectionChanged += OnConnectionChanged;
         }
 
         public override async Task InitAsync()
@@ -246,12 +248,24 @@ namespace OnboardMemoryManager.Models
                     
             }, CancellationTokenSrc.Token);
 
+            _host_mode_poll_timer.Start();
+
             (await Task.Factory.StartNew(async () =>
             {
                 _lightingController = new Lighting(this);
                 await _lightingController.Init();
                 LightingOptions = _lightingController.Options;
             }, CancellationTokenSrc.Token)).Wait(CancellationTokenSrc.Token);
+
+            // Live key travel is only broadcast while monitoring is on; the refresher re-arms it.
+            Feature1B0C f1B0C = hidppDevice.GetFeature<Feature1B0C>();
+            if (f1B0C != null)
+            {
+                await f1B0C.SetMonitoringMode(true, _monitoring_timeout_seconds, _framerate_limit);
+                _analog_buttons_monitoring_refresher.Start();
+            }
+
+            await RefreshActiveState();
 
             IsLoaded = true;
             Loaded?.Invoke(this, EventArgs.Empty);

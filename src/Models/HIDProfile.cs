@@ -92,6 +92,10 @@ namespace OnboardMemoryManager.Models
             Device = device;
             _profile_directory_entry = profile_directory_entry;
             _profile_data = profile_data;
+            ProfileID = profile_directory_entry.Index;
+            // base, so the directory entry is not marked modified.
+            base.Enabled = profile_directory_entry.Enabled;
+            PropertyChanged += onPropertyChanged;
 
             HIDDevice hid_device;
             hid_device = Device as HIDDevice;
@@ -237,6 +241,14 @@ namespace OnboardMemoryManager.Models
                     _f1B0C.ActuationLevelsBroadcast += OnActuationLevelsBroadcast;
                 }
             }
+
+            _original_profile_data = _profile_data.Clone();
+
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                populateFields();
+            },
+            DispatcherPriority.Render, _cancellation_token_source.Token);
         }
 
 
