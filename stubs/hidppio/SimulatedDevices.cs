@@ -10,7 +10,7 @@ namespace logi.hidppio
         /// </summary>
         public static List<HidppDevice> CreateDefaultSet()
         {
-            HidppDevice receiver = new HidppDevice("sim-receiver-1", BaseDeviceType.RECEIVER, 0xC5A0)
+            HidppDevice receiver = new HidppDevice("sim-receiver-1", BaseDeviceType.RECEIVER, 0xC5A0, new Feature0003(0xC5A0000000000000))
             {
                 Protocol = new System.Version(4, 0),
                 SlotCount = 2,
