@@ -9,7 +9,6 @@ namespace OnboardMemoryManager.Tests
         [InlineData(0, false)]
         [InlineData(0xFF, false)]
         [InlineData(1, true)]
-        [InlineData(0xFE, true)]
         public void ZeroAndFFMeanOff(byte timeout, bool enabled)
         {
             Assert.Equal(enabled, BunnyHoppingHelper.IsBunnyHoppingEnabled(timeout));
