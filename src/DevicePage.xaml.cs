@@ -1129,9 +1129,9 @@ namespace OnboardMemoryManager
                         ProfileLoadingErrorView.Visibility = Visibility.Collapsed;
                         DeviceLoadingView.Visibility = Visibility.Collapsed;
 
-                        // A pairing in the programming step is closed once the mouse has loaded,
+                        // A pairing still in progress is closed once the mouse has loaded,
                         // returning to the configuration view.
-                        if (PairingControl.PairingStatus == Pairing.PAIRINGSTATE.PROGRAMMING)
+                        if (PairingControl.PairingStatus == Pairing.PAIRINGSTATE.PAIRING)
                         {
                             WindowHelpers.CloseAllPopups();
                             setDeviceConfigurationVisibility(Visibility.Visible);

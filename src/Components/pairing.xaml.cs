@@ -26,7 +26,7 @@ namespace OnboardMemoryManager.Components
 
         private bool _hasInterfaceLock;
 
-        public enum PAIRINGSTATE { INACTIVE, PAIRING, UNPAIRING, PROGRAMMING };
+        public enum PAIRINGSTATE { INACTIVE, PAIRING, UNPAIRING };
         private HIDReceiver _pairingReceiver = null;
         private PAIRINGSTATE _state = PAIRINGSTATE.INACTIVE;
 
