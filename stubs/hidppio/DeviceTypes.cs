@@ -45,13 +45,11 @@ namespace logi.hidppio
 
     public class FeatureVersion
     {
-        public FeatureVersion(int major, int minor)
+        public FeatureVersion(int major)
         {
             Major = major;
-            Minor = minor;
         }
 
         public int Major { get; }
-        public int Minor { get; }
     }
 }

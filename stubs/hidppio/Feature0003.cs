@@ -23,8 +23,7 @@ namespace logi.hidppio
 
         public Task<DeviceInfo> GetDeviceInfo()
         {
-            lock (Sync)
-                return Task.FromResult(new DeviceInfo { model_id = _model_id, extended_model_id = _extended_model_id });
+            return Task.FromResult(new DeviceInfo { model_id = _model_id, extended_model_id = _extended_model_id });
         }
     }
 }

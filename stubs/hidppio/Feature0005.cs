@@ -14,8 +14,7 @@ namespace logi.hidppio
 
         public Task<string> GetDeviceName()
         {
-            lock (Sync)
-                return Task.FromResult(_name);
+            return Task.FromResult(_name);
         }
     }
 }

@@ -21,7 +21,6 @@ namespace logi.hidppio
         private readonly byte[] _key_travel;
         private bool _monitoring;
         private DateTime _monitoring_until;
-        private byte _framerate_limit;
 
         /// <summary>Live key travel, one byte per analog button; sent only while monitoring is on.</summary>
         public event Action<byte[]> ActuationLevelsBroadcast;
@@ -41,27 +40,21 @@ namespace logi.hidppio
                 return _capabilities.Copy();
         }
 
-        /// <summary>Turns the live broadcasts on for timeoutSeconds, or off.</summary>
+        /// <summary>Turns the live broadcasts on for timeoutSeconds, or off; the frame-rate limit is not simulated.</summary>
         public Task SetMonitoringMode(bool enable, byte timeoutSeconds, byte framerateLimit)
         {
             lock (Sync)
             {
                 _monitoring = enable;
                 _monitoring_until = DateTime.UtcNow.AddSeconds(timeoutSeconds);
-                _framerate_limit = framerateLimit;
             }
             return Task.CompletedTask;
         }
 
         /// <summary>Whether the broadcasts are on and their timeout has not run out.</summary>
-        public bool IsMonitoring
+        private bool IsMonitoring
         {
             get { lock (Sync) return _monitoring && DateTime.UtcNow < _monitoring_until; }
-        }
-
-        public byte FramerateLimit
-        {
-            get { lock (Sync) return _framerate_limit; }
         }
 
         /// <summary>Simulates pressing an analog button to a depth; broadcast while monitoring.</summary>

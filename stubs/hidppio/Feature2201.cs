@@ -18,8 +18,7 @@ namespace logi.hidppio
 
         public Task<DPIRanges> GetSensorDpiRanges(int sensorIndex)
         {
-            lock (Sync)
-                return Task.FromResult(new DPIRanges(_ranges, _report_rates));
+            return Task.FromResult(new DPIRanges(_ranges, _report_rates));
         }
     }
 }

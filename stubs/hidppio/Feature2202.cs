@@ -25,8 +25,7 @@ namespace logi.hidppio
         /// <param name="axis">0 for X, 1 for Y</param>
         public Task<DPIRanges> GetSensorDpiRanges(int axis)
         {
-            lock (Sync)
-                return Task.FromResult(new DPIRanges(axis == 1 ? _y_ranges : _x_ranges, _report_rates));
+            return Task.FromResult(new DPIRanges(axis == 1 ? _y_ranges : _x_ranges, _report_rates));
         }
 
         public Task<SensorCapabilities> GetSensorCapabilities()

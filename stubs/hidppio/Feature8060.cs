@@ -15,8 +15,7 @@ namespace logi.hidppio
 
         public Task<ReportRates> GetReportRateSupportedData()
         {
-            lock (Sync)
-                return Task.FromResult(_supported.Copy());
+            return Task.FromResult(_supported);
         }
     }
 }

@@ -23,27 +23,23 @@ namespace logi.hidppio
 
         public Task<ReportRates> GetChangeReportRateSupportedWired()
         {
-            lock (Sync)
-                return Task.FromResult(_supported_wired.Copy());
+            return Task.FromResult(_supported_wired);
         }
 
         public Task<ReportRates> GetChangeReportRateSupportedWireless()
         {
-            lock (Sync)
-                return Task.FromResult(_supported_wireless.Copy());
+            return Task.FromResult(_supported_wireless);
         }
 
         /// <summary>The wired rates in effect ("actual").</summary>
         public Task<ReportRates> GetChangeReportRateWired()
         {
-            lock (Sync)
-                return Task.FromResult(_wired.Copy());
+            return Task.FromResult(_wired);
         }
 
         public Task<ReportRates> GetChangeReportRateWirelessSupportedRates()
         {
-            lock (Sync)
-                return Task.FromResult(_wireless_supported_rates.Copy());
+            return Task.FromResult(_wireless_supported_rates);
         }
     }
 }

@@ -24,13 +24,13 @@ namespace logi.hidppio
         public class EffectData
         {
             public EFFECT_ID effect_id;
-            public byte[] parameters = new byte[EffectBytes.Length];
+            internal byte[] parameters = new byte[EffectBytes.Length];
 
             public EffectData()
             {
             }
 
-            public EffectData(EffectData other)
+            protected EffectData(EffectData other)
             {
                 effect_id = other.effect_id;
                 parameters = (byte[])other.parameters.Clone();
@@ -173,8 +173,7 @@ namespace logi.hidppio
 
         public Task<Info> GetInfo()
         {
-            lock (Sync)
-                return Task.FromResult(new Info { zone_count = _zone_count });
+            return Task.FromResult(new Info { zone_count = _zone_count });
         }
     }
 }

@@ -43,13 +43,13 @@ namespace logi.hidppio
         public class EffectData
         {
             public EFFECT_ID effect_id;
-            public byte[] parameters = new byte[EffectBytes.Length];
+            internal byte[] parameters = new byte[EffectBytes.Length];
 
             public EffectData()
             {
             }
 
-            public EffectData(EffectData other)
+            protected EffectData(EffectData other)
             {
                 effect_id = other.effect_id;
                 parameters = (byte[])other.parameters.Clone();
@@ -321,7 +321,7 @@ namespace logi.hidppio
         }
 
         /// <summary>Asked as the cluster index, it means the multi-cluster effect list.</summary>
-        public const int MULTI_CLUSTER = 0xFF;
+        private const int MULTI_CLUSTER = 0xFF;
 
         private readonly List<List<EFFECT_ID>> _clusters;
         private readonly List<EFFECT_ID> _multi_cluster_effects;
@@ -336,23 +336,18 @@ namespace logi.hidppio
 
         public Task<DeviceInfo> GetDeviceInfo()
         {
-            lock (Sync)
-                return Task.FromResult(new DeviceInfo { rgb_cluster_count = _clusters.Count, multi_cluster_effect_count = _multi_cluster_effects.Count });
+            return Task.FromResult(new DeviceInfo { rgb_cluster_count = _clusters.Count, multi_cluster_effect_count = _multi_cluster_effects.Count });
         }
 
         public Task<RGBClusterInfo> GetRGBClusterInfo(int clusterIndex)
         {
-            lock (Sync)
-                return Task.FromResult(new RGBClusterInfo { effects_number = _clusters[clusterIndex].Count });
+            return Task.FromResult(new RGBClusterInfo { effects_number = _clusters[clusterIndex].Count });
         }
 
         public Task<EffectInfo> GetEffectInfo(int clusterIndex, int effectIndex)
         {
-            lock (Sync)
-            {
-                List<EFFECT_ID> effects = clusterIndex == MULTI_CLUSTER ? _multi_cluster_effects : _clusters[clusterIndex];
-                return Task.FromResult(new EffectInfo { effect_id = effects[effectIndex] });
-            }
+            List<EFFECT_ID> effects = clusterIndex == MULTI_CLUSTER ? _multi_cluster_effects : _clusters[clusterIndex];
+            return Task.FromResult(new EffectInfo { effect_id = effects[effectIndex] });
         }
     }
 }

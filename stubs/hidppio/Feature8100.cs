@@ -14,7 +14,8 @@ namespace logi.hidppio
     /// Onboard memory held as sectors of bytes, each ending in a CRC-16. Sector 0 is the profile
     /// directory, sectors 1 to sector_count - 1 hold user profiles, and the read-only built-in
     /// profiles are at 0x100 + n (n = 1..profile_count_oob). A profile sector starts with a format
-    /// marker; a sector never written is blank and reads as null.
+    /// marker; a sector never written is blank and reads as null. WriteProfileData and
+    /// WriteProfileDirectory answer with the error set in Failure, when one is set.
     /// </summary>
     public class Feature8100 : HIDDeviceFeature
     {
@@ -321,9 +322,6 @@ namespace logi.hidppio
         /// <summary>False makes GetOnboardProfilesInfo answer null, as for a device without onboard memory.</summary>
         public bool HasOnboardMemory { get; set; } = true;
 
-        /// <summary>True makes WriteProfileData and WriteProfileDirectory fail with ResponseError.</summary>
-        public bool FailWrites { get; set; }
-
         public bool HostModeOverrideEnabled { get; set; } = true;
 
         /// <summary>Profiles carry the extended button-assignment components.</summary>
@@ -508,10 +506,7 @@ namespace logi.hidppio
 
         private void CheckWrite(int sector)
         {
-            if (FailWrites)
-            {
-                throw new ResponseError("The device refused the write", 0x05, $"write sector 0x{sector:X4}", "busy");
-            }
+            ThrowIfFailing();
             if (sector != 0 && !IsUserSector(sector))
             {
                 throw new ResponseError($"Sector 0x{sector:X4} is not writable", 0x02, $"write sector 0x{sector:X4}");

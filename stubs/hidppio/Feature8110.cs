@@ -29,7 +29,7 @@ namespace logi.hidppio
             return Task.CompletedTask;
         }
 
-        public bool IsSpying
+        private bool IsSpying
         {
             get { lock (Sync) return _spying; }
         }

@@ -16,13 +16,10 @@ namespace logi.hidppio
         /// <summary>The feature's descriptor; bit 0x40 of its Options tells the host not to offer it.</summary>
         public FeatureDescriptor Descr { get; } = new FeatureDescriptor();
 
-        /// <summary>The device that exposes this feature.</summary>
-        public HidppDevice Device { get; internal set; }
-
         /// <summary>While set, the requests of this feature that can fail answer with this error.</summary>
         public ResponseError Failure { get; set; }
 
-        /// <summary>Serialises the callers that read and write the feature's state from several threads.</summary>
+        /// <summary>Serialises the callers that read and write the feature's changeable state from several threads.</summary>
         protected readonly object Sync = new object();
 
         /// <summary>Throws the error set in <see cref="Failure"/>, if any.</summary>

@@ -36,8 +36,6 @@ namespace logi.hidppio
         {
             ProductId = productId;
             _features = features.ToList();
-            foreach (HIDDeviceFeature feature in _features)
-                feature.Device = this;
         }
 
         /// <summary>The USB product id of the handle.</summary>
@@ -83,7 +81,7 @@ namespace logi.hidppio
             }
         }
 
-        public Task<FeatureVersion> ProtocolVersion => Task.FromResult(new FeatureVersion(Protocol.Major, Protocol.Minor));
+        public Task<FeatureVersion> ProtocolVersion => Task.FromResult(new FeatureVersion(Protocol.Major));
 
         public Task<Version> GetProtocolVersion()
         {

@@ -19,19 +19,10 @@ namespace logi.hidppio
         public event Action<DeviceBase> DeviceRemoved;
 
         /// <summary>The default set: a receiver with one paired mouse, and a second mouse waiting to pair.</summary>
-        public HidppDeviceProvider() : this(SimulatedDevices.CreateDefaultSet())
+        public HidppDeviceProvider()
         {
-        }
-
-        public HidppDeviceProvider(IEnumerable<HidppDevice> devices)
-        {
-            foreach (HidppDevice device in devices)
+            foreach (HidppDevice device in SimulatedDevices.CreateDefaultSet())
                 Add(device);
-        }
-
-        public IReadOnlyList<HidppDevice> Devices
-        {
-            get { lock (_sync) return _devices.ToList(); }
         }
 
         public void Start()

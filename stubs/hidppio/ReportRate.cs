@@ -1,6 +1,5 @@
 // Stand-in for the device maker's HID++ library: the report-rate values and the simulated sets of them.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace logi.hidppio
 {
@@ -30,7 +29,7 @@ namespace logi.hidppio
         REPORT_RATE_EXT_1000 = REPORT_RATE_USB_1MS,
     }
 
-    /// <summary>A set of report rates as a simulated device reports it; an empty set is not valid.</summary>
+    /// <summary>A set of report rates as a simulated device reports it (read-only); an empty set is not valid.</summary>
     public class ReportRates
     {
         private readonly HashSet<ReportRate> _rates = new HashSet<ReportRate>();
@@ -63,13 +62,6 @@ namespace logi.hidppio
         public bool hasReportRate(ReportRateExtended rate)
         {
             return _extended.Contains(rate);
-        }
-
-        internal ReportRates Copy()
-        {
-            ReportRates copy = new ReportRates(_rates.ToList());
-            copy._extended.UnionWith(_extended);
-            return copy;
         }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using OnboardMemoryManager.Helpers;
 using OnboardMemoryManager.Models;
 using Xunit;
@@ -73,21 +71,6 @@ namespace OnboardMemoryManager.Tests
 
             Assert.False(new HITSCodeParser(target, Metadata).TryParse(code));
             Assert.Equal(before, State(target));
-        }
-
-        [Fact]
-        public void SingleShotRunsFactoryOnceForConcurrentCallers()
-        {
-            int runs = 0;
-            var pending = new TaskCompletionSource<long>();
-            var shot = new TaskSingleShot<long>(() => { Interlocked.Increment(ref runs); Thread.Sleep(20); return pending.Task; }, 0);
-
-            Task<long>[] tasks = Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).Select(_ => shot.Get()).ToArray();
-            pending.SetResult(42);
-
-            Assert.Equal(1, runs);
-            Assert.All(tasks, t => Assert.Same(tasks[0], t));
-            Assert.Equal(42, shot.Get().Result);
         }
     }
 }

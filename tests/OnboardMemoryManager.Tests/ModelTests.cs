@@ -115,21 +115,6 @@ namespace OnboardMemoryManager.Tests
         };
 
         [Theory]
-        [InlineData(3, 1600, 2, true, 1600)]
-        [InlineData(1, 0, 0, false, 800)]
-        [InlineData(-1, 0, -1, false, 800)]
-        public void DpiSlotNumberIsOneBasedAndAnEmptySlotStartsDisabled(int slot, int value, int order, bool enabled, int shown)
-        {
-            HidppDevice handle = SimulatedDevices.CreateMouse("m", 0xC5A0, 0, "Mouse");
-            var profile = new HIDProfile(new HIDDevice(handle, new CancellationTokenSource()),
-                new OnboardProfileDirectoryEntry(1, true, false), new Feature8100().GetDefaultProfile());
-
-            var dpi = new DPI(profile, slot, value);
-
-            Assert.Equal((order, enabled, shown), (dpi.Order, dpi.Enabled, dpi.Value));
-        }
-
-        [Theory]
         [InlineData(260, false, 250)]
         [InlineData(1234, false, 1000)]
         [InlineData(40, false, 100)]

@@ -7,13 +7,8 @@ namespace OnboardMemoryManager.Tests
 {
     public class ResourcesTests
     {
-        [Fact]
-        public void ReportRateTextShowsTheRate()
-        {
-            Assert.Contains("1000", string.Format(Resources.Herz_Value, 1000));
-        }
-
         [Theory]
+        [InlineData("Herz_Value")]
         [InlineData("Version")]
         [InlineData("Battery_Status_Text")]
         [InlineData("Click_Generic")]

@@ -6,6 +6,7 @@ namespace logi.hidppio.onboard_profiles
     /// <summary>
     /// Three slots (0 = stage DPI, 1 = shift, 2 = profile DPI), each with an assignment type and
     /// the macro it runs. <c>new Feature8100.OnboardMacro(group, slot)</c> reads a slot's macro.
+    /// Read-only outside this library.
     /// </summary>
     public class ButtonGroup
     {
@@ -31,16 +32,6 @@ namespace logi.hidppio.onboard_profiles
         {
             types[slot] = type;
             macros[slot] = macro.Clone();
-        }
-
-        internal ButtonGroup Clone()
-        {
-            ButtonGroup copy = new ButtonGroup();
-            for (int i = 0; i < SlotCount; i++)
-            {
-                copy.Set(i, types[i], macros[i]);
-            }
-            return copy;
         }
 
         internal void Write(BinaryWriter w)

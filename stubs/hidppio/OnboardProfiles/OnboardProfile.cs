@@ -11,7 +11,8 @@ namespace logi.hidppio.onboard_profiles
     /// One profile as read from a sector of onboard memory. Edits change this object only; the
     /// device changes when the profile is written with <see cref="Feature8100.WriteProfileData"/>.
     /// Setters copy what they are given, and getters hand out copies, except
-    /// <see cref="GetDpiData"/>, which hands out the profile's own DPI table.
+    /// <see cref="GetDpiData"/>, which hands out the profile's own DPI table, and
+    /// <see cref="GetButtonGroup"/>, which hands out the read-only button group.
     /// </summary>
     public class OnboardProfile : IDisposable
     {
@@ -169,7 +170,7 @@ namespace logi.hidppio.onboard_profiles
 
         public ButtonGroup GetButtonGroup()
         {
-            return _button_group.Clone();
+            return _button_group;
         }
 
         /// <summary>Sets a button-group slot (for building simulated profiles).</summary>
