@@ -128,7 +128,7 @@ namespace OnboardMemoryManager.Tests
             Assert.Equal(80, Settled(Device(F1000(20), F1001(3900), F1004(80)), b => b.Percent != 50).Percent);
             Assert.Equal(66, Settled(Device(F1000(20), F1001(3900)), b => b.Percent != 50).Percent);
             Feature1000 f1000 = F1000(20);
-            Battery battery = Settled(Device(f1000), b => b.Percent == 20);
+            Battery battery = Settled(Device(f1000), b => b.Level == Battery.BATTERY_LEVEL.LOW);
 
             f1000.SetBatteryLevelStatus(95, Feature1000.BATTERY_STATUS.RECHARGING);
             Assert.Equal((Battery.BATTERY_LEVEL.FULL, Battery.CHARGE_STATE.CHARGING), (battery.Level, battery.State));
@@ -162,7 +162,7 @@ namespace OnboardMemoryManager.Tests
             var device = new HIDDevice(new HidppDevice("d", BaseDeviceType.MOUSE, (ushort)pid, F1001(millivolts, state, external, critical)) { Protocol = new Version(1, 0) }, new CancellationTokenSource());
             await device.InitAsync();
 
-            Battery battery = Settled(device, b => b.Level != Battery.BATTERY_LEVEL.UNDEFINED);
+            Battery battery = Settled(device, b => b.Level != Battery.BATTERY_LEVEL.UNDEFINED && b.Percent != 50);
             Assert.Equal((percent, level), (battery.Percent, battery.Level));
         }
 
@@ -171,7 +171,12 @@ namespace OnboardMemoryManager.Tests
         [InlineData(Feature1004.BATTERY_WORKFLOW.DISCHARGING, true, false, Battery.CHARGE_STATE.DISCHARGING, false)]
         public void BatteryRemovalCountsOnlyOnARemovableBattery(Feature1004.BATTERY_WORKFLOW workflow, bool removed, bool removable, Battery.CHARGE_STATE state, bool shown)
         {
-            Battery battery = Settled(Device(F1004(40, workflow, removed, removable)), b => b.Level != Battery.BATTERY_LEVEL.UNDEFINED);
+            Feature1004 f1004 = F1004(40, workflow, removed, removable);
+            Battery battery = Settled(Device(f1004), b => b.Level != Battery.BATTERY_LEVEL.UNDEFINED);
+
+            // The same status broadcast again is handled on this thread, so every value is in
+            // place when it returns.
+            f1004.SetStatus(f1004.GetStatus());
             Assert.Equal((state, shown), (battery.State, battery.IsBatteryRemoved));
         }
 
