@@ -18,7 +18,6 @@ using OnboardMemoryManager.Properties;
 using OnboardMemoryManager.Models;
 using static OnboardMemoryManager.Controllers.Lighting;
 using OnboardMemoryManager.Helpers;
-using OnboardMemoryManager.Messages;
 using Action = System.Action;
 
 namespace OnboardMemoryManager.Components {
@@ -189,7 +188,6 @@ namespace OnboardMemoryManager.Components {
 		{
 			this.InitializeComponent();
 			this.Loaded += OnProfileLoaded;
-			this.Unloaded += (sender, e) => Messenger.Instance.Unsubscribe<UnsupportedReportRateSelectedInfoMessage>(onUnsupportedReportRateSelected);
 			FindButtonPositionTextBlock.Text = Properties.Resources.Find_Button_Position.ToUpper();
 
 			this.AddHandler(MainWindow.OnInterfaceShouldLockEvent, new RoutedEventHandler(onInterfaceShouldLock));
@@ -223,18 +221,8 @@ namespace OnboardMemoryManager.Components {
 			GShiftToggle.IsEnabled = true;
 		}
 
-		/// <summary>
-		/// The device replaced the profile's unsupported wireless rate. The notice shows when that
-		/// profile is the one on screen; the setter shows it again whenever the profile returns.
-		/// </summary>
-		private void onUnsupportedReportRateSelected(UnsupportedReportRateSelectedInfoMessage message) {
-			if (message.Profile == _profileModel) ReportRate_Tooltip.Visibility = Visibility.Visible;
-		}
-
 		private void OnProfileLoaded(object sender, RoutedEventArgs e)
 		{
-			Messenger.Instance.Subscribe<UnsupportedReportRateSelectedInfoMessage>(onUnsupportedReportRateSelected);
-
 			var app = Application.Current as App;
 			if (app == null) return;
 

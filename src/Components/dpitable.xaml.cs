@@ -113,6 +113,20 @@ namespace OnboardMemoryManager.Components
             }
         }
 
+        /// <summary>
+        /// A lift-off choice marks the profile modified, as a typed value does.
+        /// </summary>
+        public void OnLODSelected(object sender, SelectionChangedEventArgs e)
+        {
+            DPI dpiModel = (sender as ComboBox)?.DataContext as DPI;
+            HIDProfile profileModel = _profileModel as HIDProfile;
+            if (dpiModel == null || profileModel == null)
+                return;
+
+            if (dpiModel.LODValue != dpiModel.SavedLODValue)
+                profileModel.Dirty = true;
+        }
+
         public void OnTextBoxGotFocus(object sender, RoutedEventArgs e)
         {
             if (!(e.Source is TextBox textBoxModel))

@@ -214,6 +214,14 @@ namespace OnboardMemoryManager.Models
             set => ApplyToTargets(button => button.HapticLevel = value);
         }
 
+        public int SavedActuationPoint => RepresentativeButton?.SavedActuationPoint ?? 0;
+
+        public int SavedRapidTriggerSensitivity => RepresentativeButton?.SavedRapidTriggerSensitivity ?? 0;
+
+        public int SavedHapticLevel => RepresentativeButton?.SavedHapticLevel ?? 0;
+
+        public bool SavedIsRapidTriggerEnabled => RepresentativeButton?.SavedIsRapidTriggerEnabled ?? false;
+
         public double KeyTravel
         {
             get
@@ -282,6 +290,10 @@ namespace OnboardMemoryManager.Models
             nameof(HapticLevel),
             nameof(KeyTravel),
             nameof(ButtonLabel),
+            nameof(SavedActuationPoint),
+            nameof(SavedRapidTriggerSensitivity),
+            nameof(SavedHapticLevel),
+            nameof(SavedIsRapidTriggerEnabled),
         };
 
         private static readonly string[] s_mixedProperties =
@@ -511,6 +523,32 @@ namespace OnboardMemoryManager.Models
                     OnPropertyChanged(nameof(HapticLevel));
                 }
             }
+        }
+
+        /// <summary>
+        /// What the profile held when it was loaded or saved, which a slider's Reset returns to.
+        /// </summary>
+        public int SavedActuationPoint { get; private set; }
+
+        public int SavedRapidTriggerSensitivity { get; private set; }
+
+        public int SavedHapticLevel { get; private set; }
+
+        public bool SavedIsRapidTriggerEnabled { get; private set; }
+
+        /// <summary>
+        /// Takes the current values as the saved ones.
+        /// </summary>
+        public void Save()
+        {
+            SavedActuationPoint = ActuationPoint;
+            SavedRapidTriggerSensitivity = RapidTriggerSensitivity;
+            SavedHapticLevel = HapticLevel;
+            SavedIsRapidTriggerEnabled = IsRapidTriggerEnabled;
+            OnPropertyChanged(nameof(SavedActuationPoint));
+            OnPropertyChanged(nameof(SavedRapidTriggerSensitivity));
+            OnPropertyChanged(nameof(SavedHapticLevel));
+            OnPropertyChanged(nameof(SavedIsRapidTriggerEnabled));
         }
 
         /// <summary>

@@ -148,6 +148,7 @@ namespace OnboardMemoryManager.Models
 
             if (SupportsExtendedReportRate)
             {
+                _supported_wired_report_rates = await _f8061.GetChangeReportRateSupportedWired();
                 if (HasExtendedWiredReportRate)
                 {
                     _supported_wired_report_rates = await _f8061.GetChangeReportRateSupportedWired();
@@ -587,6 +588,21 @@ namespace OnboardMemoryManager.Models
                     }
                 }
 
+                // UpdateDpiAdvancedTable writes Y and LOD for every slot, so the other slots read
+                // theirs back too.
+                foreach (DPI dpi in DPIs.Where(d => d.Order != default_dpi_slot))
+                {
+                    uint resolution_value_y = dpi_data.resolution_y[dpi.Order % dpi_data.resolution_y.Count];
+                    if (dpi.Enabled && resolution_value_y != 0 && resolution_value_y != 0xFFFF)
+                    {
+                        dpi.YValue = (int)resolution_value_y;
+                    }
+                    if (SupportsLOD && dpi_data.lod[dpi.Order] != 0xFF)
+                    {
+                        dpi.LODValue = dpi_data.lod[dpi.Order];
+                    }
+                }
+
                 if (SupportsDPIY)
                 {
                     UpdateDpiAdvancedTable();
@@ -639,6 +655,8 @@ namespace OnboardMemoryManager.Models
             foreach (DPI dpi in DPIs)
             {
                 dpi.SavedValue = dpi.Value;
+                dpi.SavedYValue = dpi.YValue;
+                dpi.SavedLODValue = dpi.LODValue;
                 dpi.OnPropertyChange += OnDPIChange;
 
                 // If the default slot's value does not equal the profile's default resolution, a
@@ -680,6 +698,15 @@ namespace OnboardMemoryManager.Models
             {
                 PopulateExtendedReportRates(_supported_wireless_report_rates, ReportRateWirelessItems);
             }
+
+            // The rows are rebuilt from the profile, so the old ones go first.
+            foreach (Controllers.Assignment item in Assignments.Concat(GShiftAssignments))
+            {
+                item.AssignmentActionListChanged -= onAssignmentActionListChanged;
+                item.PropertyChanged -= OnAssignmentChanged;
+            }
+            Assignments.Clear();
+            GShiftAssignments.Clear();
 
             if (_profile_data.HasComponent(ComponentId.button_group_0))
             {
@@ -1020,6 +1047,23 @@ namespace OnboardMemoryManager.Models
                 _analog_buttons.MasterMixChanged -= OnMasterMixChanged;
                 _analog_buttons.MasterMix = _profile_data.GetMasterMix();
                 _analog_buttons.MasterMixChanged += OnMasterMixChanged;
+
+                // Each change writes all four settings of its button back, so all four are read
+                // before any is set.
+                for (int i = 0; i < _analog_buttons.AnalogButtonsCollection.Count; i++)
+                {
+                    AnalogButton button = _analog_buttons.AnalogButtonsCollection[i];
+                    ulong index = (ulong)i;
+                    int actuation_point = _profile_data.GetActuationPoint(index);
+                    int rapid_trigger_sensitivity = _profile_data.GetRapidTriggerSensitivity(index);
+                    bool rapid_trigger_enabled = _profile_data.GetRapidTriggerEnable(index);
+                    int haptic_level = _profile_data.GetHapticLevel(index);
+                    button.ActuationPoint = actuation_point;
+                    button.RapidTriggerSensitivity = rapid_trigger_sensitivity;
+                    button.IsRapidTriggerEnabled = rapid_trigger_enabled;
+                    button.HapticLevel = haptic_level;
+                    button.Save();
+                }
             }
 
 
@@ -1045,6 +1089,16 @@ namespace OnboardMemoryManager.Models
                 {
                 }
             }
+
+            // base, as in the constructor, so the setter compares a new choice with the profile's.
+            base.LightingEffectID = LightingEffectID;
+            foreach (string name in new[] { "Title", "ReportRate", "ReportRateWired", "ReportRateWireless", "BunnyHoppingEnabled", "BunnyHoppingTimeout", "LightingEffectID", "SelectedColor", "IsColorVisible" })
+            {
+                OnPropertyChanged(name);
+            }
+
+            // A profile that was just loaded, reset or restored is unmodified.
+            Dirty = false;
         }
 
         void OnDPIChange(DPI dpi, PropertyChangedEventArgs e)
@@ -2156,12 +2210,16 @@ namespace OnboardMemoryManager.Models
             foreach (var dpi in DPIs)
             {
                 dpi.SavedValue = dpi.Value;
+                dpi.SavedYValue = dpi.YValue;
+                dpi.SavedLODValue = dpi.LODValue;
                 if (dpi.IsDefault)
                 {
                     SavedDefaultDPI = dpi;
                 }
                 
             }
+
+            _analog_buttons?.AnalogButtonsCollection.ToList().ForEach(button => button.Save());
 
             // update the original data object, since we are not going to be data modified anymore
             _original_profile_data = _profile_data.Clone();
@@ -2436,9 +2494,9 @@ namespace OnboardMemoryManager.Models
         {
             var button = sender as AnalogButton;
 
-            // KeyTravel comes from the live actuation broadcast and is not a profile setting. It
-            // must not be written or mark the profile dirty.
-            if (e.PropertyName == "KeyTravel")
+            // KeyTravel comes from the live actuation broadcast, and the saved values from the
+            // profile itself; neither is written or marks the profile dirty.
+            if (e.PropertyName == "KeyTravel" || e.PropertyName.StartsWith("Saved"))
                 return;
 
             // All four settings are rewritten on any other property change, so the profile always

@@ -47,6 +47,25 @@ namespace OnboardMemoryManager.Tests
             Assert.Equal(connected, device.ActiveConnectionType);
         }
 
+        [Fact]
+        public void SliderResetReadsWhatTheTargetHeldWhenSaved()
+        {
+            AnalogButtons pair = Pair();
+            pair.AnalogButtonsCollection.ToList().ForEach(button => button.Save());
+            var selection = new AnalogButtonSelection(pair, AnalogButtonTarget.Right);
+            var raised = new List<string>();
+            selection.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            selection.ActuationPoint = 30;
+            selection.IsRapidTriggerEnabled = true;
+            Assert.Equal(20, selection.SavedActuationPoint);
+            Assert.False(selection.SavedIsRapidTriggerEnabled);
+
+            selection.Target = AnalogButtonTarget.Left;
+            Assert.Equal(10, selection.SavedActuationPoint);
+            Assert.Contains(nameof(AnalogButtonSelection.SavedActuationPoint), raised);
+        }
+
         [Theory]
         [InlineData(AnalogButtonTarget.Left, 30, 20)]
         [InlineData(AnalogButtonTarget.Right, 10, 30)]
