@@ -651,7 +651,8 @@ namespace OnboardMemoryManager
 
                     Dispatcher.Invoke(() =>
                         {
-                        // A battery level of 0 hides the battery icon.
+                        // A battery level of 0 hides the battery icon and, as in
+                        // setDeviceConfigurationVisibility, the whole status row.
                         if (device.BatteryLevel == 0)
                             {
                             BatteryStatusControl.Visibility = Visibility.Collapsed;
@@ -660,6 +661,7 @@ namespace OnboardMemoryManager
                             {
                             BatteryStatusControl.Visibility = Visibility.Visible;
                             }
+                        DeviceStatusControl.Visibility = BatteryStatusControl.Visibility;
                         }
                                 );
                     }
@@ -1174,8 +1176,7 @@ namespace OnboardMemoryManager
             }
             else if (typeof(HIDReceiver).IsInstanceOfType(_selectedDevice))
             {
-                // Collapsing the configuration view also hides pairing, so showPairingControl must
-                // come after it.
+                // The pairing panel takes the place of the configuration view and its Pair link.
                 setDeviceConfigurationVisibility(Visibility.Collapsed);
 
                 showPairingControl();
@@ -1194,9 +1195,9 @@ namespace OnboardMemoryManager
         {
             IsDeviceConfigurationVisible = visibility == Visibility.Visible;
 
-            // Pairing visibility follows the configuration view here, so callers that want the
-            // pairing control shown must set it Visible after this call.
-            PairingControl.Visibility = visibility;
+            // The Pair link follows the configuration view; the pairing panel is shown and hidden
+            // by the callers that open and close it.
+            PairingLinkControl.Visibility = visibility;
             Restore_Btn.Visibility = visibility;
 
             if(_selectedDevice != null)
@@ -1237,8 +1238,7 @@ namespace OnboardMemoryManager
                     NoDevicesView.Visibility = Visibility.Collapsed;
             ProfileLoadingErrorView.Visibility = Visibility.Collapsed;
             DeviceLoadingView.Visibility = Visibility.Visible;
-            // Called last, so it also collapses the pairing control and hides the configuration
-            // view.
+            // Called last, so it also hides the configuration view and the Pair link.
             setDeviceConfigurationVisibility(Visibility.Collapsed);
         }
 

@@ -42,6 +42,12 @@ namespace OnboardMemoryManager.Components {
 		private void CodeTextBox_TextChanged(object sender, TextChangedEventArgs e) {
 			if (this.DataContext is HITSDialogViewModel viewModel) {
 				viewModel.HasText = CodeTextBox.Text.Length > 0;
+				// A rejected code stays marked only until it is edited. The edit was validated
+				// while the mark was still set, so it is validated and passed on again.
+				if (viewModel.ManualValidationError) {
+					viewModel.ManualValidationError = false;
+					CodeTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+				}
 			}
 		}
 

@@ -341,8 +341,8 @@ namespace OnboardMemoryManager.Components {
 		private void stopMouseButtonSpy() {
 			Dispatcher.Invoke(new Action(() => {
 				FindButtonPositionTextBlock.Text = Properties.Resources.Find_Button_Position.ToUpper();
-				SolidColorBrush mySolidColorBrush = (SolidColorBrush)Application.Current.Resources["ColorBrush.OnSurface"];
-				FindButtonPositionTextBlock.Foreground = mySolidColorBrush;
+				// Back to the button's own text colour, which reads on the button.
+				FindButtonPositionTextBlock.ClearValue(TextBlock.ForegroundProperty);
 			}));
 
 			Assignments_Control.MouseButtonSpyActive = false;

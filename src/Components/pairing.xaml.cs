@@ -260,21 +260,23 @@ namespace OnboardMemoryManager.Components
                 _hasInterfaceLock = true;
                 this.RaiseEvent(new RoutedEventArgs(MainWindow.OnInterfaceShouldLockEvent));
 
-                // The index is captured before the task starts. The unpair then targets the device
-                // that was paired at the time of the call, even if PairedDevice changes meanwhile.
+                // The index, the mouse and the receiver are taken here on the UI thread: the task
+                // can't read the dependency property, and _pairingReceiver is cleared below while
+                // the task runs. The unpair then targets the device that was paired at the time of
+                // the call, even if PairedDevice changes meanwhile.
                 HidppDeviceIndex index = PairedDevice.Index;
+                var mouse = PairedDevice as HIDMouse;
 
                 Task.Factory.StartNew(async () =>
                 {
                     try
                     {
-                        var mouse = this.PairedDevice as HIDMouse;
                         if (mouse != null)
                         {
                             await mouse.PrepareForDisconnect();
                         }
 
-                        await _pairingReceiver.Unpair(index);
+                        await receiver.Unpair(index);
                     }
                     catch (Exception emessage)
                     {

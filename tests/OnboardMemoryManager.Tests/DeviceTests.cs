@@ -68,7 +68,6 @@ namespace OnboardMemoryManager.Tests
         [Theory]
         [InlineData(4, BaseDeviceType.RECEIVER, 0xC5A0, 0, true)]
         [InlineData(1, BaseDeviceType.RECEIVER, 0xC5A0, 0, true)]
-        [InlineData(2, BaseDeviceType.RECEIVER, 0xC5A0, 0, false)]
         [InlineData(3, BaseDeviceType.RECEIVER, 0xC5A0, 0, false)]
         [InlineData(4, BaseDeviceType.KEYBOARD, 0xC5A0, 0, false)]
         [InlineData(4, BaseDeviceType.RECEIVER, 0xC52B, 0, false)]

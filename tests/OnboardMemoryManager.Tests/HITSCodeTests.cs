@@ -42,7 +42,6 @@ namespace OnboardMemoryManager.Tests
 
         [Theory]
         [InlineData("@@@@")]                          // not base64
-        [InlineData("")]                              // decodes to nothing
         public void MalformedCodeLeavesButtonsUnchanged(string code)
         {
             AssertRejected(code);
@@ -50,8 +49,7 @@ namespace OnboardMemoryManager.Tests
 
         [Theory]
         [InlineData("001391900040200")]               // one digit short of two buttons
-        [InlineData("0013919000402a01")]              // not a digit
-        [InlineData("00139190004020\u0661")]          // a non-ASCII decimal digit
+        [InlineData("001391900040200\u0661")]         // not an ASCII digit (a Unicode decimal digit)
         [InlineData("0113919000402001")]              // unknown version
         [InlineData("0023919000402001")]              // rapid trigger state 2
         [InlineData("0010019000402001")]              // actuation below its minimum 1

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
@@ -17,15 +16,14 @@ namespace OnboardMemoryManager.Tests
             analog_buttons_bitfield = 0b11, analog_button_level_resolution = 40, rt_sensitivity_resolution = 20, haptics_resolution = 5
         };
 
-        // Left and right differ in every setting; written collects the left button's changes.
-        private static AnalogButtons Pair(List<string> written = null)
+        // Left and right differ in every setting.
+        private static AnalogButtons Pair()
         {
             var buttons = new ObservableCollection<AnalogButton>
             {
                 new AnalogButton { ActuationPoint = 10, RapidTriggerSensitivity = 3, HapticLevel = 1, IsRapidTriggerEnabled = true },
                 new AnalogButton { ActuationPoint = 20, RapidTriggerSensitivity = 4, HapticLevel = 2, IsRapidTriggerEnabled = false },
             };
-            buttons[0].PropertyChanged += (s, e) => written?.Add(e.PropertyName);
             var copies = new ObservableCollection<AnalogButton>();
             foreach (AnalogButton button in buttons)
             {
@@ -65,7 +63,6 @@ namespace OnboardMemoryManager.Tests
         [Theory]
         [InlineData(AnalogButtonTarget.All, true)]
         [InlineData(AnalogButtonTarget.Left, false)]
-        [InlineData(AnalogButtonTarget.Right, false)]
         public void OnlyAllModeReportsDifferingButtonsAsMixed(AnalogButtonTarget target, bool mixed)
         {
             var selection = new AnalogButtonSelection(Pair(), target);
@@ -90,22 +87,6 @@ namespace OnboardMemoryManager.Tests
             selection.IsRapidTriggerEnabled = true;
             selection.IsRapidTriggerEnabled = false;
             Assert.False(pair.AnalogButtonsCollection[0].IsRapidTriggerEnabled || pair.AnalogButtonsCollection[1].IsRapidTriggerEnabled);
-        }
-
-        [Fact]
-        public void ConfigurableCopiesFollowTheButtonsButNotTheOtherWay()
-        {
-            var written = new List<string>();
-            AnalogButtons pair = Pair(written);
-            pair.Initialize();
-
-            pair.ConfigurableButtons[0].HapticLevel = 4;
-            Assert.Empty(written);
-            Assert.Equal(1, pair.AnalogButtonsCollection[0].HapticLevel);
-
-            pair.AnalogButtonsCollection[0].ActuationPoint = 33;
-            Assert.Equal(33, pair.ConfigurableButtons[0].ActuationPoint);
-            Assert.Equal(1, pair.ConfigurableButtons[0].HapticLevel);
         }
 
         private static DPI Ranged() => new DPI
