@@ -11,7 +11,6 @@ namespace logi.hidppio
 
     public enum DeviceTransportType
     {
-        UNKNOWN,
         USB,
         BLUETOOTH,
         BLE,
@@ -23,7 +22,6 @@ namespace logi.hidppio
     public enum HidppProtocolType
     {
         HIDPP_PROTO_NONE,
-        HIDPP_PROTO_LEGACY,
         HIDPP_PROTO_LIGHTSPEED_1,
         HIDPP_PROTO_LIGHTSPEED_2,
         HIDPP_PROTO_LIGHTSPEED_2_CA,

@@ -20,11 +20,6 @@ namespace logi.hidppio
             p[offset + 2] = color.B;
         }
 
-        internal static int GetWord(byte[] p, int offset)
-        {
-            return (p[offset] << 8) | p[offset + 1];
-        }
-
         internal static void SetWord(byte[] p, int offset, int value)
         {
             p[offset] = (byte)(value >> 8);

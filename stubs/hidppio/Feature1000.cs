@@ -9,7 +9,6 @@ namespace logi.hidppio
         {
             DISCHARGING,
             RECHARGING,
-            CHARGE_COMPLETE,
         }
 
         public class BatteryLevelStatus

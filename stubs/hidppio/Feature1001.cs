@@ -23,7 +23,7 @@ namespace logi.hidppio
             internal BatteryInfo Copy() => (BatteryInfo)MemberwiseClone();
         }
 
-        private BatteryInfo _info;
+        private readonly BatteryInfo _info;
 
         public event Action<BatteryInfo> BatteryInfoBroadcast;
 
@@ -34,20 +34,7 @@ namespace logi.hidppio
 
         public BatteryInfo GetBatteryInfo()
         {
-            lock (Sync)
-                return _info.Copy();
-        }
-
-        /// <summary>Simulates a change of the battery; the device broadcasts it.</summary>
-        public void SetBatteryInfo(BatteryInfo info)
-        {
-            BatteryInfo broadcast;
-            lock (Sync)
-            {
-                _info = info.Copy();
-                broadcast = _info.Copy();
-            }
-            BatteryInfoBroadcast?.Invoke(broadcast);
+            return _info.Copy();
         }
     }
 }

@@ -8,7 +8,6 @@ namespace logi.hidppio
         public enum BATTERY_WORKFLOW
         {
             DISCHARGING,
-            CHARGING,
             CHARGING_COMPLETE,
         }
 

@@ -42,7 +42,6 @@ namespace logi.hidppio
             public enum COLOR_ANIMATION : byte
             {
                 OFF = 0,
-                ON = 1,
             }
 
             public EffectDataFixed()
@@ -63,7 +62,6 @@ namespace logi.hidppio
 
             public COLOR_ANIMATION color_animation
             {
-                get => (COLOR_ANIMATION)parameters[3];
                 set => parameters[3] = (byte)value;
             }
         }
@@ -88,13 +86,11 @@ namespace logi.hidppio
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 3);
                 set => EffectBytes.SetWord(parameters, 3, value);
             }
 
             public int intensity
             {
-                get => parameters[5];
                 set => parameters[5] = (byte)value;
             }
         }
@@ -108,13 +104,11 @@ namespace logi.hidppio
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 0);
                 set => EffectBytes.SetWord(parameters, 0, value);
             }
 
             public int intensity
             {
-                get => parameters[2];
                 set => parameters[2] = (byte)value;
             }
         }
@@ -123,9 +117,7 @@ namespace logi.hidppio
         {
             public enum ANIMATION : byte
             {
-                HORIZONTAL = 0,
                 CLOCKWISE = 1,
-                COUNTER_CLOCKWISE = 2,
             }
 
             public EffectDataColorWave()
@@ -135,31 +127,26 @@ namespace logi.hidppio
 
             public Color start_color
             {
-                get => EffectBytes.GetColor(parameters, 0);
                 set => EffectBytes.SetColor(parameters, 0, value);
             }
 
             public Color stop_color
             {
-                get => EffectBytes.GetColor(parameters, 3);
                 set => EffectBytes.SetColor(parameters, 3, value);
             }
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 6);
                 set => EffectBytes.SetWord(parameters, 6, value);
             }
 
             public ANIMATION animation
             {
-                get => (ANIMATION)parameters[8];
                 set => parameters[8] = (byte)value;
             }
 
             public int intensity
             {
-                get => parameters[9];
                 set => parameters[9] = (byte)value;
             }
         }

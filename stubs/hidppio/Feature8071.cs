@@ -61,7 +61,6 @@ namespace logi.hidppio
             public enum COLOR_ANIMATION : byte
             {
                 OFF = 0,
-                ON = 1,
             }
 
             public EffectDataFixed()
@@ -82,7 +81,6 @@ namespace logi.hidppio
 
             public COLOR_ANIMATION color_animation
             {
-                get => (COLOR_ANIMATION)parameters[3];
                 set => parameters[3] = (byte)value;
             }
         }
@@ -107,13 +105,11 @@ namespace logi.hidppio
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 3);
                 set => EffectBytes.SetWord(parameters, 3, value);
             }
 
             public int intensity
             {
-                get => parameters[5];
                 set => parameters[5] = (byte)value;
             }
         }
@@ -127,13 +123,11 @@ namespace logi.hidppio
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 0);
                 set => EffectBytes.SetWord(parameters, 0, value);
             }
 
             public int intensity
             {
-                get => parameters[2];
                 set => parameters[2] = (byte)value;
             }
         }
@@ -142,9 +136,7 @@ namespace logi.hidppio
         {
             public enum ANIMATION : byte
             {
-                HORIZONTAL = 0,
                 CLOCKWISE = 1,
-                COUNTER_CLOCKWISE = 2,
             }
 
             public EffectDataColorWave()
@@ -154,31 +146,26 @@ namespace logi.hidppio
 
             public Color start_color
             {
-                get => EffectBytes.GetColor(parameters, 0);
                 set => EffectBytes.SetColor(parameters, 0, value);
             }
 
             public Color stop_color
             {
-                get => EffectBytes.GetColor(parameters, 3);
                 set => EffectBytes.SetColor(parameters, 3, value);
             }
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 6);
                 set => EffectBytes.SetWord(parameters, 6, value);
             }
 
             public ANIMATION animation
             {
-                get => (ANIMATION)parameters[8];
                 set => parameters[8] = (byte)value;
             }
 
             public int intensity
             {
-                get => parameters[9];
                 set => parameters[9] = (byte)value;
             }
         }
@@ -187,9 +174,7 @@ namespace logi.hidppio
         {
             public enum ANIMATION : byte
             {
-                HORIZONTAL = 0,
                 CLOCKWISE = 1,
-                COUNTER_CLOCKWISE = 2,
             }
 
             public EffectDataColorWaveConfigurable()
@@ -199,25 +184,21 @@ namespace logi.hidppio
 
             public int saturation
             {
-                get => parameters[0];
                 set => parameters[0] = (byte)value;
             }
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 1);
                 set => EffectBytes.SetWord(parameters, 1, value);
             }
 
             public int intensity
             {
-                get => parameters[3];
                 set => parameters[3] = (byte)value;
             }
 
             public ANIMATION animation
             {
-                get => (ANIMATION)parameters[4];
                 set => parameters[4] = (byte)value;
             }
         }
@@ -231,19 +212,16 @@ namespace logi.hidppio
 
             public int saturation
             {
-                get => parameters[0];
                 set => parameters[0] = (byte)value;
             }
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 1);
                 set => EffectBytes.SetWord(parameters, 1, value);
             }
 
             public int intensity
             {
-                get => parameters[3];
                 set => parameters[3] = (byte)value;
             }
         }
@@ -257,13 +235,11 @@ namespace logi.hidppio
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 0);
                 set => EffectBytes.SetWord(parameters, 0, value);
             }
 
             public int intensity
             {
-                get => parameters[2];
                 set => parameters[2] = (byte)value;
             }
         }
@@ -277,13 +253,11 @@ namespace logi.hidppio
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 0);
                 set => EffectBytes.SetWord(parameters, 0, value);
             }
 
             public int intensity
             {
-                get => parameters[2];
                 set => parameters[2] = (byte)value;
             }
         }
@@ -297,25 +271,21 @@ namespace logi.hidppio
 
             public Color first_choice_color
             {
-                get => EffectBytes.GetColor(parameters, 0);
                 set => EffectBytes.SetColor(parameters, 0, value);
             }
 
             public Color second_choice_color
             {
-                get => EffectBytes.GetColor(parameters, 3);
                 set => EffectBytes.SetColor(parameters, 3, value);
             }
 
             public int period
             {
-                get => EffectBytes.GetWord(parameters, 6);
                 set => EffectBytes.SetWord(parameters, 6, value);
             }
 
             public int intensity
             {
-                get => parameters[8];
                 set => parameters[8] = (byte)value;
             }
         }

@@ -1,7 +1,6 @@
 // Stand-in for the device maker's HID++ library: simulated feature 0x80E0, the wheel's jump-timing state.
 namespace logi.hidppio
 {
-    /// <summary>GetState answers with the error set in Failure, when one is set.</summary>
     public class Feature80E0 : HIDDeviceFeature
     {
         public enum WheelStatus
@@ -15,7 +14,7 @@ namespace logi.hidppio
             public WheelStatus wheel_status;
         }
 
-        private WheelStatus _wheel_status;
+        private readonly WheelStatus _wheel_status;
 
         public Feature80E0(WheelStatus wheelStatus) : base(0x80E0)
         {
@@ -24,16 +23,7 @@ namespace logi.hidppio
 
         public State GetState()
         {
-            ThrowIfFailing();
-            lock (Sync)
-                return new State { wheel_status = _wheel_status };
-        }
-
-        /// <summary>Simulates the host taking the wheel, or handing it back.</summary>
-        public void SetWheelStatus(WheelStatus wheelStatus)
-        {
-            lock (Sync)
-                _wheel_status = wheelStatus;
+            return new State { wheel_status = _wheel_status };
         }
     }
 }

@@ -14,8 +14,7 @@ namespace logi.hidppio
     /// Onboard memory held as sectors of bytes, each ending in a CRC-16. Sector 0 is the profile
     /// directory, sectors 1 to sector_count - 1 hold user profiles, and the read-only built-in
     /// profiles are at 0x100 + n (n = 1..profile_count_oob). A profile sector starts with a format
-    /// marker; a sector never written is blank and reads as null. WriteProfileData and
-    /// WriteProfileDirectory answer with the error set in Failure, when one is set.
+    /// marker; a sector never written is blank and reads as null.
     /// </summary>
     public class Feature8100 : HIDDeviceFeature
     {
@@ -81,10 +80,13 @@ namespace logi.hidppio
             {
             }
 
-            /// <summary>The macro of a button-group slot (0 = stage DPI, 1 = shift, 2 = profile DPI).</summary>
+            /// <summary>
+            /// The macro of a button-group slot (0 = stage DPI, 1 = shift, 2 = profile DPI): the
+            /// button-table entry of the same number.
+            /// </summary>
             public OnboardMacro(ButtonGroup group, int slot)
             {
-                CopyFrom(group.macros[slot]);
+                CopyFrom(group.profile.GetButtonFunctions(slot));
             }
 
             internal OnboardMacro Clone()
@@ -162,11 +164,6 @@ namespace logi.hidppio
                 return !(a == b);
             }
 
-            public override bool Equals(object obj)
-            {
-                return this == obj as OnboardMacro;
-            }
-
             public override int GetHashCode()
             {
                 unchecked
@@ -236,21 +233,6 @@ namespace logi.hidppio
             {
                 return !(a == b);
             }
-
-            public override bool Equals(object obj)
-            {
-                return this == obj as OnboardProfileDirectoryEntry;
-            }
-
-            public override int GetHashCode()
-            {
-                return sector * 2 + (enabled ? 1 : 0);
-            }
-
-            public override string ToString()
-            {
-                return $"sector 0x{sector:X4} {(enabled ? "enabled" : "disabled")}";
-            }
         }
 
         /// <summary>The directory read from sector 0: its entries in order.</summary>
@@ -282,9 +264,9 @@ namespace logi.hidppio
         /// <summary>
         /// The default simulated memory: 5 directory slots, sectors 1..15, 3 user profiles in
         /// sectors 1-3 (enabled, in that order), 1 built-in profile at 0x101, onboard mode with
-        /// sector 1 active.
+        /// sector 1 active. Its profiles hold the given lighting zones.
         /// </summary>
-        public Feature8100() : this(5, 16, 1, 3)
+        public Feature8100(params ComponentId[] lightingZones) : this(5, 16, 1, 3, lightingZones)
         {
         }
 
@@ -293,16 +275,16 @@ namespace logi.hidppio
         /// listed, enabled, in the directory; other user sectors are blank. With userProfiles 0 the
         /// directory is blank too. Sector 1 is active when it holds a profile.
         /// </summary>
-        public Feature8100(int profileCount, int sectorCount, int builtInCount, int userProfiles) : base(0x8100)
+        public Feature8100(int profileCount, int sectorCount, int builtInCount, int userProfiles, ComponentId[] lightingZones) : base(0x8100)
         {
             _profile_count = profileCount;
             _sector_count = sectorCount;
             _profile_count_oob = builtInCount;
 
-            _default_profile = Encode(BuildProfile(0, "PROFILE_NAME_DEFAULT"));
+            _default_profile = Encode(BuildProfile(0, "PROFILE_NAME_DEFAULT", lightingZones));
             for (int n = 1; n <= builtInCount; n++)
             {
-                _sectors[BuiltInBase + n] = Encode(BuildProfile(n - 1, "PROFILE_NAME_DEFAULT"));
+                _sectors[BuiltInBase + n] = Encode(BuildProfile(n - 1, "PROFILE_NAME_DEFAULT", lightingZones));
             }
 
             if (userProfiles > 0)
@@ -310,7 +292,7 @@ namespace logi.hidppio
                 List<OnboardProfileDirectoryEntry> directory = new List<OnboardProfileDirectoryEntry>();
                 for (int sector = 1; sector <= userProfiles; sector++)
                 {
-                    _sectors[sector] = Encode(BuildProfile(sector - 1, $"Profile {sector}"));
+                    _sectors[sector] = Encode(BuildProfile(sector - 1, $"Profile {sector}", lightingZones));
                     directory.Add(new OnboardProfileDirectoryEntry { sector = sector, enabled = true });
                 }
                 _sectors[0] = EncodeDirectory(directory);
@@ -319,50 +301,19 @@ namespace logi.hidppio
             }
         }
 
-        /// <summary>False makes GetOnboardProfilesInfo answer null, as for a device without onboard memory.</summary>
-        public bool HasOnboardMemory { get; set; } = true;
-
-        public bool HostModeOverrideEnabled { get; set; } = true;
+        public bool HostModeOverrideEnabled { get; } = true;
 
         /// <summary>Profiles carry the extended button-assignment components.</summary>
-        public bool ExtendedAssignments { get; set; } = true;
-
-        /// <summary>Spoils the CRC of a sector, so that reading it fails with "CRC Checksum Failed".</summary>
-        public void CorruptSector(int sector)
-        {
-            lock (Sync)
-            {
-                byte[] data = _sectors[sector];
-                data[data.Length - 1] ^= 0xFF;
-            }
-        }
-
-        /// <summary>Rewrites the format marker of a sector (with a valid CRC).</summary>
-        public void SetFormatMarker(int sector, byte marker)
-        {
-            lock (Sync)
-            {
-                byte[] data = _sectors[sector];
-                data[0] = marker;
-                Seal(data);
-            }
-        }
+        public bool ExtendedAssignments { get; } = true;
 
         public Task<OnboardProfilesInfo> GetOnboardProfilesInfo()
         {
-            lock (Sync)
+            return Task.FromResult(new OnboardProfilesInfo
             {
-                if (!HasOnboardMemory)
-                {
-                    return Task.FromResult<OnboardProfilesInfo>(null);
-                }
-                return Task.FromResult(new OnboardProfilesInfo
-                {
-                    profile_count = _profile_count,
-                    profile_count_oob = _profile_count_oob,
-                    sector_count = _sector_count,
-                });
-            }
+                profile_count = _profile_count,
+                profile_count_oob = _profile_count_oob,
+                sector_count = _sector_count,
+            });
         }
 
         public Task<OnboardProfileDirectory> ReadProfileDirectory()
@@ -488,10 +439,7 @@ namespace logi.hidppio
 
         public Task<bool> IsHostModeOverrideEnabled()
         {
-            lock (Sync)
-            {
-                return Task.FromResult(HostModeOverrideEnabled);
-            }
+            return Task.FromResult(HostModeOverrideEnabled);
         }
 
         private bool IsUserSector(int sector)
@@ -506,7 +454,6 @@ namespace logi.hidppio
 
         private void CheckWrite(int sector)
         {
-            ThrowIfFailing();
             if (sector != 0 && !IsUserSector(sector))
             {
                 throw new ResponseError($"Sector 0x{sector:X4} is not writable", 0x02, $"write sector 0x{sector:X4}");
@@ -607,7 +554,7 @@ namespace logi.hidppio
         /// <summary>
         /// The factory contents of a profile; variant picks its default DPI slot and its color.
         /// </summary>
-        private static OnboardProfile BuildProfile(int variant, string name)
+        private static OnboardProfile BuildProfile(int variant, string name, ComponentId[] lightingZones)
         {
             Color[] colors = { Color.FromArgb(0, 180, 255), Color.FromArgb(255, 64, 0), Color.FromArgb(120, 255, 60) };
             Color color = colors[variant % colors.Length];
@@ -632,28 +579,13 @@ namespace logi.hidppio
             dpi.default_dpi_index = 1 + variant % 3;
             profile.SetDpiInfo(dpis[dpi.default_dpi_index]);
 
-            // Buttons 0-4 click, 5 cycles DPI, 6 is DPI shift, 7 cycles profiles, 8 does nothing;
-            // the shift layer clicks on 0-4 only.
-            int[] clicks = { 1, 2, 4, 8, 16 };
-            for (int i = 0; i < clicks.Length; i++)
-            {
-                OnboardMacro click = new OnboardMacro { button_behavior = BUTTON_BEHAVIOR.REMAPPING, remapping_opcode = REMAPPING_OPCODES.GENERIC_MOUSE_BUTTON, mouse_button = clicks[i] };
-                profile.SetButtonFunctions(i, click);
-                profile.SetGShiftFunction(i, click);
-            }
-            profile.SetButtonFunctions(5, new OnboardMacro { function_opcode = FUNCTION_OPCODES.CYCLE_DPIS });
-            profile.SetButtonFunctions(6, new OnboardMacro { function_opcode = FUNCTION_OPCODES.DPI_SHIFT });
-            profile.SetButtonFunctions(7, new OnboardMacro { function_opcode = FUNCTION_OPCODES.CYCLE_PROFILES });
-            profile.SetButtonFunctions(8, new OnboardMacro());
-            for (int i = 5; i <= 8; i++)
-            {
-                profile.SetGShiftFunction(i, new OnboardMacro());
-            }
-
+            // Buttons 0-2 are the button group's slots: 0 cycles DPI, 1 is DPI shift, 2 cycles
+            // profiles. The nine extended buttons follow: 3-7 click, 8 and 9 tilt, 10 and 11 do
+            // nothing. The shift layer clicks on 3-7 only.
             profile.SetComponent((int)ComponentId.button_group_0, true);
             profile.SetButtonGroupSlot(0, ModePercentage.MODE, new OnboardMacro { function_opcode = FUNCTION_OPCODES.CYCLE_DPIS });
             profile.SetButtonGroupSlot(1, ModePercentage.MODE, new OnboardMacro { function_opcode = FUNCTION_OPCODES.DPI_SHIFT });
-            profile.SetButtonGroupSlot(2, ModePercentage.NONE, new OnboardMacro());
+            profile.SetButtonGroupSlot(2, ModePercentage.MODE, new OnboardMacro { function_opcode = FUNCTION_OPCODES.CYCLE_PROFILES });
             for (int block = (int)ComponentId.xml_extended_button_assignments_2_0; block <= (int)ComponentId.xml_extended_button_assignments_4_3; block += 0x0100)
             {
                 for (int slot = 1; slot <= 3; slot++)
@@ -661,9 +593,23 @@ namespace logi.hidppio
                     profile.SetComponent(block + slot, true);
                 }
             }
+            for (int i = 0; i < 12; i++)
+            {
+                profile.SetGShiftFunction(i, new OnboardMacro());
+            }
+            int[] clicks = { 1, 2, 4, 8, 16 };
+            for (int i = 0; i < clicks.Length; i++)
+            {
+                OnboardMacro click = new OnboardMacro { button_behavior = BUTTON_BEHAVIOR.REMAPPING, remapping_opcode = REMAPPING_OPCODES.GENERIC_MOUSE_BUTTON, mouse_button = clicks[i] };
+                profile.SetButtonFunctions(3 + i, click);
+                profile.SetGShiftFunction(3 + i, click);
+            }
+            profile.SetButtonFunctions(8, new OnboardMacro { function_opcode = FUNCTION_OPCODES.TILT_LEFT });
+            profile.SetButtonFunctions(9, new OnboardMacro { function_opcode = FUNCTION_OPCODES.TILT_RIGHT });
+            profile.SetButtonFunctions(10, new OnboardMacro());
+            profile.SetButtonFunctions(11, new OnboardMacro());
 
-            foreach (ComponentId zone in new[] { ComponentId.logo, ComponentId.side, ComponentId.logo_power_save, ComponentId.side_power_save,
-                ComponentId.cluster_0_active, ComponentId.cluster_1_active, ComponentId.cluster_0_passive, ComponentId.cluster_1_passive, ComponentId.lighting_flag })
+            foreach (ComponentId zone in lightingZones)
             {
                 profile.SetComponent((int)zone, true);
             }

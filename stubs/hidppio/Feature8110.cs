@@ -6,8 +6,6 @@ namespace logi.hidppio
 {
     public class Feature8110 : HIDDeviceFeature
     {
-        private bool _spying;
-
         /// <summary>The 1-based button released while the spy is on.</summary>
         public event Action<int> OnMouseButtonUp;
 
@@ -15,30 +13,15 @@ namespace logi.hidppio
         {
         }
 
+        /// <summary>Nothing presses the simulated buttons, so the spy reports none.</summary>
         public Task StartSpy()
         {
-            lock (Sync)
-                _spying = true;
             return Task.CompletedTask;
         }
 
         public Task StopSpy()
         {
-            lock (Sync)
-                _spying = false;
             return Task.CompletedTask;
-        }
-
-        private bool IsSpying
-        {
-            get { lock (Sync) return _spying; }
-        }
-
-        /// <summary>Simulates releasing a button (1-based); reported while the spy is on.</summary>
-        public void ReleaseButton(int button)
-        {
-            if (IsSpying)
-                OnMouseButtonUp?.Invoke(button);
         }
     }
 }

@@ -57,9 +57,6 @@ namespace logi.hidppio
         /// <summary>The receiver a paired device is reached through; null for direct devices.</summary>
         public HidppDevice Parent { get; internal set; }
 
-        /// <summary>Set when the device's loss is expected (it is about to be unpaired).</summary>
-        public bool IsDisconnecting { get; private set; }
-
         /// <summary>The provider that announced the handle.</summary>
         internal HidppDeviceProvider Provider { get; set; }
 
@@ -101,9 +98,9 @@ namespace logi.hidppio
             return Task.FromResult(_features.Any(f => f.FeatureId == featureId));
         }
 
+        /// <summary>Tells the device its loss is expected (it is about to be unpaired); the simulation loses it only when unpaired.</summary>
         public void SetDisconnecting(bool disconnecting)
         {
-            IsDisconnecting = disconnecting;
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace logi.hidppio.onboard_profiles
         private uint _default_resolution;
         private readonly SortedDictionary<int, Feature8100.OnboardMacro> _buttons = new SortedDictionary<int, Feature8100.OnboardMacro>();
         private readonly SortedDictionary<int, Feature8100.OnboardMacro> _gshift = new SortedDictionary<int, Feature8100.OnboardMacro>();
-        private ButtonGroup _button_group = new ButtonGroup();
+        private readonly ButtonGroup _button_group;
         private readonly SortedSet<int> _components = new SortedSet<int>();
         // Effect id and parameter bytes per lighting component, in the form of 8070 (logo, side)
         // or 8071 (the others).
@@ -43,6 +43,7 @@ namespace logi.hidppio.onboard_profiles
 
         internal OnboardProfile()
         {
+            _button_group = new ButtonGroup(this);
         }
 
         public OnboardProfile Clone()
@@ -97,12 +98,6 @@ namespace logi.hidppio.onboard_profiles
         public uint GetPropertyValue(ProfileProperty property)
         {
             return _properties[property];
-        }
-
-        /// <summary>Stores a property value (for building simulated profiles).</summary>
-        public void SetPropertyValue(ProfileProperty property, uint value)
-        {
-            _properties[property] = value;
         }
 
         public string GetProfileName()
@@ -173,10 +168,11 @@ namespace logi.hidppio.onboard_profiles
             return _button_group;
         }
 
-        /// <summary>Sets a button-group slot (for building simulated profiles).</summary>
+        /// <summary>Sets a button-group slot's type and its button-table entry (for building simulated profiles).</summary>
         public void SetButtonGroupSlot(int slot, ModePercentage type, Feature8100.OnboardMacro macro)
         {
-            _button_group.Set(slot, type, macro);
+            _button_group.types[slot] = type;
+            SetButtonFunctions(slot, macro);
         }
 
         /// <summary>The button's macro; a button never written reads as no action.</summary>
@@ -455,7 +451,7 @@ namespace logi.hidppio.onboard_profiles
             p._default_resolution = r.ReadUInt32();
             ReadMacros(r, p._buttons);
             ReadMacros(r, p._gshift);
-            p._button_group = ButtonGroup.Read(r);
+            p._button_group.Read(r);
             for (int i = r.ReadInt32(); i > 0; i--)
             {
                 p._components.Add(r.ReadInt32());
