@@ -464,6 +464,15 @@ namespace OnboardMemoryManager.Controllers
     }
 
     /// <summary>
+    /// The row of profile that stands for a's button. Rows are found by their button index, which
+    /// for the button group's rows is not their position.
+    /// </summary>
+    private static Assignment RowFor(HIDProfile profile, HIDAssignment a)
+    {
+      return (a.isGshift ? profile.GShiftAssignments : profile.Assignments).First(row => (row.Model as HIDAssignment).Index == a.Index);
+    }
+
+    /// <summary>
     /// The warning is set when, for this button index on the same G-shift side, at least one
     /// enabled profile has a profile-cycling function and at least one has anything else. For
     /// example, with three enabled profiles where button 4 cycles in two and types a key in one,
@@ -495,7 +504,7 @@ namespace OnboardMemoryManager.Controllers
       // Go through all enabled profiles and get this assignment from them
       IEnumerable<Assignment> assignments = d.Profiles.OfType<HIDProfile>()
         .Where(profile => profile.Enabled)
-        .Select(profile => c.isGshift ? profile.GShiftAssignments[c.Index] : profile.Assignments[c.Index]);
+        .Select(profile => RowFor(profile, c));
 
       // Then get the model, isn't there a better way for this? :(
       IEnumerable<HIDAssignment> hidAssignments = assignments.Select(a => a.Model).OfType<HIDAssignment>();
@@ -584,7 +593,7 @@ namespace OnboardMemoryManager.Controllers
           continue;
         }
 
-        HIDAssignment aa = (a.isGshift ? profile.GShiftAssignments[a.Index] : profile.Assignments[a.Index]).Model as HIDAssignment;
+        HIDAssignment aa = RowFor(profile, a).Model as HIDAssignment;
 
         if (aa != null)
         {
@@ -629,7 +638,7 @@ namespace OnboardMemoryManager.Controllers
           continue;
         }
 
-        HIDAssignment aa = (a.isGshift ? profile.GShiftAssignments[a.Index] : profile.Assignments[a.Index]).Model as HIDAssignment;
+        HIDAssignment aa = RowFor(profile, a).Model as HIDAssignment;
 
         if (aa != null)
         {
