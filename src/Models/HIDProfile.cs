@@ -151,7 +151,6 @@ namespace OnboardMemoryManager.Models
                 _supported_wired_report_rates = await _f8061.GetChangeReportRateSupportedWired();
                 if (HasExtendedWiredReportRate)
                 {
-                    _supported_wired_report_rates = await _f8061.GetChangeReportRateSupportedWired();
                     PopulateExtendedReportRates(_supported_wired_report_rates, ReportRateWiredItems);
                 }
                 
