@@ -468,6 +468,12 @@ namespace OnboardMemoryManager
             }
             else
             {
+                // The pairing panel closes with the receiver it pairs to.
+                if (e.OldItems != null && e.OldItems.Contains(PairingControl.Receiver))
+                {
+                    PairingControl.Visibility = Visibility.Collapsed;
+                }
+
                 // if our last device is removed, try to choose a mouse, else let the last be set
                 DevicesController controller = (Application.Current as App).DevicesControllerInstance;
 

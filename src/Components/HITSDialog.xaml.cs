@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 using OnboardMemoryManager.ViewModels;
 
 namespace OnboardMemoryManager.Components {
@@ -43,10 +44,11 @@ namespace OnboardMemoryManager.Components {
 			if (this.DataContext is HITSDialogViewModel viewModel) {
 				viewModel.HasText = CodeTextBox.Text.Length > 0;
 				// A rejected code stays marked only until it is edited. The edit was validated
-				// while the mark was still set, so it is validated and passed on again.
+				// while the mark was still set, so it is validated and passed on again once the
+				// queued change has cleared the rule's wrapper.
 				if (viewModel.ManualValidationError) {
 					viewModel.ManualValidationError = false;
-					CodeTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+					Dispatcher.InvokeAsync(() => CodeTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource(), DispatcherPriority.DataBind);
 				}
 			}
 		}

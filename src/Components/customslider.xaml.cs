@@ -28,9 +28,6 @@ namespace OnboardMemoryManager.Components
         public static readonly DependencyProperty ResetValueProperty =
             DependencyProperty.Register("ResetValue", typeof(double), typeof(AdvancedSlider), new PropertyMetadata((double)0));
 
-        public static readonly DependencyProperty ResetToggleableStateProperty =
-            DependencyProperty.Register("ResetToggleableState", typeof(bool), typeof(AdvancedSlider), new PropertyMetadata(true));
-
         public static readonly DependencyProperty HasToggleableStateProperty =
             DependencyProperty.Register("HasToggleableState", typeof(bool), typeof(AdvancedSlider), new PropertyMetadata(true));
 
@@ -193,11 +190,11 @@ namespace OnboardMemoryManager.Components
         private void OnResetButtonClick(object sender, RoutedEventArgs e)
         {
             Value = ResetValue;
-            // Reset returns the toggle to ResetToggleableState only for sliders that have one;
-            // ToggleableState is left untouched otherwise.
+            // Reset turns the toggle back on only for sliders that have one; ToggleableState is
+            // left untouched otherwise.
             if (HasToggleableState)
             {
-                ToggleableState = ResetToggleableState;
+                ToggleableState = true;
             }
         }
 
@@ -220,11 +217,6 @@ namespace OnboardMemoryManager.Components
         {
             get { return (double)GetValue(ResetValueProperty); }
             set { SetValue(ResetValueProperty, value); }
-        }
-        public bool ResetToggleableState
-        {
-            get { return (bool)GetValue(ResetToggleableStateProperty); }
-            set { SetValue(ResetToggleableStateProperty, value); }
         }
         public bool HasToggleableState
         {

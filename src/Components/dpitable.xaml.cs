@@ -382,6 +382,9 @@ namespace OnboardMemoryManager.Components
             // Linking copies X into Y so both axes start equal.
             if (DPIModel.IsLinked)
                 DPIModel.YValue = DPIModel.Value;
+
+            if (_profileModel is HIDProfile profileModel)
+                profileModel.Dirty = true;
         }
 
         private void OnResetDPIItemClick(Object sender, RoutedEventArgs e)

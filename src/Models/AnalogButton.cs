@@ -220,8 +220,6 @@ namespace OnboardMemoryManager.Models
 
         public int SavedHapticLevel => RepresentativeButton?.SavedHapticLevel ?? 0;
 
-        public bool SavedIsRapidTriggerEnabled => RepresentativeButton?.SavedIsRapidTriggerEnabled ?? false;
-
         public double KeyTravel
         {
             get
@@ -293,7 +291,6 @@ namespace OnboardMemoryManager.Models
             nameof(SavedActuationPoint),
             nameof(SavedRapidTriggerSensitivity),
             nameof(SavedHapticLevel),
-            nameof(SavedIsRapidTriggerEnabled),
         };
 
         private static readonly string[] s_mixedProperties =
@@ -534,8 +531,6 @@ namespace OnboardMemoryManager.Models
 
         public int SavedHapticLevel { get; private set; }
 
-        public bool SavedIsRapidTriggerEnabled { get; private set; }
-
         /// <summary>
         /// Takes the current values as the saved ones.
         /// </summary>
@@ -544,11 +539,9 @@ namespace OnboardMemoryManager.Models
             SavedActuationPoint = ActuationPoint;
             SavedRapidTriggerSensitivity = RapidTriggerSensitivity;
             SavedHapticLevel = HapticLevel;
-            SavedIsRapidTriggerEnabled = IsRapidTriggerEnabled;
             OnPropertyChanged(nameof(SavedActuationPoint));
             OnPropertyChanged(nameof(SavedRapidTriggerSensitivity));
             OnPropertyChanged(nameof(SavedHapticLevel));
-            OnPropertyChanged(nameof(SavedIsRapidTriggerEnabled));
         }
 
         /// <summary>

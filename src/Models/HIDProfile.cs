@@ -288,6 +288,8 @@ namespace OnboardMemoryManager.Models
                     // Normalize X/Y values, since they will have been modified by Advanced DPI
                     foreach (DPI dpi in DPIs)
                     {
+                        if (dpi.IsLinked != true || dpi.YValue != dpi.Value || (SupportsLOD && dpi.LODValue != OOBDefaultLOD))
+                            Dirty = true;
                         if (dpi.IsLinked != true)
                             dpi.IsLinked = true;
                         if (dpi.YValue != dpi.Value)
@@ -454,6 +456,8 @@ namespace OnboardMemoryManager.Models
 
             int default_dpi_slot = 0;
             uint default_dpi_value = 0;
+            // The rebuilt slots keep the mark of the level in use.
+            int selected_order = DPIs.FirstOrDefault(d => d.Selected)?.Order ?? -1;
 
             if (_f2202 != null)
             {
@@ -656,6 +660,7 @@ namespace OnboardMemoryManager.Models
                 dpi.SavedValue = dpi.Value;
                 dpi.SavedYValue = dpi.YValue;
                 dpi.SavedLODValue = dpi.LODValue;
+                dpi.Selected = Active && dpi.Order == selected_order;
                 dpi.OnPropertyChange += OnDPIChange;
 
                 // If the default slot's value does not equal the profile's default resolution, a

@@ -56,9 +56,7 @@ namespace OnboardMemoryManager.Tests
             selection.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
 
             selection.ActuationPoint = 30;
-            selection.IsRapidTriggerEnabled = true;
             Assert.Equal(20, selection.SavedActuationPoint);
-            Assert.False(selection.SavedIsRapidTriggerEnabled);
 
             selection.Target = AnalogButtonTarget.Left;
             Assert.Equal(10, selection.SavedActuationPoint);
