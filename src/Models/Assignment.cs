@@ -25,7 +25,8 @@ namespace OnboardMemoryManager.Models
 
         public Assignment(int visible_index, int action_index, bool enabled = true)
         {
-            Actions = new ObservableCollection<Action>();
+            // action_index names an entry of the action catalogue (see Action.GetAllEntries).
+            Actions = new ObservableCollection<Action>(HIDActionsDefaults.Items);
 
             visibleIndex = visible_index;
             // A negative or out-of-range action_index leaves Action null instead of throwing.

@@ -21,8 +21,8 @@ namespace OnboardMemoryManager.Models
         public enum CONSUMER_KEYS
         {
             PLAY_PAUSE = 0xCD,
-            PREVIOUS_TRACK = 0xB5,
-            NEXT_TRACK = 0xB6,
+            PREVIOUS_TRACK = 0xB6,
+            NEXT_TRACK = 0xB5,
             MUTE = 0xE2,
             VOLUME_UP = 0xE9,
             VOLUME_DOWN = 0xEA

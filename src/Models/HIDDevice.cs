@@ -42,7 +42,7 @@ namespace OnboardMemoryManager.Models
             }
             else
             {
-                _cancellation_token_source = CancellationTokenSource.CreateLinkedTokenSource();
+                _cancellation_token_source = new CancellationTokenSource();
             }
             if (_hidppDevice != null)
                 _hidppDevice.ConnectionChanged += OnConnectionChanged;
@@ -90,6 +90,8 @@ namespace OnboardMemoryManager.Models
             if (disposing)
             {
                 _cancellation_token_source.Dispose();
+                if (_hidppDevice != null)
+                    _hidppDevice.ConnectionChanged -= OnConnectionChanged;
             }
             base.Dispose(disposing);
         }

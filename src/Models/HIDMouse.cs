@@ -277,9 +277,9 @@ namespace OnboardMemoryManager.Models
             {
                 // Both timers exist only when an application was present at construction; without
                 // one they stay null.
-                _host_mode_poll_timer.Stop();
+                _host_mode_poll_timer?.Stop();
 
-                if (_analog_buttons_monitoring_refresher.IsEnabled)
+                if (_analog_buttons_monitoring_refresher?.IsEnabled == true)
                 {
                     _analog_buttons_monitoring_refresher.Stop();
                 }

@@ -160,7 +160,7 @@ namespace OnboardMemoryManager.Models
                     PopulateExtendedReportRates(_supported_wireless_report_rates, ReportRateWirelessItems);
                 }
             }
-            else
+            else if (!SupportsAdvancedDPIFeature)
             {
                 _supported_dpi_range = await _f2201.GetSensorDpiRanges(0);
 
@@ -431,15 +431,18 @@ namespace OnboardMemoryManager.Models
                 ReportRateWiredItems.Clear();
                 ReportRateWirelessItems.Clear();
 
-                // Handlers are removed before clearing, so assignments do not keep this profile
-                // alive through their events.
-                foreach (Controllers.Assignment item in Assignments)
+                // Handlers are removed before clearing, so assignments and the actuation broadcast
+                // do not keep this profile alive through their events.
+                foreach (Controllers.Assignment item in Assignments.Concat(GShiftAssignments))
                 {
                     item.AssignmentActionListChanged -= onAssignmentActionListChanged;
                     item.PropertyChanged -= OnAssignmentChanged;
                 }
+                if (_f1B0C != null)
+                    _f1B0C.ActuationLevelsBroadcast -= OnActuationLevelsBroadcast;
 
                 Assignments.Clear();
+                GShiftAssignments.Clear();
                 _profile_data.Dispose();
                 _profile_data = null;
             }
@@ -1212,9 +1215,9 @@ namespace OnboardMemoryManager.Models
                     if (button_function.button_behavior == Feature8100.BUTTON_BEHAVIOR.FUNCTION_EXECUTION &&
                         button_function.function_opcode == Feature8100.FUNCTION_OPCODES.G_SHIFT)
                     {
-                        // GShiftAssignments is indexed by the assignment's Index, so this relies
-                        // on a shift entry existing at that position.
-                        Controllers.Assignment gaction_holder = GShiftAssignments[hid_assignment.Index] as Controllers.Assignment;
+                        // A button's shift-layer entry carries the button's component; few
+                        // buttons have one.
+                        Controllers.Assignment gaction_holder = GShiftAssignments.FirstOrDefault(g => (g.Model as HIDAssignment).ComponentID == hid_assignment.ComponentID);
                         if(gaction_holder != null)
                         {
                             HIDAssignment gholder = gaction_holder.Model as HIDAssignment;
@@ -1261,7 +1264,7 @@ namespace OnboardMemoryManager.Models
                     if (hid_action.Macro.button_behavior == Feature8100.BUTTON_BEHAVIOR.FUNCTION_EXECUTION &&
                         hid_action.Macro.function_opcode == Feature8100.FUNCTION_OPCODES.G_SHIFT)
                     {
-                        Controllers.Assignment gaction_holder = GShiftAssignments[hid_assignment.Index] as Controllers.Assignment;
+                        Controllers.Assignment gaction_holder = GShiftAssignments.FirstOrDefault(g => (g.Model as HIDAssignment).ComponentID == hid_assignment.ComponentID);
                         if(gaction_holder != null)
                         {
                             HIDAssignment gholder = gaction_holder.Model as HIDAssignment;
@@ -2173,10 +2176,10 @@ namespace OnboardMemoryManager.Models
                 {
                     MessageBox.Show(string.Format("Device raised an exception during profile write: {0}\nError code: {1}\nRequest: {2}\nResponse {3}", ex.Message, ex.ErrorCode, ex.Request, ex.Response), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 });
+                // Unsaved, the profile stays modified so the save can be repeated.
+                return;
             }
 
-            // The directory entry is written even when the profile data write raised a device
-            // error.
             await _profile_directory_entry.Controller.Write();
 
             HIDMouse mouseDevice = Device as HIDMouse;

@@ -54,7 +54,8 @@ namespace OnboardMemoryManager.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // From the fields Equals compares, so equal entries hash alike.
+            return (this._entry.sector, this._entry.enabled, this._virtual, this._index).GetHashCode();
         }
 
         public bool Enabled

@@ -234,8 +234,8 @@ namespace OnboardMemoryManager.Models
                 throw new Exception("Profile count exceeds max allowable");
             }
 
-            // The handler is attached before Index is set, so the Index change fires it and the
-            // directory reports itself modified right after it is built.
+            // The handler is attached before Index is set; it leaves Index and Controller changes
+            // out, so a directory just built is unmodified.
             item.PropertyChanged += this.onWrappedEntryModified;
             item.Controller = this._controller;
             // Index is the 1-based position in the directory.
@@ -244,9 +244,15 @@ namespace OnboardMemoryManager.Models
         }
 
         void onWrappedEntryModified(object sender, PropertyChangedEventArgs e) {
-            // This writes the field directly, so IsModified listeners get no notice. The entry's
-            // own property name is raised on the directory instead.
-            this._isModified = true;
+            // Index and Controller are set by the directory itself, in Add and in its Controller
+            // setter, and change nothing it writes to the device.
+            if (e.PropertyName == nameof(OnboardProfileDirectoryEntry.Index) || e.PropertyName == nameof(OnboardProfileDirectoryEntry.Controller))
+            {
+                return;
+            }
+
+            // The entry's own property name is raised on the directory as well.
+            this.IsModified = true;
             this.OnPropertyChanged(e.PropertyName);
         }
 

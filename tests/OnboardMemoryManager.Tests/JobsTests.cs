@@ -34,7 +34,6 @@ namespace OnboardMemoryManager.Tests
         public void ProfileEnabledFollowsItsDirectoryEntryBothWays()
         {
             Models.ProfileDirectory directory = Directory();
-            directory.IsModified = false;
 
             HIDProfile enabled = Profile(directory[0], F8100.GetProfile(1));
             Assert.True(enabled.Enabled);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using logi.hidppio;
 using logi.hidppio.onboard_profiles;
+using OnboardMemoryManager.Helpers;
 using OnboardMemoryManager.Models;
 using Xunit;
 
@@ -37,7 +38,7 @@ namespace OnboardMemoryManager.Tests
         public void DeviceReadsDisconnectedWhileUnpluggedAndItsTransportAgainAfter()
         {
             HidppDevice handle = SimulatedDevices.CreateMouse("m", 0xC5A0, 0, "Mouse");
-            var device = new HIDDevice(handle, new CancellationTokenSource());
+            var device = new HIDDevice(handle);
             HIDDevice.ConnectionType connected = device.ActiveConnectionType;
 
             handle.IsConnected = false;
@@ -164,8 +165,11 @@ namespace OnboardMemoryManager.Tests
             Assert.Equal(new[] { 1, 3, 2, 4 }, directory.Select(e => e.Sector));
             Assert.Equal(new[] { false, false, true, true }, directory.Select(e => e.Virtual));
             Assert.Equal(new[] { 1, 2, 3, 4 }, directory.Select(e => e.Index));
+            Assert.False(directory.IsModified);
+            Assert.True(directory.Equals(directory.Clone()));
 
             directory[2].Enabled = true;
+            Assert.True(directory.IsModified);
             Assert.Equal(new[] { 1, 3, 2 }, directory.GetDirectory().Select(e => e.sector));
         }
 
@@ -179,6 +183,14 @@ namespace OnboardMemoryManager.Tests
             Models.ProfileDirectory directory = Directory(3, (sector, enabled), (otherSector, false));
 
             Assert.Equal(message, Assert.Throws<Exception>(() => directory.Validate()).Message);
+        }
+
+        [Theory]
+        [InlineData((int)HIDAction.CONSUMER_KEYS.NEXT_TRACK, "Next track")]
+        [InlineData((int)HIDAction.CONSUMER_KEYS.PREVIOUS_TRACK, "Previous track")]
+        public void MediaKeysCarryTheUsageOfTheirName(int usage, string name)
+        {
+            Assert.Equal(name, HIDConsumerDevice.Instance.HidCode[usage].GetLocalizedKeyName());
         }
     }
 }
