@@ -474,10 +474,11 @@ namespace OnboardMemoryManager
                     PairingControl.Visibility = Visibility.Collapsed;
                 }
 
-                // if our last device is removed, try to choose a mouse, else let the last be set
+                // if our selected device is removed, take the last one added if it is still
+                // listed, else try to choose a mouse; another device's removal keeps the selection
                 DevicesController controller = (Application.Current as App).DevicesControllerInstance;
 
-                if (controller.Count > 0)
+                if (controller.Count > 0 && !controller.Contains(SelectedDevice))
                 {
                     if (_lastDevice != null && controller.Contains(_lastDevice))
                     {

@@ -72,9 +72,11 @@ namespace OnboardMemoryManager
 #pragma warning restore CA2000
 
                     // A directory that survives disposal is handed to a new copy of this
-                    // executable started with "clean".
+                    // executable started with "clean". The mutex is let go first, so that the
+                    // copy gets it and acts on "clean".
                     if (Directory.Exists(assemblyCacheDir))
                     {
+                        mutex.Dispose();
                         Process.Start(thisAssembly.Location, "clean");
                     }
                 }

@@ -94,7 +94,7 @@ namespace OnboardMemoryManager
             }
             else if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back)
             {
-                slideAnimation.From = new Thickness(0, 0, 500, 0);
+                slideAnimation.From = new Thickness(-500, 0, 500, 0);
             }
             // Non-null content must be a Page for the margin animation.
             if (e.Content != null)

@@ -198,8 +198,8 @@ namespace OnboardMemoryManager.Controllers
       _recordingTaskCancellationTokenSource = new CancellationTokenSource();
       CancellationToken cancellationToken = _recordingTaskCancellationTokenSource.Token;
 
-      // key_code stays 0 until a key is captured, and the timeout path treats 0 as nothing
-      // recorded.
+      // key_code and consumer_key stay 0 until a key is captured, and the timeout path treats
+      // both 0 as nothing recorded.
       action.Macro.button_behavior = logi.hidppio.Feature8100.BUTTON_BEHAVIOR.REMAPPING;
       action.Macro.remapping_opcode = logi.hidppio.Feature8100.REMAPPING_OPCODES.MAPPED_TO_STANDARD_KEY;
 
@@ -220,7 +220,7 @@ namespace OnboardMemoryManager.Controllers
 
         stopRecording();
 
-        if (action.Macro.key_code == 0)
+        if (action.Macro.key_code == 0 && action.Macro.consumer_key == 0)
         {
           // Remove the action from the assignment (since we never recorded a hid code)
           _assignment.Actions.Remove(action);
@@ -240,14 +240,6 @@ namespace OnboardMemoryManager.Controllers
 
     private void onKeyPressCallback(object sender, InterceptKeys.KeyPressArgs e)
     {
-      if (_recordingTaskCancellationTokenSource != null)
-      {
-        // Cancelling ends the timeout task's wait at once. It then stops recording and, if
-        // key_code is still 0 by then, removes the new action, as happens when the scan code has
-        // no mapping.
-        _recordingTaskCancellationTokenSource.Cancel();
-      }
-
       // Keys are recorded into whatever is currently selected, which is normally the action just
       // added for the new keystroke.
       HIDAction action = ComboSelectItem as HIDAction;
@@ -366,7 +358,7 @@ namespace OnboardMemoryManager.Controllers
             // Add it to the combo box. Keep a reference to it so we can clean it up later, otherwise
             // with the way ComboSelects work we could potentially have a lot of garbage in the
             // user's list of keys if they make enough mistakes
-            if (_assignmentStack.Count() == _assignmentStackSize)
+            while (_assignmentStack.Count() >= _assignmentStackSize)
             {
               HIDAction removedItem = _assignmentStack.Dequeue();
               _assignment.Actions.Remove(removedItem);
@@ -392,6 +384,14 @@ namespace OnboardMemoryManager.Controllers
             triggerAssignmentActionListChangedEvent(action, IsRecording, ProfileCycleWarning);
           }
         }
+      }
+
+      if (_recordingTaskCancellationTokenSource != null)
+      {
+        // Cancelling ends the timeout task's wait at once. It then stops recording and, if
+        // nothing was recorded into the action above, removes the new action, as happens when
+        // the scan code has no mapping.
+        _recordingTaskCancellationTokenSource.Cancel();
       }
 
       // Recording always stops after the first key, whether or not it had a mapping.
@@ -595,7 +595,7 @@ namespace OnboardMemoryManager.Controllers
 
         HIDAssignment aa = RowFor(profile, a).Model as HIDAssignment;
 
-        if (aa != null)
+        if (aa != null && aa.Action as HIDAction != null)
         {
           HIDAction actionToAdd = aa.Action as HIDAction;
           uniqueActions[logi.hidppio.Feature8100.HashMacro(actionToAdd.Macro)] = actionToAdd;

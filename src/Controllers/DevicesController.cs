@@ -98,17 +98,25 @@ namespace OnboardMemoryManager.Controllers
             if (e.Mode == PowerModes.Resume)
             {
                 // After resume from sleep the mouse state may be stale, so every registered mouse
-                // is refreshed in the background. The list is read here without taking its lock.
-                foreach (var device in this._registeredDevices)
+                // is refreshed in the background. The list is read under its lock, on a pool
+                // thread: this event may arrive on the UI thread, which the device handlers wait
+                // for while they hold the lock.
+                _ = Task.Run(() =>
                 {
-                    if (device is HIDMouse hidMouse)
+                    lock (this._registeredDevices)
                     {
-                        _ = Task.Run(async () =>
+                        foreach (var device in this._registeredDevices)
                         {
-                            await hidMouse.RefreshActiveState();
-                        });
+                            if (device is HIDMouse hidMouse)
+                            {
+                                _ = Task.Run(async () =>
+                                {
+                                    await hidMouse.RefreshActiveState();
+                                });
+                            }
+                        }
                     }
-                }
+                });
             }
         }
 
@@ -116,16 +124,22 @@ namespace OnboardMemoryManager.Controllers
         {
             if (e.Reason == SessionSwitchReason.SessionUnlock)
             {
-                foreach (var device in this._registeredDevices)
+                _ = Task.Run(() =>
                 {
-                    if (device is HIDMouse hidMouse)
+                    lock (this._registeredDevices)
                     {
-                        _ = Task.Run(async () =>
+                        foreach (var device in this._registeredDevices)
                         {
-                            await hidMouse.RefreshActiveState();
-                        });
+                            if (device is HIDMouse hidMouse)
+                            {
+                                _ = Task.Run(async () =>
+                                {
+                                    await hidMouse.RefreshActiveState();
+                                });
+                            }
+                        }
                     }
-                }
+                });
             }
         }
         private void OnDeviceAdded(DeviceBase hidppDevice)
@@ -159,8 +173,8 @@ namespace OnboardMemoryManager.Controllers
                 {
                     this._registeredDevices.Add(device);
 
-                    // A receiver can appear after its mice. This adopts the first
-                    // already-registered device whose parent handle matches this receiver.
+                    // A receiver can appear after its mice. This adopts every already-registered
+                    // wireless device whose parent handle matches this receiver.
                     if (deviceType == BaseDeviceType.RECEIVER)
                     {
                         foreach (var devicex in this._registeredDevices)
@@ -168,16 +182,13 @@ namespace OnboardMemoryManager.Controllers
                             var mouseRecp = devicex.HidppDeviceHandle.Parent;
                             if (mouseRecp != null)
                             {
-                                if (device.Id.Equals(mouseRecp.Id) && device.IsWireless)
+                                if (device.Id.Equals(mouseRecp.Id) && devicex.IsWireless)
                                 {
                                     // Same device. But paired to a receiver.
                                     devicex.Parent = device; // link the parent device
                                     var receiverDevice = device as HIDReceiver;
                                     receiverDevice.AddPairedDevice(devicex); // set the mouse as a child
                                     this.recheckReceiver(receiverDevice);
-                                    // Returning here also skips the ConnectionChanged subscription
-                                    // and the initial connection check for this receiver.
-                                    return;
                                 }
                             }
                         }

@@ -74,7 +74,8 @@ namespace OnboardMemoryManager.Controllers
             IReadOnlyList<Feature8100.OnboardProfileDirectoryEntry> directory = _mutableEntries.GetDirectory();
 
             // Only ResponseError is caught. It is logged and shown in a message box through the
-            // application dispatcher so the box runs on the UI thread.
+            // application dispatcher so the box runs on the UI thread, and the directory stays
+            // modified so that the next write tries it again.
             try {
                 await _device.HidppDeviceHandle
                              .GetFeature<Feature8100>()
@@ -98,6 +99,7 @@ namespace OnboardMemoryManager.Controllers
                                                     System.Windows.MessageBoxButton.OK,
                                                     System.Windows.MessageBoxImage.Error);
                 });
+                return;
             }
 
             // Profiles are not considered virtual if they are added to the directory and

@@ -181,7 +181,7 @@ namespace OnboardMemoryManager.Helpers
             double inputValue = 0;
             double actualValue = 0;
 
-            sMemoryValue = values[0].ToString();
+            sMemoryValue = values[0]?.ToString();
 
             // A non-short-circuit & is used, so both parses always run. Either failure makes the
             // whole result "N/A".

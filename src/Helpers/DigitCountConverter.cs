@@ -21,7 +21,7 @@ namespace OnboardMemoryManager.Helpers
                 return FallbackDigitCount;
             }
 
-            int digits = (int)Math.Abs(numericValue);
+            long digits = (long)Math.Abs(numericValue);
             if (digits == 0)
             {
                 return FallbackDigitCount;
