@@ -29,7 +29,7 @@ namespace OnboardMemoryManager.Components
                             Double.TryParse(values[2].ToString(), out sliderValue)))
                 return fail;
 
-            return isTickEnabled && sliderValue > tickValue;
+            return isTickEnabled && sliderValue >= tickValue;
         }
 
         /// <summary>

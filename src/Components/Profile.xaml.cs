@@ -45,7 +45,7 @@ namespace OnboardMemoryManager.Components {
 		/// <summary>
 		/// Bindings and styles set the property without calling the CLR setter, so the new value is
 		/// forwarded to it to run its side effects. Afterwards each assignment of the enabled HID
-		/// profile rechecks its profile-cycle warning.
+		/// profile, when the device has one, rechecks its profile-cycle warning.
 		/// </summary>
 		private static void onProfileModelPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
@@ -61,7 +61,7 @@ namespace OnboardMemoryManager.Components {
 
 				var HIDProfiles = device.Profiles.OfType<OnboardMemoryManager.Models.HIDProfile>();
 				var enabledProfile = HIDProfiles.FirstOrDefault(p => p.Enabled);
-				enabledProfile.Assignments.ToList().ForEach(a => a.CheckProfileCycleWarning());
+				enabledProfile?.Assignments.ToList().ForEach(a => a.CheckProfileCycleWarning());
 			}
 		}
 
@@ -225,6 +225,9 @@ namespace OnboardMemoryManager.Components {
 		{
 			var app = Application.Current as App;
 			if (app == null) return;
+			// Loaded comes again each time the control rejoins the tree; the handlers and the timer
+			// are set up once.
+			if (_popupClosedTimer != null) return;
 
 			// When the assignments control turns the spy off itself, the button text and the
 			// interface lock are reset too.

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Data;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
@@ -163,8 +164,8 @@ namespace OnboardMemoryManager.Components
             {
                 // Height grows linearly from the slider value toward the maximum. Example: value
                 // 2, maximum 10, tick 6 gives a proportion of 0.5; with heights 4 to 12 the result
-                // is 8.
-                double tickProportion = (tickValue - sliderValue) / (sliderMaximum - sliderValue);
+                // is 8. A tick at or below the value keeps the minimum height.
+                double tickProportion = tickValue > sliderValue ? (tickValue - sliderValue) / (sliderMaximum - sliderValue) : 0;
                 height = minimumHeight + (maximumHeight - minimumHeight) * tickProportion;
             }
 
@@ -249,18 +250,19 @@ namespace OnboardMemoryManager.Components
             double step = (TickFrequency > 0.0) ? TickFrequency : 1.0;
 
             // Math.Round rounds halves to even. Example: 0 to 10 with step 2 gives 5 ticks; with
-            // step 4, 2.5 rounds to 2, giving ticks at 4 and 8.
+            // step 4, 2.5 rounds to 2, giving ticks at 4 and 8; with step 6, 1.67 rounds to 2,
+            // giving ticks at 6 and 10, as a tick past Maximum is put at Maximum.
             int count = (int)Math.Round((max - min) / step);
-            // The collection is rebuilt only when the tick count changes; a change that keeps the
-            // count keeps the existing items and their values.
-            if (CustomTicks.Count != count)
+            // Ticks start one step above Minimum, so there is never a tick at Minimum itself.
+            double tickValue(int i) => Math.Min(max, min + ((double)(i + 1) * step));
+            // The collection is rebuilt when the tick count or the value of any tick changes; a
+            // change that keeps both keeps the existing items.
+            if (CustomTicks.Count != count || CustomTicks.Where((tick, i) => tick.RepresentedValue != tickValue(i)).Any())
             {
                 CustomTicks.Clear();
                 for (int i = 0; i < count; i++)
                 {
-                    // Ticks start one step above Minimum, so there is never a tick at Minimum
-                    // itself.
-                    double val = min + ((double)(i + 1) * step);
+                    double val = tickValue(i);
                     CustomTicks.Add(new TickViewmodel() { RepresentedValue = val });
                 }
             }

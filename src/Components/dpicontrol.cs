@@ -87,6 +87,10 @@ namespace OnboardMemoryManager.Components
 
             if (window != null)
             {
+                // Loaded comes again each time the control rejoins the tree, so the handlers are
+                // removed first and the window holds them once.
+                window.MouseUp -= OnWindowMouseUp;
+                window.MouseDown -= OnWindowMouseDown;
                 window.MouseUp += OnWindowMouseUp;
                 window.MouseDown += OnWindowMouseDown;
             }
@@ -171,10 +175,12 @@ namespace OnboardMemoryManager.Components
                 return;
             }
 
-            // Switching to another box drops the accelerated step so the new box starts at 100.
+            // Switching to another box drops the accelerated step so the new box starts at 100,
+            // and commits what the wheel wrote into the previous box.
             if (_mouseWheelActiveInput != null && textBox != _mouseWheelActiveInput)
             {
-                // Reset the previous one
+                // Reset the previous one; with the step already reset, the unlock commits it
+                _mouseWheelScrollStep = _mouseWheelScrollMin;
                 mouseWheelValueScrollingUnlock(_mouseWheelActiveInput);
             }
                                 
@@ -240,7 +246,8 @@ namespace OnboardMemoryManager.Components
                 _mouseWheelScrollResetTimer.Start();
                 return;
             }
-            _mouseWheelScrollResetTimer.Stop();
+            // No timer exists yet when the wheel has only turned over a box without a number.
+            _mouseWheelScrollResetTimer?.Stop();
             _mouseWheelActiveInput = null;
             HandleUserInput(activeInput);
         }
@@ -518,7 +525,7 @@ namespace OnboardMemoryManager.Components
                 HIDMouse hidMouse = _profileModel?.Device as HIDMouse;
                 if (hidMouse != null)
                 {
-                    DPIModel.Selected = DPIModel.Value == hidMouse.CurrentDPIIndex;
+                    DPIModel.Selected = DPIModel.Order == hidMouse.CurrentDPIIndex;
                 }
 
                 // Need to possibly reorder

@@ -20,6 +20,9 @@ namespace OnboardMemoryManager.Components
     public partial class DPITable : UserControl
     {
         private Models.Profile _profileModel;
+        // The handlers set on the current profile, kept to be removed when it is replaced.
+        private System.Collections.Specialized.NotifyCollectionChangedEventHandler _dpisChangedHandler;
+        private System.ComponentModel.PropertyChangedEventHandler _advancedChangedHandler;
         private string _focusedItemText;
         private bool _canForceSelectAll;
 
@@ -308,7 +311,8 @@ namespace OnboardMemoryManager.Components
             }
             else
             {
-                _mouseWheelScrollResetTimer.Stop();
+                // No timer exists yet when the wheel has only turned over a box without a number.
+                _mouseWheelScrollResetTimer?.Stop();
                 _mouseWheelActiveInput = null;
                 HandleUserInput(activeInput);
             }
@@ -521,12 +525,18 @@ namespace OnboardMemoryManager.Components
             }
             set
             {
-                // Setup runs only when the profile really changes. Each run adds new
-                // CollectionChanged and PropertyChanged handlers, which are never removed.
+                // Setup runs only when the profile really changes. The field is set before the
+                // property, so the change callback coming back here finds it done. The handlers
+                // the previous profile got are removed, so it no longer drives this table.
                 if (value != _profileModel)
                 {
-                    SetValue(ProfileModelProperty, value);
+                    if (_profileModel is HIDProfile oldHidProfileModel)
+                    {
+                        oldHidProfileModel.DPIs.CollectionChanged -= _dpisChangedHandler;
+                        oldHidProfileModel.PropertyChanged -= _advancedChangedHandler;
+                    }
                     _profileModel = value;
+                    SetValue(ProfileModelProperty, value);
 
 
                     HIDProfile hidProfileModel = _profileModel as HIDProfile;
@@ -567,9 +577,10 @@ namespace OnboardMemoryManager.Components
 
                             SlotsCombo.SelectedIndex = activatedCount - 1;
                         };
-                        hidProfileModel.DPIs.CollectionChanged += (_sender, _e) => {
+                        _dpisChangedHandler = (_sender, _e) => {
                              refreshDpiSlotCountSelection();
                         };
+                        hidProfileModel.DPIs.CollectionChanged += _dpisChangedHandler;
 
                         foreach (var DPIModel in hidProfileModel.DPIs)
                         {
@@ -587,7 +598,7 @@ namespace OnboardMemoryManager.Components
                         refreshDpiSlotCountSelection();
 
                         // Observe 
-                        _profileModel.PropertyChanged += (_sender, _e) => {
+                        _advancedChangedHandler = (_sender, _e) => {
                             if (_e.PropertyName == "Advanced")
                             {
                                 var _profileModel = _sender as HIDProfile;
@@ -597,6 +608,7 @@ namespace OnboardMemoryManager.Components
                                 }
                             }
                         };
+                        _profileModel.PropertyChanged += _advancedChangedHandler;
                     }
                 }
             }

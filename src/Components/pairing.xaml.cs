@@ -39,8 +39,8 @@ namespace OnboardMemoryManager.Components
         }
 
         /// <summary>
-        /// The finalizer passes false. Dispose(bool) ignores that flag and runs the same
-        /// cancellation and unlock path either way.
+        /// The finalizer passes false. Dispose(bool) then cancels but raises no unlock event, which
+        /// only the UI thread may raise.
         /// </summary>
         ~Pairing()
         {
@@ -61,7 +61,7 @@ namespace OnboardMemoryManager.Components
             // appClosing set to true skips dispatching the unlock event during disposal.
             cancelPairing(true);
 
-            if (_hasInterfaceLock)
+            if (_hasInterfaceLock && disposing)
             {
                 this.RaiseEvent(new RoutedEventArgs(MainWindow.OnInterfaceShouldUnlockEvent));
             }
@@ -157,11 +157,12 @@ namespace OnboardMemoryManager.Components
             }
 
             _pairingReceiver = receiver;
-            // The state check happens inside a lock on the receiver. Two quick calls against the
-            // same receiver cannot both pass the PAIRING check.
+            // The state check happens inside a lock on the receiver. The state only turns to
+            // PAIRING inside the task, so the interface lock taken below also turns away a second
+            // call while the task before it still runs.
             lock (_pairingReceiver)
             {
-                if (_state == PAIRINGSTATE.PAIRING)
+                if (_state == PAIRINGSTATE.PAIRING || _hasInterfaceLock)
                     return;
 
                 _hasInterfaceLock = true;
@@ -180,7 +181,7 @@ namespace OnboardMemoryManager.Components
                             var mouse = existingMouse as HIDMouse;
                             if (mouse != null)
                             {
-                                mouse.PrepareForDisconnect();
+                                await mouse.PrepareForDisconnect();
                             }
                             setActivityState(Properties.Resources.Unpair_Activity);
                             await _pairingReceiver.Unpair(existingMouse.Index);
@@ -204,13 +205,13 @@ namespace OnboardMemoryManager.Components
                     {
                         raisedError = true;
 
-                        // Only exceptions whose message contains "timeout" are shown to the user.
-                        // All others are rethrown out of the task. raisedError keeps the timeout
-                        // message on screen by skipping onFinish and setDefaultState below.
+                        // Exceptions whose message contains "timeout" show the timeout message, all
+                        // others the failure message. raisedError keeps the message on screen by
+                        // skipping onFinish and setDefaultState below.
                         if (e.Message.Contains("timeout"))
                             setErrorState(Properties.Resources.Pair_Timeout);
                         else
-                            throw e;
+                            setErrorState(Properties.Resources.Pair_Failed);
                     }
 
                     this.Dispatcher.Invoke(() =>
@@ -280,8 +281,8 @@ namespace OnboardMemoryManager.Components
                     }
                     catch (Exception emessage)
                     {
-                        // Here the message must equal "timeout" exactly. Any other exception is
-                        // rethrown.
+                        // Here the message must equal "timeout" exactly. Any other exception shows
+                        // the failure message; the interface was unlocked when the task started.
                         if (emessage.Message == "timeout")
                         {
                             setErrorState(Properties.Resources.Unpair_Timeout);
@@ -297,7 +298,7 @@ namespace OnboardMemoryManager.Components
                         }
                         else
                         {
-                            throw emessage;
+                            setErrorState(Properties.Resources.Unpair_Failed);
                         }
                     }
                 });
@@ -348,6 +349,9 @@ namespace OnboardMemoryManager.Components
         #region Component Interface
 
         public static DependencyProperty ReceiverProperty = DependencyProperty.Register("Receiver", typeof(HIDReceiver), typeof(Pairing), new PropertyMetadata(null, onReceiverPropertyChanged));
+        // The receiver the handlers were last set on. The change callback reaches the setter once
+        // the property already holds the new value, so the old one is read from here.
+        private HIDReceiver _receiver;
         private static void onReceiverPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             (d as Pairing).Receiver = e.NewValue as HIDReceiver;
@@ -360,12 +364,13 @@ namespace OnboardMemoryManager.Components
             }
             set
             {
-                var oldValue = (HIDReceiver)GetValue(ReceiverProperty);
+                var oldValue = _receiver;
 
                 // A null value always passes this check. Assigning null therefore reruns
                 // onReceiverChanged and the UI reset even when the receiver was already null.
                 if (value != oldValue || value == null)
                 {
+                    _receiver = value;
                     SetValue(ReceiverProperty, value);
                     onReceiverChanged(oldValue, value);
                     OnPropertyChanged("Receiver");
