@@ -165,8 +165,8 @@ namespace OnboardMemoryManager.Components
         }
 
         /// <summary>
-        /// The setter stores nothing. The field changes only when start or stop succeeds, so the
-        /// value read back may differ from the one set.
+        /// The setter stores nothing. The field is set only when start succeeds and cleared by any
+        /// stop of an active spy, so the value read back may differ from the one set.
         /// </summary>
         public bool MouseButtonSpyActive
         {
@@ -275,6 +275,9 @@ namespace OnboardMemoryManager.Components
                 return;
             }
 
+            // A timer from an earlier load may still be pulsing. It is stopped before it is
+            // replaced, or it would tick on.
+            _animationCycleTimer?.Stop();
             _animationCycleTimer = new DispatcherTimer(DispatcherPriority.Render, app.Dispatcher);
             _animationCycleTimer.Tick += this.animationCycleTick;
             // Use a period of 66 millisec, which is lower than 60hz
@@ -390,10 +393,11 @@ namespace OnboardMemoryManager.Components
                     if (_f8110 != null)
                     {
                         _f8110.StopSpy();
-                        _mouseButtonSpyActive = false;
-                        OnPropertyChanged("MouseButtonSpyActive");
                     }
                 }
+                // Cleared even when the device is gone, or the spy could never start again.
+                _mouseButtonSpyActive = false;
+                OnPropertyChanged("MouseButtonSpyActive");
             }
         }
 
@@ -600,7 +604,9 @@ namespace OnboardMemoryManager.Components
                     _currentPopup = null;
                 }
 
-                _popupClosedTimer.Stop();
+                // Closing the popup runs its Closed handler, which may already have dropped the
+                // timer.
+                _popupClosedTimer?.Stop();
                 _popupClosedTimer = null;
             };
 

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
@@ -80,9 +81,11 @@ namespace OnboardMemoryManager.Components
                 return;
             }
 
-            // An empty placeholder wires no handlers, so no adorner is created.
+            // An empty placeholder wires no handlers, so no adorner is created, and one that an
+            // earlier placeholder left is removed.
             if (string.IsNullOrEmpty(element.Placeholder))
             {
+                RemoveAdorner(element);
                 return;
             }
 
@@ -165,9 +168,10 @@ namespace OnboardMemoryManager.Components
 
             var sourcePropertyName = expression.ResolvedSourcePropertyName;
             var resolvedSource = expression.ResolvedSource;
-            // Reads the source property by reflection on the resolved source. A null value is
-            // cached as an empty string.
-            var resolvedValue = resolvedSource.GetType().GetProperty(sourcePropertyName).GetValue(resolvedSource, null);
+            // Reads the source property through the resolved source's type descriptor, which also
+            // knows data-row columns and custom properties. A null value, or a property it does not
+            // know such as an indexer, is cached as an empty string.
+            var resolvedValue = TypeDescriptor.GetProperties(resolvedSource)[sourcePropertyName]?.GetValue(resolvedSource);
             CachedLastSetValue = resolvedValue?.ToString() ?? string.Empty;
         }
 

@@ -90,8 +90,18 @@ namespace OnboardMemoryManager.Components
             Source = _currentStatusImage;
         }
 
+        /// <summary>
+        /// A value set through a binding or style bypasses the setters, so every change of the four
+        /// properties refreshes the icon and the tooltip here.
+        /// </summary>
+        private static void onStatusPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            (d as BatteryStatus).EvaluateCurrentStatusImage();
+            (d as BatteryStatus).setToolTip();
+        }
+
         static public readonly DependencyProperty BatteryLevelProperty =
-            DependencyProperty.Register("BatteryLevel", typeof(Battery.BATTERY_LEVEL), typeof(BatteryStatus));
+            DependencyProperty.Register("BatteryLevel", typeof(Battery.BATTERY_LEVEL), typeof(BatteryStatus), new PropertyMetadata(onStatusPropertyChanged));
 
         public Battery.BATTERY_LEVEL BatteryLevel
         {
@@ -108,7 +118,7 @@ namespace OnboardMemoryManager.Components
         }
 
         static public readonly DependencyProperty ChargeStateProperty =
-            DependencyProperty.Register("ChargeState", typeof(Battery.CHARGE_STATE), typeof(BatteryStatus));
+            DependencyProperty.Register("ChargeState", typeof(Battery.CHARGE_STATE), typeof(BatteryStatus), new PropertyMetadata(onStatusPropertyChanged));
 
         public Battery.CHARGE_STATE ChargeState
         {
@@ -126,7 +136,7 @@ namespace OnboardMemoryManager.Components
         }
 
         static public readonly DependencyProperty PercentProperty =
-            DependencyProperty.Register("Percent", typeof(int), typeof(BatteryStatus));
+            DependencyProperty.Register("Percent", typeof(int), typeof(BatteryStatus), new PropertyMetadata(onStatusPropertyChanged));
 
         public int Percent
         {
@@ -140,7 +150,7 @@ namespace OnboardMemoryManager.Components
         }
 
         static public readonly DependencyProperty IsBatteryRemovedProperty =
-            DependencyProperty.Register("IsBatteryRemoved", typeof(bool), typeof(BatteryStatus));
+            DependencyProperty.Register("IsBatteryRemoved", typeof(bool), typeof(BatteryStatus), new PropertyMetadata(onStatusPropertyChanged));
 
         public bool IsBatteryRemoved
         {

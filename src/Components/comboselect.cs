@@ -3,6 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace OnboardMemoryManager.Components
 {
@@ -30,8 +31,8 @@ namespace OnboardMemoryManager.Components
 
         /// <summary>
         /// While closed, the wheel event is marked handled so the selection does not change, and a
-        /// new MouseWheel is raised on the logical parent so the view around it can scroll. While
-        /// open, the event is left alone so the list scrolls.
+        /// new MouseWheel is raised on the logical parent, or the visual one when there is none, so
+        /// the view around it can scroll. While open, the event is left alone so the list scrolls.
         /// </summary>
         static private void previewMouseWheel(object sender, MouseWheelEventArgs e)
         {
@@ -46,7 +47,7 @@ namespace OnboardMemoryManager.Components
                 var MouseWheelEventArgs = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
                 MouseWheelEventArgs.RoutedEvent = MouseWheelEvent;
                 MouseWheelEventArgs.Source = sender;
-                var parent = (((Control)sender).Parent as UIElement);
+                var parent = (((Control)sender).Parent as UIElement) ?? (VisualTreeHelper.GetParent((Control)sender) as UIElement);
                 parent.RaiseEvent(MouseWheelEventArgs);
             }
         }
@@ -78,6 +79,8 @@ namespace OnboardMemoryManager.Components
                 // The first Space or Enter only opens the list.
                 if (!IsDropDownOpen)
                 {
+                    // Handled, or the base key handler would see the open list and close it again.
+                    e.Handled = true;
                     IsDropDownOpen = true;
                     return;
                 }

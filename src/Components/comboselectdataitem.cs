@@ -25,7 +25,7 @@ namespace OnboardMemoryManager.Components
 
         /// <summary>
         /// Items are equal when their titles match, whatever their colour or selectability. Lookups
-        /// that use Equals therefore match by title alone.
+        /// that use Equals or the hash code therefore match by title alone.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -39,7 +39,7 @@ namespace OnboardMemoryManager.Components
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Title?.GetHashCode() ?? 0;
         }
 
         public virtual string Title

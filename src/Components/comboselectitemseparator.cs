@@ -25,7 +25,8 @@ namespace OnboardMemoryManager.Components
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal separators share one hash code.
+            return 0;
         }
     }
 }

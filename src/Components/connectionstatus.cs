@@ -22,11 +22,11 @@ namespace OnboardMemoryManager.Components
 
         
         /// <summary>
-        /// No change callback is registered, so only the CLR setter and onLoaded refresh the icon.
-        /// A value written straight through SetValue (XAML, binding) shows up only once the control
-        /// loads.
+        /// The change callback refreshes the icon for a value written straight through SetValue
+        /// (XAML, binding), which bypasses the CLR setter.
         /// </summary>
-        public static readonly DependencyProperty ActiveConnectionTypeProperty = DependencyProperty.Register("ActiveConnectionType", typeof(ConnectionType), typeof(ConnectionStatus));
+        public static readonly DependencyProperty ActiveConnectionTypeProperty = DependencyProperty.Register("ActiveConnectionType", typeof(ConnectionType), typeof(ConnectionStatus),
+            new PropertyMetadata((d, e) => (d as ConnectionStatus).EvaluateCurrentStatusImage()));
 
         public ConnectionStatus()
         {
@@ -90,8 +90,7 @@ namespace OnboardMemoryManager.Components
         {
             RenderOptions.SetBitmapScalingMode(this, BitmapScalingMode.HighQuality);
 
-            // Picks up values that were applied before load, which never passed through the
-            // setter's refresh.
+            // Picks up the default value, which raises no change callback.
             EvaluateCurrentStatusImage();
         }
     }

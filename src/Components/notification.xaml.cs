@@ -41,8 +41,8 @@ namespace OnboardMemoryManager.Components
         }
 
         /// <summary>
-        /// Created only in Loaded, so until then it is null and IconAnimation changes are only
-        /// stored.
+        /// Created in Loaded and dropped in Unloaded, so while the control is not loaded it is null
+        /// and IconAnimation changes are only stored.
         /// </summary>
         DispatcherTimer _animationCycleTimer = null;
         const float osciallationMax = 1.0f;
@@ -59,6 +59,7 @@ namespace OnboardMemoryManager.Components
         {
             InitializeComponent();
             Loaded += OnNotificationLoaded;
+            Unloaded += OnNotificationUnloaded;
         }
 
         private void OnNotificationLoaded(object sender, System.Windows.RoutedEventArgs e)
@@ -81,6 +82,15 @@ namespace OnboardMemoryManager.Components
             TextContentControl.SetBinding(TextBlock.TextProperty, textBinding);
         }
 
+        private void OnNotificationUnloaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // A started timer is held by the dispatcher and would keep ticking. Loaded makes a new
+            // one; the icon is put upright now, since the setter cannot while the timer is null.
+            _animationCycleTimer?.Stop();
+            _animationCycleTimer = null;
+            IconControl.RenderTransform = null;
+        }
+
         private static void onIconAnimationPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             (d as Notification).IconAnimation = (ICON_ANIMATIONS)e.NewValue;
@@ -92,8 +102,8 @@ namespace OnboardMemoryManager.Components
             {
                 SetValue(IconAnimationProperty, value);
 
-                // Before Loaded the timer is null, so the value is stored and the check in Loaded
-                // starts the timer.
+                // While not loaded the timer is null, so the value is stored and the check in
+                // Loaded starts the timer.
                 if (_animationCycleTimer != null)
                 {
                     if (value == ICON_ANIMATIONS.NONE)
