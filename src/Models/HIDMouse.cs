@@ -111,7 +111,7 @@ namespace OnboardMemoryManager.Models
                             await this.MigrateAndPersistArtanisProfile(onboardProfile, sector, onboard_profiles_info);
                         }
                     }
-                    catch (NotSupportedException _)
+                    catch (NotSupportedException)
                     {
                         // An unsupported format marks the whole device unsupported and yields a
                         // null task result, which is filtered out when profiles are added to the
@@ -141,7 +141,7 @@ namespace OnboardMemoryManager.Models
                                 int sector_oob = onboard_profiles_info.profile_count_oob >= sector ? sector : 1;
                                 onboardProfile = this.GetOnboardProfile(sector_oob + 0x100);
                             }
-                            catch (NotSupportedException _)
+                            catch (NotSupportedException)
                             {
                                 IsFormatSupported = false;
                                 return null;
@@ -154,7 +154,7 @@ namespace OnboardMemoryManager.Models
                                 Feature8100 f8100_oob = hidppDevice.GetFeature<Feature8100>();
                                 onboardProfile = f8100_oob.GetDefaultProfile();
                             }
-                            catch (NotSupportedException _)
+                            catch (NotSupportedException)
                             {
                                 IsFormatSupported = false;
                                 return null;
