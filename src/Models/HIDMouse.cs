@@ -224,14 +224,14 @@ namespace OnboardMemoryManager.Models
                 
                 var hostOverride = await f8100.IsHostModeOverrideEnabled();
                 
-                HIDDeviceFeature b02a = hidppDevice.GetFeature<Feature00C3>();
+                HIDDeviceFeature f00C3 = hidppDevice.GetFeature<Feature00C3>();
                 // When the device has feature 00C3 and reports a direct connection, host mode is
                 // cleared; when the feature is missing, the onboard mode decides, and a device
                 // found in onboard mode is switched to host mode.
-                if (b02a != null)
+                if (f00C3 != null)
                 {
-                    bool isWirelessConnected = await ((Feature00C3)b02a).IsDeviceDirectlyConnected();
-                    if(isWirelessConnected)
+                    bool isDirectlyConnected = await ((Feature00C3)f00C3).IsDeviceDirectlyConnected();
+                    if(isDirectlyConnected)
                         IsInHostMode = false;
                 }
                 else
