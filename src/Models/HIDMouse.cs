@@ -756,8 +756,7 @@ namespace OnboardMemoryManager.Models
                 if (f8100 != null)
                 {
                     ONBOARD_MODE onboard_mode = await f8100.GetOnboardMode();
-                    bool result = onboard_mode == ONBOARD_MODE.HOST;
-                    IsInHostMode = result;
+                    IsInHostMode = onboard_mode == ONBOARD_MODE.HOST;
                 }
             }
             catch (Exception ex)
@@ -837,9 +836,7 @@ namespace OnboardMemoryManager.Models
 
             if (v.Major >= 4)
             {
-                bool isHostMode = await hidppDevice.GetFeature<Feature8100>().IsHostModeOverrideEnabled();
-
-                return isHostMode;
+                return await hidppDevice.GetFeature<Feature8100>().IsHostModeOverrideEnabled();
             }
             else
             {
