@@ -781,11 +781,11 @@ namespace OnboardMemoryManager.Models
         /// empty string, which callers treat as no override.
         /// </summary>
         protected static string GetDeviceNameOverride(
-            long ProductId, long ExtendedModelID)
+            long productId, long extendedModelId)
         {
             string result = "";
 
-            switch ((ulong)ProductId)
+            switch ((ulong)productId)
             {
                 case 0x406CC53900000000: result = "G603"; break;
                 case 0xB024408500000000: result = "G604"; break;
@@ -817,7 +817,7 @@ namespace OnboardMemoryManager.Models
                 // This model gets a name only for extended model IDs 0, 1 and 2; other values
                 // leave the name empty.
                 case 0x40A9C09B00000000:
-                    if (ExtendedModelID == 0 || ExtendedModelID == 1 || ExtendedModelID == 2)
+                    if (extendedModelId == 0 || extendedModelId == 1 || extendedModelId == 2)
                     {
                         result = "PRO X SUPERLIGHT 2";
                     }
