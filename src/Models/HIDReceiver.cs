@@ -88,9 +88,9 @@ namespace OnboardMemoryManager.Models
             return await this.hidppDevice.PairQuadDevice(quadLsSlot, BaseDeviceType.MOUSE);
         }
 
-        public Task Unpair(HidppDeviceIndex Index)
+        public Task Unpair(HidppDeviceIndex deviceIndex)
         {
-            return this.hidppDevice.UnpairQuadDevice(Index);
+            return this.hidppDevice.UnpairQuadDevice(deviceIndex);
         }
 
         public override async Task<bool> IsCompatible()
