@@ -175,7 +175,7 @@ namespace OnboardMemoryManager.Models
         /// </summary>
         private string getTitleFromMacro()
         {
-            string Title;
+            string title;
             switch (_macro.button_behavior)
             {
                 default:
@@ -253,12 +253,12 @@ namespace OnboardMemoryManager.Models
                                     return "";
                                 }
 
-                                var key_code = HIDConsumerDevice.Instance.HidCode[(0x0700 | _macro.key_code)];
-                                Title = modifier_title + key_code.GetLocalizedKeyName();
+                                var scan_code = HIDConsumerDevice.Instance.HidCode[(0x0700 | _macro.key_code)];
+                                title = modifier_title + scan_code.GetLocalizedKeyName();
 
                                 // key_code 0 also yields an empty title, even when HidCode has an
                                 // entry for 0x0700.
-                                return _macro.key_code == 0 ? "" : Title;
+                                return _macro.key_code == 0 ? "" : title;
                             }
                         case REMAPPING_OPCODES.MAPPED_TO_CONSUMER_KEY:
                             lock (HIDConsumerDevice.Instance)
