@@ -72,11 +72,9 @@ namespace OnboardMemoryManager.Models
         {
             get
             {
-                List<HIDAction> filtered_items = Items.Where(item =>
+                return Items.Where(item =>
                 item.Macro.function_opcode != FUNCTION_OPCODES.DPI_SHIFT &&
                 item.Macro.function_opcode != FUNCTION_OPCODES.G_SHIFT).ToList();
-
-                return filtered_items;
             }
         }
     }
