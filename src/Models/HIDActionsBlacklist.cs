@@ -30,7 +30,6 @@ namespace OnboardMemoryManager.Models
         {
             get
             {
-                Application current = Application.Current;
                 return new List<HIDActionBlacklistItem>()
                 {
                 };
