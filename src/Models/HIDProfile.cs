@@ -1024,13 +1024,13 @@ namespace OnboardMemoryManager.Models
                                     foreach (KeyValuePair<uint, string> kv in gassignment_actions)
                                     {
                                         actionNamePair = Action.GetActionName(kv.Key);
-                                        HIDAction gactyn = new HIDAction(actionNamePair.Key, actionNamePair.Value, kv.Key, gmodel);
-                                        if (gaction.Macro == gactyn.Macro && gIsActionSupported)
+                                        HIDAction gentry = new HIDAction(actionNamePair.Key, actionNamePair.Value, kv.Key, gmodel);
+                                        if (gaction.Macro == gentry.Macro && gIsActionSupported)
                                         {
-                                            gactyn = gaction;
-                                            gactyn.Model.Action = gactyn;
+                                            gentry = gaction;
+                                            gentry.Model.Action = gentry;
                                         }
-                                        gmodel.Actions.Add(gactyn);
+                                        gmodel.Actions.Add(gentry);
                                     }
 
                                     gassignment.GenerateAssignmentCache();
