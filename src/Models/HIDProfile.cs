@@ -391,8 +391,8 @@ namespace OnboardMemoryManager.Models
         {
             get
             {
-                HIDDevice deviceInfo = Device as HIDDevice;
-                return deviceInfo != null && deviceInfo.ActiveConnectionType != HIDDevice.ConnectionType.BLUETOOTH;
+                HIDDevice hidDevice = Device as HIDDevice;
+                return hidDevice != null && hidDevice.ActiveConnectionType != HIDDevice.ConnectionType.BLUETOOTH;
             }
         }
 
