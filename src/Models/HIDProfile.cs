@@ -199,13 +199,13 @@ namespace OnboardMemoryManager.Models
                 _actual_report_rates = await _f8060.GetReportRateSupportedData();
                 _supported_wireless_report_rates = _actual_report_rates;
 
-                var actualReportRate = (ReportRate)_profile_data.GetReportRate();
+                var actualReportRate = _profile_data.GetReportRate();
                 // A stored rate the device does not support is replaced with the first rate in the
                 // default order. Subscribers are then told about it on the UI thread.
                 if (!_actual_report_rates.hasReportRate(actualReportRate))
                 {
-                    Console.WriteLine($"change wireless report rate from {_profile_data.GetReportRate()} to {(ReportRate)_default_in_order[0]}");
-                    var newRate = (ReportRate)_default_in_order[0];
+                    Console.WriteLine($"change wireless report rate from {_profile_data.GetReportRate()} to {_default_in_order[0]}");
+                    var newRate = _default_in_order[0];
                     _profile_data.SetReportRate(newRate);
 
                     HasUnsupportedWirelessReportRate = true;
@@ -468,7 +468,7 @@ namespace OnboardMemoryManager.Models
 
                 this.DPIs.Clear();
                 default_dpi_slot = dpi_data.default_dpi_index;
-                default_dpi_value = (uint)_profile_data.GetDpiDefaultResolution();
+                default_dpi_value = _profile_data.GetDpiDefaultResolution();
 
                 uint list_type = dpi_data.dpi_list_type;
 
@@ -624,7 +624,7 @@ namespace OnboardMemoryManager.Models
                 
                 DPIs.Clear();
                 default_dpi_slot = dpi_slot.default_dpi_slot;
-                default_dpi_value = (uint)_profile_data.GetDpiDefaultResolution();
+                default_dpi_value = _profile_data.GetDpiDefaultResolution();
 
                 int count = 5;
                 // The slot count is fixed at 5, the same as in the advanced path.
@@ -1456,11 +1456,11 @@ namespace OnboardMemoryManager.Models
                     // rate reads as 125 and the setter does nothing.
                     return ReportRate.REPORT_RATE_125;
                 }
-                return (ReportRate)_profile_data.GetReportRate();
+                return _profile_data.GetReportRate();
             }
             set
             {
-                if (SupportsAnyReportRate && value != (ReportRate)_profile_data.GetReportRate())
+                if (SupportsAnyReportRate && value != _profile_data.GetReportRate())
                 {
                     _profile_data.SetReportRate(value);
                     Dirty = true;
@@ -1473,11 +1473,11 @@ namespace OnboardMemoryManager.Models
         {
             get
             {
-                return (ReportRateExtended)_profile_data.GetReportRateWired();
+                return _profile_data.GetReportRateWired();
             }
             set
             {
-                if (value != (ReportRateExtended)_profile_data.GetReportRateWired())
+                if (value != _profile_data.GetReportRateWired())
                 {
                     _profile_data.SetReportRateWired(value);
                     Dirty = true;
@@ -1490,11 +1490,11 @@ namespace OnboardMemoryManager.Models
         {
             get
             {
-                return (ReportRateExtended)_profile_data.GetReportRateWireless();
+                return _profile_data.GetReportRateWireless();
             }
             set
             {
-                if (value != (ReportRateExtended)_profile_data.GetReportRateWireless())
+                if (value != _profile_data.GetReportRateWireless())
                 {
                     _profile_data.SetReportRateWireless(value);
                     Dirty = true;
