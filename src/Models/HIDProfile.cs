@@ -1585,10 +1585,10 @@ namespace OnboardMemoryManager.Models
             {
                 case Feature8070.EFFECT_ID.FIXED:
                     Feature8070.EffectDataFixed color = new Feature8070.EffectDataFixed(effect);
-                    return (System.Drawing.Color)color.color;
+                    return color.color;
                 case Feature8070.EFFECT_ID.PULSING_BREATHING_WAVEFORM:
                     Feature8070.EffectDataPulsingBreathingWaveform color1 = new Feature8070.EffectDataPulsingBreathingWaveform(effect);
-                    return (System.Drawing.Color)color1.color;
+                    return color1.color;
                 default:
                     return result;
             }
@@ -1601,10 +1601,10 @@ namespace OnboardMemoryManager.Models
             {
                 case Feature8071.EFFECT_ID.FIXED:
                     Feature8071.EffectDataFixed color = new Feature8071.EffectDataFixed(effect);
-                    return (System.Drawing.Color)color.color;
+                    return color.color;
                 case Feature8071.EFFECT_ID.PULSING_BREATHING_WAVEFORM:
                     Feature8071.EffectDataPulsingBreathingWaveform color1 = new Feature8071.EffectDataPulsingBreathingWaveform(effect);
-                    return (System.Drawing.Color)color1.color;
+                    return color1.color;
                 default:
                     return result;
             }
@@ -1658,7 +1658,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.logo))
                             {
                                 Feature8070.EffectDataFixed new_logo_effect = new Feature8070.EffectDataFixed(_profile_data.GetLogoLighting());
-                                if ((System.Drawing.Color)new_logo_effect.color != drawing_color)
+                                if (new_logo_effect.color != drawing_color)
                                 {
                                     new_logo_effect.color = drawing_color;
                                     Dirty = true;
@@ -1669,7 +1669,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.side))
                             {
                                 Feature8070.EffectDataFixed new_side_effect = new Feature8070.EffectDataFixed(_profile_data.GetSideLighting());
-                                if ((System.Drawing.Color)new_side_effect.color != drawing_color)
+                                if (new_side_effect.color != drawing_color)
                                 {
                                     new_side_effect.color = drawing_color;
                                     Dirty = true;
@@ -1679,7 +1679,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.logo_power_save))
                             {
                                 Feature8071.EffectDataFixed new_logo_effect = new Feature8071.EffectDataFixed(_profile_data.GetLogoPowerSaveLighting());
-                                if ((System.Drawing.Color)new_logo_effect.color != power_save_color)
+                                if (new_logo_effect.color != power_save_color)
                                 {
                                     new_logo_effect.color = power_save_color;
                                     Dirty = true;
@@ -1689,7 +1689,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.side_power_save))
                             {
                                 Feature8071.EffectDataFixed new_side_effect = new Feature8071.EffectDataFixed(_profile_data.GetSidePowerSaveLighting());
-                                if ((System.Drawing.Color)new_side_effect.color != power_save_color)
+                                if (new_side_effect.color != power_save_color)
                                 {
                                     new_side_effect.color = power_save_color;
                                     Dirty = true;
@@ -1699,7 +1699,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.cluster_0_active))
                             {
                                 Feature8071.EffectDataFixed new_cluster0_effect = new Feature8071.EffectDataFixed(_profile_data.GetCluster0Active());
-                                if ((System.Drawing.Color)new_cluster0_effect.color != drawing_color)
+                                if (new_cluster0_effect.color != drawing_color)
                                 {
                                     new_cluster0_effect.color = drawing_color;
                                     Dirty = true;
@@ -1709,7 +1709,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.cluster_1_active))
                             {
                                 Feature8071.EffectDataFixed new_cluster1_effect = new Feature8071.EffectDataFixed(_profile_data.GetCluster1Active());
-                                if ((System.Drawing.Color)new_cluster1_effect.color != drawing_color)
+                                if (new_cluster1_effect.color != drawing_color)
                                 {
                                     new_cluster1_effect.color = drawing_color;
                                     Dirty = true;
@@ -1719,7 +1719,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.cluster_0_passive))
                             {
                                 Feature8071.EffectDataFixed new_cluster0_passive = new Feature8071.EffectDataFixed(_profile_data.GetCluster0Passive());
-                                if ((System.Drawing.Color)new_cluster0_passive.color != power_save_color)
+                                if (new_cluster0_passive.color != power_save_color)
                                 {
                                     new_cluster0_passive.color = power_save_color;
                                     Dirty = true;
@@ -1729,7 +1729,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.cluster_1_passive))
                             {
                                 Feature8071.EffectDataFixed new_cluster1_passive = new Feature8071.EffectDataFixed(_profile_data.GetCluster1Passive());
-                                if ((System.Drawing.Color)new_cluster1_passive.color != power_save_color)
+                                if (new_cluster1_passive.color != power_save_color)
                                 {
                                     new_cluster1_passive.color = power_save_color;
                                     Dirty = true;
@@ -1741,7 +1741,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.logo))
                             {
                                 Feature8070.EffectDataPulsingBreathingWaveform new_logo_effect = new Feature8070.EffectDataPulsingBreathingWaveform(_profile_data.GetLogoLighting());
-                                if ((System.Drawing.Color)new_logo_effect.color != drawing_color)
+                                if (new_logo_effect.color != drawing_color)
                                 {
                                     new_logo_effect.color = drawing_color;
                                     Dirty = true;
@@ -1751,7 +1751,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.side))
                             {
                                 Feature8070.EffectDataPulsingBreathingWaveform new_side_effect = new Feature8070.EffectDataPulsingBreathingWaveform(_profile_data.GetSideLighting());
-                                if ((System.Drawing.Color)new_side_effect.color != drawing_color)
+                                if (new_side_effect.color != drawing_color)
                                 {
                                     new_side_effect.color = drawing_color;
                                     Dirty = true;
@@ -1761,7 +1761,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.logo_power_save))
                             {
                                 Feature8071.EffectDataPulsingBreathingWaveform new_logo_effect = new Feature8071.EffectDataPulsingBreathingWaveform(_profile_data.GetLogoPowerSaveLighting());
-                                if ((System.Drawing.Color)new_logo_effect.color != power_save_color)
+                                if (new_logo_effect.color != power_save_color)
                                 {
                                     new_logo_effect.color = power_save_color;
                                     Dirty = true;
@@ -1771,7 +1771,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.side_power_save))
                             {
                                 Feature8071.EffectDataPulsingBreathingWaveform new_side_effect = new Feature8071.EffectDataPulsingBreathingWaveform(_profile_data.GetSidePowerSaveLighting());
-                                if ((System.Drawing.Color)new_side_effect.color != power_save_color)
+                                if (new_side_effect.color != power_save_color)
                                 {
                                     new_side_effect.color = power_save_color;
                                     Dirty = true;
@@ -1781,7 +1781,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.cluster_0_active))
                             {
                                 Feature8071.EffectDataPulsingBreathingWaveform new_cluster0_effect = new Feature8071.EffectDataPulsingBreathingWaveform(_profile_data.GetCluster0Active());
-                                if ((System.Drawing.Color)new_cluster0_effect.color != drawing_color)
+                                if (new_cluster0_effect.color != drawing_color)
                                 {
                                     new_cluster0_effect.color = drawing_color;
                                     Dirty = true;
@@ -1791,7 +1791,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.cluster_1_active))
                             {
                                 Feature8071.EffectDataPulsingBreathingWaveform new_cluster1_effect = new Feature8071.EffectDataPulsingBreathingWaveform(_profile_data.GetCluster1Active());
-                                if ((System.Drawing.Color)new_cluster1_effect.color != drawing_color)
+                                if (new_cluster1_effect.color != drawing_color)
                                 {
                                     new_cluster1_effect.color = drawing_color;
                                     Dirty = true;
@@ -1801,7 +1801,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.cluster_0_passive))
                             {
                                 Feature8071.EffectDataPulsingBreathingWaveform new_cluster0_passive = new Feature8071.EffectDataPulsingBreathingWaveform(_profile_data.GetCluster0Passive());
-                                if ((System.Drawing.Color)new_cluster0_passive.color != power_save_color)
+                                if (new_cluster0_passive.color != power_save_color)
                                 {
                                     new_cluster0_passive.color = power_save_color;
                                     Dirty = true;
@@ -1811,7 +1811,7 @@ namespace OnboardMemoryManager.Models
                             if (_profile_data.HasComponent(ComponentId.cluster_1_passive))
                             {
                                 Feature8071.EffectDataPulsingBreathingWaveform new_cluster1_passive = new Feature8071.EffectDataPulsingBreathingWaveform(_profile_data.GetCluster1Passive());
-                                if ((System.Drawing.Color)new_cluster1_passive.color != power_save_color)
+                                if (new_cluster1_passive.color != power_save_color)
                                 {
                                     new_cluster1_passive.color = power_save_color;
                                     Dirty = true;
