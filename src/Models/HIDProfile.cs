@@ -1584,11 +1584,9 @@ namespace OnboardMemoryManager.Models
             switch (effect.effect_id)
             {
                 case Feature8070.EFFECT_ID.FIXED:
-                    Feature8070.EffectDataFixed color = new Feature8070.EffectDataFixed(effect);
-                    return color.color;
+                    return new Feature8070.EffectDataFixed(effect).color;
                 case Feature8070.EFFECT_ID.PULSING_BREATHING_WAVEFORM:
-                    Feature8070.EffectDataPulsingBreathingWaveform color1 = new Feature8070.EffectDataPulsingBreathingWaveform(effect);
-                    return color1.color;
+                    return new Feature8070.EffectDataPulsingBreathingWaveform(effect).color;
                 default:
                     return result;
             }
@@ -1600,11 +1598,9 @@ namespace OnboardMemoryManager.Models
             switch (effect.effect_id)
             {
                 case Feature8071.EFFECT_ID.FIXED:
-                    Feature8071.EffectDataFixed color = new Feature8071.EffectDataFixed(effect);
-                    return color.color;
+                    return new Feature8071.EffectDataFixed(effect).color;
                 case Feature8071.EFFECT_ID.PULSING_BREATHING_WAVEFORM:
-                    Feature8071.EffectDataPulsingBreathingWaveform color1 = new Feature8071.EffectDataPulsingBreathingWaveform(effect);
-                    return color1.color;
+                    return new Feature8071.EffectDataPulsingBreathingWaveform(effect).color;
                 default:
                     return result;
             }
