@@ -1523,8 +1523,7 @@ namespace OnboardMemoryManager.Models
             }
             set
             {
-                uint timeout = value;
-                byte native_timeout = BunnyHoppingHelper.ConvertTimeoutToByte(timeout);
+                byte native_timeout = BunnyHoppingHelper.ConvertTimeoutToByte(value);
                 _profile_data.SetBunnyHoppingTimeout(native_timeout);
                 Dirty = true;
                 OnPropertyChanged("BunnyHoppingTimeout");
@@ -1933,8 +1932,7 @@ namespace OnboardMemoryManager.Models
             {
                 var info = feature_8071.GetEffectInfo(0xFF, effect_index).Result;
 
-                var id = info.effect_id;
-                if ((byte)id == effectId)
+                if ((byte)info.effect_id == effectId)
                 {
                     hasEffect = true;
                     break;
