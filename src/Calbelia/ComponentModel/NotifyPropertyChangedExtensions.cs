@@ -10,8 +10,8 @@ namespace Calbelia.ComponentModel
     {
         public static void OnPropertyChanged(this INotifyPropertyChanged observableObject, PropertyChangedEventArgs e)
         {
-            // The existing comment covers the throw; any other implementation fails here rather
-            // than silently dropping the notification.
+            // Any implementation other than ObservableObject fails here rather than silently
+            // dropping the notification.
             if (observableObject is ObservableObject)
             {
                 (observableObject as ObservableObject).OnPropertyChanged(e);
