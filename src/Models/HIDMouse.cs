@@ -777,8 +777,8 @@ namespace OnboardMemoryManager.Models
         }
 
         /// <summary>
-        /// Keys combine product IDs in the upper 64 bits of the value; an unknown ID returns an
-        /// empty string, which callers treat as no override.
+        /// Keys combine 16-bit product IDs in a 64-bit value, from the top down; an unknown ID
+        /// returns an empty string, which callers treat as no override.
         /// </summary>
         protected static string GetDeviceNameOverride(
             long productId, long extendedModelId)
