@@ -29,8 +29,7 @@ namespace OnboardMemoryManager.Controllers
             // an AggregateException.
             Task.Run(async () => {
                 
-                Feature8100.OnboardProfilesInfo profilesInfo = await f8100.GetOnboardProfilesInfo();
-                _profilesInfo = profilesInfo;
+                _profilesInfo = await f8100.GetOnboardProfilesInfo();
 
                 List<Feature8100.OnboardProfileDirectoryEntry> rawEntries;
                 try {
