@@ -318,19 +318,19 @@ namespace OnboardMemoryManager.Controllers
             {
                 var deviceInstance = sender;
                 var parentDevice = deviceInstance.Parent as HIDReceiver;
-                bool removal;
+                bool showReceiver;
 
                 if (!is_connected)
                 {
                     // When a mouse goes away, its receiver is shown again only if the receiver on
                     // its own is compatible.
-                    removal = parentDevice != null;
-                    if (removal)
+                    showReceiver = parentDevice != null;
+                    if (showReceiver)
                     {
-                        removal = await parentDevice.IsCompatible(false);
+                        showReceiver = await parentDevice.IsCompatible(false);
                     }
 
-                    if (removal)
+                    if (showReceiver)
                     {
                         this.Add(parentDevice);
                     }
@@ -344,13 +344,13 @@ namespace OnboardMemoryManager.Controllers
 
                         if (!await mouseDevice.IsCompatible())
                         {
-                            removal = parentDevice != null;
-                            if (removal)
+                            showReceiver = parentDevice != null;
+                            if (showReceiver)
                             {
-                                removal = await parentDevice.IsCompatible(false);
+                                showReceiver = await parentDevice.IsCompatible(false);
                             }
 
-                            if (removal)
+                            if (showReceiver)
                             {
                                 this.Add(parentDevice);
                             }
