@@ -76,10 +76,9 @@ namespace OnboardMemoryManager.Controllers
             // be abandoned after cancellation. The Contains check keeps the add idempotent.
             this.dispatcher.Invoke(() =>
             {
-                Device d = deviceInstance as Device;
-                if (!this.Contains(d))
+                if (!this.Contains(deviceInstance))
                 {
-                    base.Add(d);
+                    base.Add(deviceInstance);
                 }
             }, DispatcherPriority.Normal, this._cancellation_token_source.Token);
         }
@@ -88,8 +87,7 @@ namespace OnboardMemoryManager.Controllers
             this.dispatcher.Invoke(
                 () =>
                 {
-                    Device d = deviceInstance as Device;
-                    _ = base.Remove(d);
+                    _ = base.Remove(deviceInstance);
                 }, DispatcherPriority.Normal, this._cancellation_token_source.Token);
         }
 
