@@ -175,17 +175,17 @@ namespace OnboardMemoryManager.Controllers
                     // wireless device whose parent handle matches this receiver.
                     if (deviceType == BaseDeviceType.RECEIVER)
                     {
-                        foreach (var devicex in this._registeredDevices)
+                        foreach (var registeredDevice in this._registeredDevices)
                         {
-                            var mouseRecp = devicex.HidppDeviceHandle.Parent;
+                            var mouseRecp = registeredDevice.HidppDeviceHandle.Parent;
                             if (mouseRecp != null)
                             {
-                                if (device.Id.Equals(mouseRecp.Id) && devicex.IsWireless)
+                                if (device.Id.Equals(mouseRecp.Id) && registeredDevice.IsWireless)
                                 {
                                     // Same device. But paired to a receiver.
-                                    devicex.Parent = device; // link the parent device
+                                    registeredDevice.Parent = device; // link the parent device
                                     var receiverDevice = device as HIDReceiver;
-                                    receiverDevice.AddPairedDevice(devicex); // set the mouse as a child
+                                    receiverDevice.AddPairedDevice(registeredDevice); // set the mouse as a child
                                     this.recheckReceiver(receiverDevice);
                                 }
                             }
