@@ -188,7 +188,7 @@ namespace OnboardMemoryManager
             });
         }
 
-        private void onPairingFinished(object o, EventArgs f)
+        private void onPairingFinished(object sender, EventArgs e)
         {
             WindowHelpers.CloseAllPopups();
             setDeviceConfigurationVisibility(Visibility.Visible);
@@ -312,21 +312,21 @@ namespace OnboardMemoryManager
             {
                 if (_selectedProfile != value)
                 {
-                    var adHIDProfile = value as HIDProfile;
-                    if (adHIDProfile != null && adHIDProfile.Device != null)
+                    var hidProfile = value as HIDProfile;
+                    if (hidProfile != null && hidProfile.Device != null)
                     {
-                        var hmDevice = adHIDProfile.Device as HIDMouse;
-                        if (hmDevice != null)
+                        var hidMouse = hidProfile.Device as HIDMouse;
+                        if (hidMouse != null)
                             {
                             // Profiles of a mouse still loading are ignored, and neither the field
                             // nor the property changes. onDeviceProfilesLoaded selects the active
                             // profile once loading ends.
-                            if (!hmDevice.IsLoaded)
+                            if (!hidMouse.IsLoaded)
                                 return;
                             }
 
                         var binding = new Binding("Advanced");
-                        binding.Source = adHIDProfile;
+                        binding.Source = hidProfile;
                         AdvancedCheckBox.SetBinding(CheckBox.IsCheckedProperty, binding);
                     }
                     else
@@ -425,10 +425,10 @@ namespace OnboardMemoryManager
         /// <param name="e"></param>
         private void OnDeviceSelected(object sender, SelectionChangedEventArgs e)
         {
-            var adHIDPage = SelectedDevice as HIDDevice;
+            var hidDevice = SelectedDevice as HIDDevice;
             // Stored so the page can reselect this device when it loads again. It is null for
             // non-HID selections.
-            DevicePageSingleton.Instance.CurrentSelection = adHIDPage?.Id;
+            DevicePageSingleton.Instance.CurrentSelection = hidDevice?.Id;
         }
 
         /// <summary>
@@ -952,7 +952,7 @@ namespace OnboardMemoryManager
                 {
                     // The calling thread blocks until the compatibility check ends. An
                     // incompatible receiver is passed to the pairing control as null.
-                    var isCompatible = Task.Run(async () =>
+                    var compatibilityCheck = Task.Run(async () =>
                     {
                         if(!await receiver.IsCompatible(true))
                         {
@@ -960,7 +960,7 @@ namespace OnboardMemoryManager
                         }
                     }, mouseDevice.CancellationTokenSrc.Token);
 
-                    isCompatible.Wait();
+                    compatibilityCheck.Wait();
                 }
 
                 Dispatcher.Invoke(new Action(() =>
@@ -1040,15 +1040,15 @@ namespace OnboardMemoryManager
                 }
 
             // This is the first enabled profile, not necessarily the active one.
-            HIDProfile activeProfile = hidDevice.Profiles.Where(p => p.Enabled == true).First() as HIDProfile;
+            HIDProfile firstEnabledProfile = hidDevice.Profiles.Where(p => p.Enabled == true).First() as HIDProfile;
 
             // Re-check profile cycling because this call will fix the warnings
-            foreach (Controllers.Assignment assignment in activeProfile.Assignments)
+            foreach (Controllers.Assignment assignment in firstEnabledProfile.Assignments)
             {
                 assignment.CheckProfileCycleWarning();
             }
 
-            foreach (Controllers.Assignment assignment in activeProfile.GShiftAssignments)
+            foreach (Controllers.Assignment assignment in firstEnabledProfile.GShiftAssignments)
             {
                 assignment.CheckProfileCycleWarning();
             }
@@ -1091,7 +1091,7 @@ namespace OnboardMemoryManager
             // disables both buttons.
             Save_Btn.IsEnabled = Reset_Btn.IsEnabled = (dirty_count > 0);
 
-            var saveBtn = Save_Btn.FindVisualChild<TextBlock>();
+            var saveLabel = Save_Btn.FindVisualChild<TextBlock>();
 
             var binding = new Binding
             {
@@ -1101,12 +1101,12 @@ namespace OnboardMemoryManager
 
             // The label is found in the visual tree, so before the button is rendered only the
             // enabled state changes.
-            if (saveBtn == null)
+            if (saveLabel == null)
             {
                 return;
             }
 
-            saveBtn.SetBinding(TextBlock.TextProperty, binding);
+            saveLabel.SetBinding(TextBlock.TextProperty, binding);
         }
 
         /// <summary>
