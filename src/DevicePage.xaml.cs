@@ -853,9 +853,6 @@ namespace OnboardMemoryManager
         /// <param name="e"></param>
         private void Save_Click(object sender, RoutedEventArgs e)
         {
-            var app = Application.Current as App;
-            DevicesController controller = app.DevicesControllerInstance;
-
             HIDMouse mouseDevice = SelectedDevice as HIDMouse;
             if (mouseDevice == null)
             {
