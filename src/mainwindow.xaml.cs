@@ -129,23 +129,23 @@ namespace OnboardMemoryManager
         /// with no separators.
         /// </summary>
         private const string baze = "24242626232523254544";
-        private string foo;
+        private string typedKeys;
 
         private void BazeHandler(KeyEventArgs e)
         {
-            // foo starts null, and concatenation treats null as empty, so the first key gives just
+            // typedKeys starts null, and concatenation treats null as empty, so the first key gives just
             // its number.
-            this.foo += ((int)e.Key).ToString();
+            this.typedKeys += ((int)e.Key).ToString();
 
-            if (baze == foo)
+            if (baze == typedKeys)
             {
                 this.OnBaze();
             }
             else
             {
                 // A wrong key clears the buffer, and that key is not kept as a possible new start.
-                if (!baze.StartsWith(foo))
-                    foo = "";
+                if (!baze.StartsWith(typedKeys))
+                    typedKeys = "";
             }
         }
 
@@ -196,7 +196,7 @@ namespace OnboardMemoryManager
             storyboard.Begin();
 
             // Cleared so the whole sequence must be typed again.
-            this.foo = "";
+            this.typedKeys = "";
         }
 
         private void OnCanResizeWindow(object sender, CanExecuteRoutedEventArgs e)
