@@ -151,8 +151,7 @@ namespace OnboardMemoryManager.Helpers
             double S = (dblMax == 0) ? 0 : 1.0 - (1.0 * dblMin / dblMax);
             double V = dblMax;
 
-            HSV hsv = new HSV((int)(H * 360), S, V);
-            return (hsv);
+            return new HSV((int)(H * 360), S, V);
         }
 
         public static Color HSLtoColor(HSL hsl)
@@ -171,10 +170,9 @@ namespace OnboardMemoryManager.Helpers
             {
                 if (S == 0)
                 {
-                    double temp = dblL;
-                    B = temp;
-                    G = temp;
-                    R = temp;
+                    B = dblL;
+                    G = dblL;
+                    R = dblL;
                 }
                 else
                 {
