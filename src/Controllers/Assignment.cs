@@ -584,20 +584,20 @@ namespace OnboardMemoryManager.Controllers
       Dictionary<int, HIDAction> uniqueActions = new Dictionary<int, HIDAction>();
 
       // Get a list of unique actions
-      foreach (var pp in d.Profiles)
+      foreach (var deviceProfile in d.Profiles)
       {
-        HIDProfile profile = pp as HIDProfile;
+        HIDProfile profile = deviceProfile as HIDProfile;
 
         if (profile == null || !profile.Enabled)
         {
           continue;
         }
 
-        HIDAssignment aa = RowFor(profile, a).Model as HIDAssignment;
+        HIDAssignment profileAssignment = RowFor(profile, a).Model as HIDAssignment;
 
-        if (aa != null && aa.Action as HIDAction != null)
+        if (profileAssignment != null && profileAssignment.Action as HIDAction != null)
         {
-          HIDAction actionToAdd = aa.Action as HIDAction;
+          HIDAction actionToAdd = profileAssignment.Action as HIDAction;
           uniqueActions[logi.hidppio.Feature8100.HashMacro(actionToAdd.Macro)] = actionToAdd;
         }
       }
@@ -629,21 +629,21 @@ namespace OnboardMemoryManager.Controllers
       }
 
       // Go through all enabled profiles and get this assignment from them
-      foreach (var pp in d.Profiles)
+      foreach (var deviceProfile in d.Profiles)
       {
-        HIDProfile profile = pp as HIDProfile;
+        HIDProfile profile = deviceProfile as HIDProfile;
 
         if (profile == null || !profile.Enabled)
         {
           continue;
         }
 
-        HIDAssignment aa = RowFor(profile, a).Model as HIDAssignment;
+        HIDAssignment profileAssignment = RowFor(profile, a).Model as HIDAssignment;
 
-        if (aa != null)
+        if (profileAssignment != null)
         {
-          aa.ProfileCycleWarning = false;
-          aa.Action = newAction;
+          profileAssignment.ProfileCycleWarning = false;
+          profileAssignment.Action = newAction;
         }
       }
 
