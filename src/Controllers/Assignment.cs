@@ -513,7 +513,7 @@ namespace OnboardMemoryManager.Controllers
       IEnumerable<HIDAction> buttons = hidAssignments.Select(a => a.Action).OfType<HIDAction>();
 
       // Then filter anything that has a profile cycling command
-      bool selectedActionDoesProfileCycling = buttons
+      bool anyActionCyclesProfiles = buttons
         .Any(button =>
         {
           bool isFunctionExecution = button.Macro.button_behavior == logi.hidppio.Feature8100.BUTTON_BEHAVIOR.FUNCTION_EXECUTION;
@@ -525,7 +525,7 @@ namespace OnboardMemoryManager.Controllers
         });
 
       // Then filter anything that doesn't do profile cycling
-      bool otherActionsDoProfileCycling = buttons
+      bool anyActionDoesNotCycleProfiles = buttons
         .Any(button =>
         {
           bool isFunctionExecution = button.Macro.button_behavior == logi.hidppio.Feature8100.BUTTON_BEHAVIOR.FUNCTION_EXECUTION;
@@ -537,7 +537,7 @@ namespace OnboardMemoryManager.Controllers
         });
 
       // Combine them and set the flag
-      bool shouldDisplayProfileCyclingWarning = selectedActionDoesProfileCycling && otherActionsDoProfileCycling;
+      bool shouldDisplayProfileCyclingWarning = anyActionCyclesProfiles && anyActionDoesNotCycleProfiles;
 
       // Odd lineup, but it's so the updates don't get fired if the value isn't actually going to change, preventing infinite updates.
       bool shouldUpdateAssignments = ProfileCycleWarning != shouldDisplayProfileCyclingWarning;
