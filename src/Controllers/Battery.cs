@@ -103,7 +103,7 @@ namespace OnboardMemoryManager.Controllers
         private void onF1004Broadcast(Feature1004.BatteryStatus info)
         {
             // Every charging workflow other than DISCHARGING counts as CHARGING.
-            this.State = (CHARGE_STATE) (info.charging_status == Feature1004.BATTERY_WORKFLOW.DISCHARGING ? 0 : 1);
+            this.State = info.charging_status == Feature1004.BATTERY_WORKFLOW.DISCHARGING ? CHARGE_STATE.DISCHARGING : CHARGE_STATE.CHARGING;
 
             var percent = info.state_of_charge;
 
@@ -144,7 +144,7 @@ namespace OnboardMemoryManager.Controllers
         /// </summary>
         private void onF1001Broadcast(Feature1001.BatteryInfo info)
         {
-            this.State = (CHARGE_STATE) (info.ext_power ? 1 : 0); // cast the external power input as our state.
+            this.State = info.ext_power ? CHARGE_STATE.CHARGING : CHARGE_STATE.DISCHARGING; // map the external power input to our state.
 
             if (info.charge_status == Feature1001.BATTERY_INFO.END_OF_CHARGE)
             {
@@ -236,7 +236,7 @@ namespace OnboardMemoryManager.Controllers
 
         private void onF1000Broadcast(Feature1000.BatteryLevelStatus info)
         {
-            this.State = (CHARGE_STATE)(info.battery_status == Feature1000.BATTERY_STATUS.DISCHARGING ? 0 : 1);
+            this.State = info.battery_status == Feature1000.BATTERY_STATUS.DISCHARGING ? CHARGE_STATE.DISCHARGING : CHARGE_STATE.CHARGING;
 
             // The device-reported discharge level is used directly as the percent, with no
             // clamping.
