@@ -69,10 +69,10 @@ namespace OnboardMemoryManager.Components
         public static DependencyProperty SelectedValueProperty = DependencyProperty.Register(
             "SelectedValue", typeof(object), typeof(Assignment), new PropertyMetadata(new PropertyChangedCallback(onSelectedValueChanged)));
 
-        private static void onSelectedValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => (d as Assignment).SelectedValue = (object)e.NewValue;
+        private static void onSelectedValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => (d as Assignment).SelectedValue = e.NewValue;
         public object SelectedValue
         {
-            get => (object)GetValue(SelectedValueProperty);
+            get => GetValue(SelectedValueProperty);
             set {
                 SetValue(SelectedValueProperty, value);
                 // Title listeners are notified on every selection change as well.
