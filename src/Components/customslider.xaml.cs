@@ -92,7 +92,7 @@ namespace OnboardMemoryManager.Components
             binding.Bindings.Add(new Binding("HasMixedValue") { Source = this });
             // Templates without a part named CustomSliderPercentageTextBox skip the text wiring;
             // the slider still works, just without typed entry.
-            if ((GetTemplateChild("CustomSliderPercentageTextBox") as TextBox) is TextBox textBox)
+            if (GetTemplateChild("CustomSliderPercentageTextBox") is TextBox textBox)
             {
                 textBox.SetBinding(TextBox.TextProperty, binding);
 
@@ -104,7 +104,7 @@ namespace OnboardMemoryManager.Components
                 DataObject.RemovePastingHandler(textBox, OnValueTextBoxPasting);
                 DataObject.AddPastingHandler(textBox, OnValueTextBoxPasting);
             }
-            if ((GetTemplateChild("ResetButton") as Button) is Button button)
+            if (GetTemplateChild("ResetButton") is Button button)
             {
                 button.Click -= OnResetButtonClick;
                 button.Click += OnResetButtonClick;
