@@ -71,9 +71,7 @@ namespace OnboardMemoryManager.Components {
 		{
 			get
 			{
-				var value = this.GetValue(ProfileModelProperty) as OnboardMemoryManager.Models.Profile;
-
-				return value;
+				return this.GetValue(ProfileModelProperty) as OnboardMemoryManager.Models.Profile;
 			}
 			set
 			{
@@ -308,8 +306,7 @@ namespace OnboardMemoryManager.Components {
 			});
 
 			FindButtonPositionTextBlock.Text = Properties.Resources.Find_Button_Position_Active.ToUpper();
-			SolidColorBrush mySolidColorBrush = (SolidColorBrush)Application.Current.Resources["Color.RedBrush"];
-			FindButtonPositionTextBlock.Foreground = mySolidColorBrush;
+			FindButtonPositionTextBlock.Foreground = (SolidColorBrush)Application.Current.Resources["Color.RedBrush"];
 		}
 
 		public async Task mouseButtonSpyStartTimeout() {
