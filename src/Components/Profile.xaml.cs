@@ -287,7 +287,7 @@ namespace OnboardMemoryManager.Components {
 
 				if (parentScrollViewer != null)
 				{
-					var _e = new MouseWheelEventArgs(e.MouseDevice, (int)e.Timestamp, e.Delta);
+					var _e = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
 					_e.RoutedEvent = UIElement.MouseWheelEvent;
 
 					parentScrollViewer.RaiseEvent(_e);
