@@ -262,8 +262,7 @@ namespace OnboardMemoryManager.Components
                 CustomTicks.Clear();
                 for (int i = 0; i < count; i++)
                 {
-                    double val = tickValue(i);
-                    CustomTicks.Add(new TickViewmodel() { RepresentedValue = val });
+                    CustomTicks.Add(new TickViewmodel() { RepresentedValue = tickValue(i) });
                 }
             }
         }
