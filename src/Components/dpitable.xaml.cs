@@ -135,8 +135,6 @@ namespace OnboardMemoryManager.Components
             if (!(e.Source is TextBox textBoxModel))
                 return;
 
-            var app = Application.Current;
-
             // Save text state on focus
             _focusedItemText = textBoxModel.Text;
 
@@ -669,8 +667,6 @@ namespace OnboardMemoryManager.Components
             bool isDPIYField = IsDPIYTextBox(element);
             if (!isDPIField && !isDPIYField)
                 return;
-
-            var app = Application.Current;
 
             string str = textBox.Text;
 
