@@ -267,16 +267,16 @@ namespace OnboardMemoryManager.Components
             if (dpiModel == null)
                 return;
 
-            // The step is rounded to whole hundreds before applying the wheel direction. A step of
-            // 150 rounds to 200 and 250 rounds to 300, so the value always moves by a multiple of
-            // 100 whatever the magnitude of Delta.
+            // The step is rounded to whole hundreds before applying the wheel direction. Halves
+            // round to even, so a step of 150 rounds to 200 and 250 rounds to 200 too; the value
+            // always moves by a multiple of 100 whatever the magnitude of Delta.
             currentValue = currentValue + ((int)Math.Round(_mouseWheelScrollStep / 100.0f, 0) * 100 * Math.Sign(e.Delta));
 
             // Find nearest valid value - in case it's out of range
             textBox.Text = dpiModel.FindNearestValid(currentValue, isDPIYField).ToString();
 
             // Each wheel notch within the timer window adds 50 to the step, up to 1000. Faster
-            // scrolling therefore makes bigger jumps: 100, 200, 200, 300 and so on.
+            // scrolling therefore makes bigger jumps: 100, 200, 200, 200, 300, 400 and so on.
             _mouseWheelScrollStep += _mouseWheelScrollGain;
             _mouseWheelScrollStep = Math.Min(_mouseWheelScrollStep, _mouseWheelScrollMax);
 
