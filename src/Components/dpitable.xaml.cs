@@ -81,11 +81,11 @@ namespace OnboardMemoryManager.Components
 
         public void OnSlotsSelected(object sender, SelectionChangedEventArgs e)
         {
-            ComboBox comboBoxModel = sender as ComboBox;
-            if (comboBoxModel == null)
+            ComboBox comboBox = sender as ComboBox;
+            if (comboBox == null)
                 return;
 
-            int selectedIndex = comboBoxModel.SelectedIndex;
+            int selectedIndex = comboBox.SelectedIndex;
             if (selectedIndex < 0)
                 return;
 
@@ -132,23 +132,23 @@ namespace OnboardMemoryManager.Components
 
         public void OnTextBoxGotFocus(object sender, RoutedEventArgs e)
         {
-            if (!(e.Source is TextBox textBoxModel))
+            if (!(e.Source is TextBox textBox))
                 return;
 
             // Save text state on focus
-            _focusedItemText = textBoxModel.Text;
+            _focusedItemText = textBox.Text;
 
             // Clear empty placeholder on focus
-            if (textBoxModel.Text == Properties.Resources.Empty)
-                textBoxModel.Text = "";
+            if (textBox.Text == Properties.Resources.Empty)
+                textBox.Text = "";
 
             // Select textual content after focus was gained
             _canForceSelectAll = true;
             // SelectAll is deferred through the dispatcher because selection set during GotFocus
             // is overwritten by the click that gave focus.
-            textBoxModel.Dispatcher.BeginInvoke((Action)(() =>
+            textBox.Dispatcher.BeginInvoke((Action)(() =>
             {
-                textBoxModel.SelectAll();
+                textBox.SelectAll();
             }));
 
 
@@ -169,16 +169,16 @@ namespace OnboardMemoryManager.Components
 
         public void OnTextBoxSelectionChanged(object sender, RoutedEventArgs e)
         {
-            TextBox textBoxVM = e.Source as TextBox;
-            if (textBoxVM == null)
+            TextBox textBox = e.Source as TextBox;
+            if (textBox == null)
                 return;
 
             // Force entire text to be highlighted
-            if (textBoxVM.SelectionLength != textBoxVM.Text.Count())
+            if (textBox.SelectionLength != textBox.Text.Count())
             {
                 if (_canForceSelectAll)
                 {
-                    textBoxVM.SelectAll();
+                    textBox.SelectAll();
                     _canForceSelectAll = false;
                 }
             }
@@ -217,10 +217,10 @@ namespace OnboardMemoryManager.Components
 
         public void OnOptionsButtonClick(object sender, RoutedEventArgs e)
         {
-            Button buttonModel = sender as Button;
+            Button button = sender as Button;
 
-            buttonModel.ContextMenu.PlacementTarget = buttonModel;
-            buttonModel.ContextMenu.IsOpen = true;
+            button.ContextMenu.PlacementTarget = button;
+            button.ContextMenu.IsOpen = true;
         }
 
         public void OnMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
@@ -334,48 +334,48 @@ namespace OnboardMemoryManager.Components
 
         Border getRowForMenuItem(object sender)
         {
-            FrameworkElement buttonVM = this.getButtonForMenuItem(sender);
+            FrameworkElement element = this.getButtonForMenuItem(sender);
             // Walks up the visual parents from the options button until the row border named
             // DPIRow is reached. Returns null if none is found.
-            while (buttonVM != null && buttonVM.Name != "DPIRow")
+            while (element != null && element.Name != "DPIRow")
             {
-                buttonVM = buttonVM.Parent as FrameworkElement;
+                element = element.Parent as FrameworkElement;
             }
-            if (buttonVM == null)
+            if (element == null)
             {
                 return null;
             }
 
-            return buttonVM as Border;
+            return element as Border;
         }
 
         DPI getDPIModelForMenuItem(object sender)
         {
-            Button buttonModel = this.getButtonForMenuItem(sender);
-            if (buttonModel == null)
+            Button button = this.getButtonForMenuItem(sender);
+            if (button == null)
                 return null;
 
-            return buttonModel.DataContext as DPI;
+            return button.DataContext as DPI;
         }
 
         DPI getDPIModelForRow(object sender)
         {
-            Border rowModel = sender as Border;
-            Button buttonModel = rowModel.FindName("DPIOptionsButton") as Button;
-            if (buttonModel == null)
+            Border row = sender as Border;
+            Button button = row.FindName("DPIOptionsButton") as Button;
+            if (button == null)
                 return null;
 
-            return buttonModel.DataContext as DPI;
+            return button.DataContext as DPI;
         }
 
         private void OnToggleLink(Object sender, RoutedEventArgs e)
         {
-            var buttonModel = sender as Button;
+            var button = sender as Button;
 
-            if (buttonModel == null)
+            if (button == null)
                 return;
 
-            var DPIModel = buttonModel.DataContext as DPI;
+            var DPIModel = button.DataContext as DPI;
             if (DPIModel == null)
                 return;
 
@@ -395,11 +395,11 @@ namespace OnboardMemoryManager.Components
             if (model == null)
                 return;
 
-            Button buttonModel = getButtonForMenuItem(sender);
-            if (buttonModel == null)
+            Button button = getButtonForMenuItem(sender);
+            if (button == null)
                 return;
 
-            FrameworkElement ParentOfButton = buttonModel.FindParent<StackPanel>();
+            FrameworkElement ParentOfButton = button.FindParent<StackPanel>();
             if (ParentOfButton == null)
                 return;
 
