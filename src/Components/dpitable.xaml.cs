@@ -511,8 +511,8 @@ namespace OnboardMemoryManager.Components
 
         private static void onProfileModelPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var v = d as DPITable;
-            v.ProfileModel = e.NewValue as Models.Profile;
+            var dpiTable = d as DPITable;
+            dpiTable.ProfileModel = e.NewValue as Models.Profile;
         }
 
         public Models.Profile ProfileModel
