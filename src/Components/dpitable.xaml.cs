@@ -599,10 +599,10 @@ namespace OnboardMemoryManager.Components
                         _advancedChangedHandler = (_sender, _e) => {
                             if (_e.PropertyName == "Advanced")
                             {
-                                var _profileModel = _sender as HIDProfile;
+                                var changedProfile = _sender as HIDProfile;
                                 if (_sender != null)
                                 {
-                                    this.IsAdvanced = _profileModel.Advanced;
+                                    this.IsAdvanced = changedProfile.Advanced;
                                 }
                             }
                         };
