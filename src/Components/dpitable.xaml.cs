@@ -663,9 +663,9 @@ namespace OnboardMemoryManager.Components
                 return;
 
 
-            bool isDPIField = IsDPIXTextBox(element);
+            bool isDPIXField = IsDPIXTextBox(element);
             bool isDPIYField = IsDPIYTextBox(element);
-            if (!isDPIField && !isDPIYField)
+            if (!isDPIXField && !isDPIYField)
                 return;
 
             string str = textBox.Text;
@@ -710,7 +710,7 @@ namespace OnboardMemoryManager.Components
                 if (nearestValidValue > 0)
                 {
                     // put nearest value into vm field
-                    if (isDPIField)
+                    if (isDPIXField)
                     {
                         dpiModel.Value = nearestValidValue;
                         // While X and Y are linked, Y follows every X edit.
