@@ -122,13 +122,13 @@ namespace OnboardMemoryManager.Components
             });
         }
 
-        private void onPairedDeviceRemoved(HIDReceiver receiver, HIDDevice newDevice)
+        private void onPairedDeviceRemoved(HIDReceiver receiver, HIDDevice removedDevice)
         {
             // The removal only clears PairedDevice if it is the same device instance that was
             // stored.
             this.Dispatcher.Invoke(() =>
             {
-                if (this.PairedDevice == newDevice)
+                if (this.PairedDevice == removedDevice)
                     this.PairedDevice = null;
             });
         }
