@@ -23,10 +23,10 @@ namespace OnboardMemoryManager.Components
         {
             InitializeComponent();
 
-            Loaded += OnDPIControlLoaded;
+            Loaded += OnColorPickerLoaded;
         }
 
-        private void OnDPIControlLoaded(object sender, RoutedEventArgs e)
+        private void OnColorPickerLoaded(object sender, RoutedEventArgs e)
         {
             // Runs on Loaded because setStylus and setPicker place things by ActualWidth and
             // ActualHeight, which are zero before layout.
