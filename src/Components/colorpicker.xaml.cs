@@ -62,8 +62,6 @@ namespace OnboardMemoryManager.Components
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                UIElement thisElement = sender as UIElement;
-
                 Point position = e.GetPosition(ColorSelectorUnit);
                 double height = ColorSelectorUnit.ActualHeight;
                 // Example: y = 150 on a 300-high bar gives 0.5, which is next to the cyan stop at
@@ -106,8 +104,6 @@ namespace OnboardMemoryManager.Components
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                UIElement thisElement = sender as UIElement;
-
                 Point position = e.GetPosition(ColorPickerUnit);
                 double width = ColorPickerUnit.ActualWidth;
                 double height = ColorPickerUnit.ActualHeight;
