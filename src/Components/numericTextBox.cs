@@ -15,7 +15,7 @@ namespace OnboardMemoryManager.Components
     public class NumericTextBox : BaseTextBox
     {
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(UInt32), typeof(NumericTextBox), new PropertyMetadata((UInt32)0));
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(UInt32), typeof(NumericTextBox), new PropertyMetadata((UInt32)UInt32.MaxValue));
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(UInt32), typeof(NumericTextBox), new PropertyMetadata(UInt32.MaxValue));
         public static readonly DependencyProperty RoundToNearestHundredProperty = DependencyProperty.Register("RoundToNearestHundred", typeof(Boolean), typeof(NumericTextBox), new PropertyMetadata(false));
 
         public UInt32 Minimum
