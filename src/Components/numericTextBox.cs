@@ -84,10 +84,10 @@ namespace OnboardMemoryManager.Components
                     long roundedValue = BunnyHoppingHelper.RoundToNearestHundred(value);
                     
                     // Convert the cached value
-                    if (UInt32.TryParse(CachedLastSetValue, out UInt32 updatedCachedLastSetValue))
+                    if (UInt32.TryParse(CachedLastSetValue, out UInt32 cachedValue))
                     {
                         // roundedValue is computed after clamping and is not clamped again.
-                        if (roundedValue != updatedCachedLastSetValue)
+                        if (roundedValue != cachedValue)
                         {
                             CachedLastSetValue = roundedValue.ToString();
                             textbox.Text = CachedLastSetValue;
@@ -110,9 +110,9 @@ namespace OnboardMemoryManager.Components
                 else
                 {
                     // Convert the cached value
-                    if (UInt32.TryParse(CachedLastSetValue, out UInt32 updatedCachedLastSetValue))
+                    if (UInt32.TryParse(CachedLastSetValue, out UInt32 cachedValue))
                     {
-                        if (value != updatedCachedLastSetValue)
+                        if (value != cachedValue)
                         {
                             CachedLastSetValue = "" + value;
                             textbox.Text = CachedLastSetValue;
