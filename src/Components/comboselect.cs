@@ -44,11 +44,11 @@ namespace OnboardMemoryManager.Components
                     return;
                 }
                 e.Handled = true;
-                var MouseWheelEventArgs = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
-                MouseWheelEventArgs.RoutedEvent = MouseWheelEvent;
-                MouseWheelEventArgs.Source = sender;
+                var wheelArgs = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
+                wheelArgs.RoutedEvent = MouseWheelEvent;
+                wheelArgs.Source = sender;
                 var parent = (((Control)sender).Parent as UIElement) ?? (VisualTreeHelper.GetParent((Control)sender) as UIElement);
-                parent.RaiseEvent(MouseWheelEventArgs);
+                parent.RaiseEvent(wheelArgs);
             }
         }
 
