@@ -29,12 +29,12 @@ namespace OnboardMemoryManager.Components
         /// </summary>
         public override bool Equals(object obj)
         {
-            ComboSelectDataItem a = obj as ComboSelectDataItem;
-            if (a == null)
+            ComboSelectDataItem other = obj as ComboSelectDataItem;
+            if (other == null)
             {
                 return false;
             }
-            return Title == a.Title;
+            return Title == other.Title;
         }
 
         public override int GetHashCode()
