@@ -23,10 +23,10 @@ namespace OnboardMemoryManager.Components
         {
             InitializeComponent();
 
-            Loaded += OnDPIControlLoaded;
+            Loaded += OnColorPickerLoaded;
         }
 
-        private void OnDPIControlLoaded(object sender, RoutedEventArgs e)
+        private void OnColorPickerLoaded(object sender, RoutedEventArgs e)
         {
             // Runs on Loaded because setStylus and setPicker place things by ActualWidth and
             // ActualHeight, which are zero before layout.
@@ -62,8 +62,6 @@ namespace OnboardMemoryManager.Components
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                UIElement thisElement = sender as UIElement;
-
                 Point position = e.GetPosition(ColorSelectorUnit);
                 double height = ColorSelectorUnit.ActualHeight;
                 // Example: y = 150 on a 300-high bar gives 0.5, which is next to the cyan stop at
@@ -106,8 +104,6 @@ namespace OnboardMemoryManager.Components
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                UIElement thisElement = sender as UIElement;
-
                 Point position = e.GetPosition(ColorPickerUnit);
                 double width = ColorPickerUnit.ActualWidth;
                 double height = ColorPickerUnit.ActualHeight;

@@ -81,11 +81,11 @@ namespace OnboardMemoryManager.Components
 
         public void OnSlotsSelected(object sender, SelectionChangedEventArgs e)
         {
-            ComboBox comboBoxModel = sender as ComboBox;
-            if (comboBoxModel == null)
+            ComboBox comboBox = sender as ComboBox;
+            if (comboBox == null)
                 return;
 
-            int selectedIndex = comboBoxModel.SelectedIndex;
+            int selectedIndex = comboBox.SelectedIndex;
             if (selectedIndex < 0)
                 return;
 
@@ -132,25 +132,23 @@ namespace OnboardMemoryManager.Components
 
         public void OnTextBoxGotFocus(object sender, RoutedEventArgs e)
         {
-            if (!(e.Source is TextBox textBoxModel))
+            if (!(e.Source is TextBox textBox))
                 return;
 
-            var app = Application.Current;
-
             // Save text state on focus
-            _focusedItemText = textBoxModel.Text;
+            _focusedItemText = textBox.Text;
 
             // Clear empty placeholder on focus
-            if (textBoxModel.Text == Properties.Resources.Empty)
-                textBoxModel.Text = "";
+            if (textBox.Text == Properties.Resources.Empty)
+                textBox.Text = "";
 
             // Select textual content after focus was gained
             _canForceSelectAll = true;
             // SelectAll is deferred through the dispatcher because selection set during GotFocus
             // is overwritten by the click that gave focus.
-            textBoxModel.Dispatcher.BeginInvoke((Action)(() =>
+            textBox.Dispatcher.BeginInvoke((Action)(() =>
             {
-                textBoxModel.SelectAll();
+                textBox.SelectAll();
             }));
 
 
@@ -171,16 +169,16 @@ namespace OnboardMemoryManager.Components
 
         public void OnTextBoxSelectionChanged(object sender, RoutedEventArgs e)
         {
-            TextBox textBoxVM = e.Source as TextBox;
-            if (textBoxVM == null)
+            TextBox textBox = e.Source as TextBox;
+            if (textBox == null)
                 return;
 
             // Force entire text to be highlighted
-            if (textBoxVM.SelectionLength != textBoxVM.Text.Count())
+            if (textBox.SelectionLength != textBox.Text.Count())
             {
                 if (_canForceSelectAll)
                 {
-                    textBoxVM.SelectAll();
+                    textBox.SelectAll();
                     _canForceSelectAll = false;
                 }
             }
@@ -219,10 +217,10 @@ namespace OnboardMemoryManager.Components
 
         public void OnOptionsButtonClick(object sender, RoutedEventArgs e)
         {
-            Button buttonModel = sender as Button;
+            Button button = sender as Button;
 
-            buttonModel.ContextMenu.PlacementTarget = buttonModel;
-            buttonModel.ContextMenu.IsOpen = true;
+            button.ContextMenu.PlacementTarget = button;
+            button.ContextMenu.IsOpen = true;
         }
 
         public void OnMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
@@ -269,16 +267,16 @@ namespace OnboardMemoryManager.Components
             if (dpiModel == null)
                 return;
 
-            // The step is rounded to whole hundreds before applying the wheel direction. A step of
-            // 150 rounds to 200 and 250 rounds to 300, so the value always moves by a multiple of
-            // 100 whatever the magnitude of Delta.
+            // The step is rounded to whole hundreds before applying the wheel direction. Halves
+            // round to even, so a step of 150 rounds to 200 and 250 rounds to 200 too; the value
+            // always moves by a multiple of 100 whatever the magnitude of Delta.
             currentValue = currentValue + ((int)Math.Round(_mouseWheelScrollStep / 100.0f, 0) * 100 * Math.Sign(e.Delta));
 
             // Find nearest valid value - in case it's out of range
             textBox.Text = dpiModel.FindNearestValid(currentValue, isDPIYField).ToString();
 
             // Each wheel notch within the timer window adds 50 to the step, up to 1000. Faster
-            // scrolling therefore makes bigger jumps: 100, 200, 200, 300 and so on.
+            // scrolling therefore makes bigger jumps: 100, 200, 200, 200, 300, 400 and so on.
             _mouseWheelScrollStep += _mouseWheelScrollGain;
             _mouseWheelScrollStep = Math.Min(_mouseWheelScrollStep, _mouseWheelScrollMax);
 
@@ -336,48 +334,48 @@ namespace OnboardMemoryManager.Components
 
         Border getRowForMenuItem(object sender)
         {
-            FrameworkElement buttonVM = this.getButtonForMenuItem(sender);
+            FrameworkElement element = this.getButtonForMenuItem(sender);
             // Walks up the visual parents from the options button until the row border named
             // DPIRow is reached. Returns null if none is found.
-            while (buttonVM != null && buttonVM.Name != "DPIRow")
+            while (element != null && element.Name != "DPIRow")
             {
-                buttonVM = buttonVM.Parent as FrameworkElement;
+                element = element.Parent as FrameworkElement;
             }
-            if (buttonVM == null)
+            if (element == null)
             {
                 return null;
             }
 
-            return buttonVM as Border;
+            return element as Border;
         }
 
         DPI getDPIModelForMenuItem(object sender)
         {
-            Button buttonModel = this.getButtonForMenuItem(sender);
-            if (buttonModel == null)
+            Button button = this.getButtonForMenuItem(sender);
+            if (button == null)
                 return null;
 
-            return buttonModel.DataContext as DPI;
+            return button.DataContext as DPI;
         }
 
         DPI getDPIModelForRow(object sender)
         {
-            Border rowModel = sender as Border;
-            Button buttonModel = rowModel.FindName("DPIOptionsButton") as Button;
-            if (buttonModel == null)
+            Border row = sender as Border;
+            Button button = row.FindName("DPIOptionsButton") as Button;
+            if (button == null)
                 return null;
 
-            return buttonModel.DataContext as DPI;
+            return button.DataContext as DPI;
         }
 
         private void OnToggleLink(Object sender, RoutedEventArgs e)
         {
-            var buttonModel = sender as Button;
+            var button = sender as Button;
 
-            if (buttonModel == null)
+            if (button == null)
                 return;
 
-            var DPIModel = buttonModel.DataContext as DPI;
+            var DPIModel = button.DataContext as DPI;
             if (DPIModel == null)
                 return;
 
@@ -397,11 +395,11 @@ namespace OnboardMemoryManager.Components
             if (model == null)
                 return;
 
-            Button buttonModel = getButtonForMenuItem(sender);
-            if (buttonModel == null)
+            Button button = getButtonForMenuItem(sender);
+            if (button == null)
                 return;
 
-            FrameworkElement ParentOfButton = buttonModel.FindParent<StackPanel>();
+            FrameworkElement ParentOfButton = button.FindParent<StackPanel>();
             if (ParentOfButton == null)
                 return;
 
@@ -513,8 +511,8 @@ namespace OnboardMemoryManager.Components
 
         private static void onProfileModelPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var v = d as DPITable;
-            v.ProfileModel = e.NewValue as Models.Profile;
+            var dpiTable = d as DPITable;
+            dpiTable.ProfileModel = e.NewValue as Models.Profile;
         }
 
         public Models.Profile ProfileModel
@@ -601,10 +599,10 @@ namespace OnboardMemoryManager.Components
                         _advancedChangedHandler = (_sender, _e) => {
                             if (_e.PropertyName == "Advanced")
                             {
-                                var _profileModel = _sender as HIDProfile;
+                                var changedProfile = _sender as HIDProfile;
                                 if (_sender != null)
                                 {
-                                    this.IsAdvanced = _profileModel.Advanced;
+                                    this.IsAdvanced = changedProfile.Advanced;
                                 }
                             }
                         };
@@ -665,12 +663,10 @@ namespace OnboardMemoryManager.Components
                 return;
 
 
-            bool isDPIField = IsDPIXTextBox(element);
+            bool isDPIXField = IsDPIXTextBox(element);
             bool isDPIYField = IsDPIYTextBox(element);
-            if (!isDPIField && !isDPIYField)
+            if (!isDPIXField && !isDPIYField)
                 return;
-
-            var app = Application.Current;
 
             string str = textBox.Text;
 
@@ -714,7 +710,7 @@ namespace OnboardMemoryManager.Components
                 if (nearestValidValue > 0)
                 {
                     // put nearest value into vm field
-                    if (isDPIField)
+                    if (isDPIXField)
                     {
                         dpiModel.Value = nearestValidValue;
                         // While X and Y are linked, Y follows every X edit.

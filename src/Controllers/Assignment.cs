@@ -513,7 +513,7 @@ namespace OnboardMemoryManager.Controllers
       IEnumerable<HIDAction> buttons = hidAssignments.Select(a => a.Action).OfType<HIDAction>();
 
       // Then filter anything that has a profile cycling command
-      bool selectedActionDoesProfileCycling = buttons
+      bool anyActionCyclesProfiles = buttons
         .Any(button =>
         {
           bool isFunctionExecution = button.Macro.button_behavior == logi.hidppio.Feature8100.BUTTON_BEHAVIOR.FUNCTION_EXECUTION;
@@ -525,7 +525,7 @@ namespace OnboardMemoryManager.Controllers
         });
 
       // Then filter anything that doesn't do profile cycling
-      bool otherActionsDoProfileCycling = buttons
+      bool anyActionDoesNotCycleProfiles = buttons
         .Any(button =>
         {
           bool isFunctionExecution = button.Macro.button_behavior == logi.hidppio.Feature8100.BUTTON_BEHAVIOR.FUNCTION_EXECUTION;
@@ -537,7 +537,7 @@ namespace OnboardMemoryManager.Controllers
         });
 
       // Combine them and set the flag
-      bool shouldDisplayProfileCyclingWarning = selectedActionDoesProfileCycling && otherActionsDoProfileCycling;
+      bool shouldDisplayProfileCyclingWarning = anyActionCyclesProfiles && anyActionDoesNotCycleProfiles;
 
       // Odd lineup, but it's so the updates don't get fired if the value isn't actually going to change, preventing infinite updates.
       bool shouldUpdateAssignments = ProfileCycleWarning != shouldDisplayProfileCyclingWarning;
@@ -584,20 +584,20 @@ namespace OnboardMemoryManager.Controllers
       Dictionary<int, HIDAction> uniqueActions = new Dictionary<int, HIDAction>();
 
       // Get a list of unique actions
-      foreach (var pp in d.Profiles)
+      foreach (var deviceProfile in d.Profiles)
       {
-        HIDProfile profile = pp as HIDProfile;
+        HIDProfile profile = deviceProfile as HIDProfile;
 
         if (profile == null || !profile.Enabled)
         {
           continue;
         }
 
-        HIDAssignment aa = RowFor(profile, a).Model as HIDAssignment;
+        HIDAssignment profileAssignment = RowFor(profile, a).Model as HIDAssignment;
 
-        if (aa != null && aa.Action as HIDAction != null)
+        if (profileAssignment != null && profileAssignment.Action as HIDAction != null)
         {
-          HIDAction actionToAdd = aa.Action as HIDAction;
+          HIDAction actionToAdd = profileAssignment.Action as HIDAction;
           uniqueActions[logi.hidppio.Feature8100.HashMacro(actionToAdd.Macro)] = actionToAdd;
         }
       }
@@ -629,21 +629,21 @@ namespace OnboardMemoryManager.Controllers
       }
 
       // Go through all enabled profiles and get this assignment from them
-      foreach (var pp in d.Profiles)
+      foreach (var deviceProfile in d.Profiles)
       {
-        HIDProfile profile = pp as HIDProfile;
+        HIDProfile profile = deviceProfile as HIDProfile;
 
         if (profile == null || !profile.Enabled)
         {
           continue;
         }
 
-        HIDAssignment aa = RowFor(profile, a).Model as HIDAssignment;
+        HIDAssignment profileAssignment = RowFor(profile, a).Model as HIDAssignment;
 
-        if (aa != null)
+        if (profileAssignment != null)
         {
-          aa.ProfileCycleWarning = false;
-          aa.Action = newAction;
+          profileAssignment.ProfileCycleWarning = false;
+          profileAssignment.Action = newAction;
         }
       }
 

@@ -76,10 +76,9 @@ namespace OnboardMemoryManager.Controllers
             // be abandoned after cancellation. The Contains check keeps the add idempotent.
             this.dispatcher.Invoke(() =>
             {
-                Device d = deviceInstance as Device;
-                if (!this.Contains(d))
+                if (!this.Contains(deviceInstance))
                 {
-                    base.Add(d);
+                    base.Add(deviceInstance);
                 }
             }, DispatcherPriority.Normal, this._cancellation_token_source.Token);
         }
@@ -88,8 +87,7 @@ namespace OnboardMemoryManager.Controllers
             this.dispatcher.Invoke(
                 () =>
                 {
-                    Device d = deviceInstance as Device;
-                    _ = base.Remove(d);
+                    _ = base.Remove(deviceInstance);
                 }, DispatcherPriority.Normal, this._cancellation_token_source.Token);
         }
 
@@ -177,17 +175,17 @@ namespace OnboardMemoryManager.Controllers
                     // wireless device whose parent handle matches this receiver.
                     if (deviceType == BaseDeviceType.RECEIVER)
                     {
-                        foreach (var devicex in this._registeredDevices)
+                        foreach (var registeredDevice in this._registeredDevices)
                         {
-                            var mouseRecp = devicex.HidppDeviceHandle.Parent;
+                            var mouseRecp = registeredDevice.HidppDeviceHandle.Parent;
                             if (mouseRecp != null)
                             {
-                                if (device.Id.Equals(mouseRecp.Id) && devicex.IsWireless)
+                                if (device.Id.Equals(mouseRecp.Id) && registeredDevice.IsWireless)
                                 {
                                     // Same device. But paired to a receiver.
-                                    devicex.Parent = device; // link the parent device
+                                    registeredDevice.Parent = device; // link the parent device
                                     var receiverDevice = device as HIDReceiver;
-                                    receiverDevice.AddPairedDevice(devicex); // set the mouse as a child
+                                    receiverDevice.AddPairedDevice(registeredDevice); // set the mouse as a child
                                     this.recheckReceiver(receiverDevice);
                                 }
                             }
@@ -318,19 +316,19 @@ namespace OnboardMemoryManager.Controllers
             {
                 var deviceInstance = sender;
                 var parentDevice = deviceInstance.Parent as HIDReceiver;
-                bool removal;
+                bool showReceiver;
 
                 if (!is_connected)
                 {
                     // When a mouse goes away, its receiver is shown again only if the receiver on
                     // its own is compatible.
-                    removal = parentDevice != null;
-                    if (removal)
+                    showReceiver = parentDevice != null;
+                    if (showReceiver)
                     {
-                        removal = await parentDevice.IsCompatible(false);
+                        showReceiver = await parentDevice.IsCompatible(false);
                     }
 
-                    if (removal)
+                    if (showReceiver)
                     {
                         this.Add(parentDevice);
                     }
@@ -344,13 +342,13 @@ namespace OnboardMemoryManager.Controllers
 
                         if (!await mouseDevice.IsCompatible())
                         {
-                            removal = parentDevice != null;
-                            if (removal)
+                            showReceiver = parentDevice != null;
+                            if (showReceiver)
                             {
-                                removal = await parentDevice.IsCompatible(false);
+                                showReceiver = await parentDevice.IsCompatible(false);
                             }
 
-                            if (removal)
+                            if (showReceiver)
                             {
                                 this.Add(parentDevice);
                             }
