@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Windows;
 using static logi.hidppio.Feature8100;
 using OnboardMemoryManager.Properties;
 
